@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using WindwardInterfaces.net.windward.datasource;
+using WindwardReportsDrivers.net.windward.datasource.ado;
+using ElraNo.net.obteren.arrow.datasource.nodes;
+
+namespace ElraNo.net.obteren.arrow.datasource.ado
+{
+    // defines a dataset field defined in the datasource.xml file, but nocolumn or filter node. 
+    public class AdoDatasetFieldNode : ColumnNode, IDatasetFieldNode
+    {
+        private readonly AdoDatasetField field;
+
+        public AdoDatasetFieldNode(AdoDatasetNode parent, AdoDatasetField field) : base(parent, null)
+        {
+            this.field = field;
+        }
+
+        public AdoDatasetFieldNode(AdoDatasetFieldNode src) : base(src)
+        {
+            field = src.field;
+        }
+
+
+        public DatasetField Field
+        {
+            get { return field; }
+        }
+
+        public AdoDatasetField AdoField
+        {
+            get { return field; }
+        }
+
+
+        /// <summary>
+        /// Gets the description for the column.
+        /// </summary>
+        public override string Name
+        {
+            get { return field.FieldName; }
+        }
+
+        public override string Select
+        {
+            get
+            {
+                return "${" + ((AdoDatasetNode) parent).Dataset.Name + "." + field.FieldName + "}";
+            }
+        }
+
+        public override Dictionary<string, string> Properties
+        {
+            get
+            {
+                if (metaData != null)
+                    return metaData.Properties;
+
+                var properties = new Dictionary<string, string>();
+                properties["Name"] = field.FieldName;
+                properties["Db Type"] = "" + field.FieldType;
+                if (!string.IsNullOrEmpty(field.Description))
+                    properties["Description"] = field.Description;
+                properties["Meta Type"] = "SQL_DATASET_FIELD";
+
+                return properties;
+            }
+        }
+
+        public override string Text
+        {
+            get { return field.FieldName; }
+        }
+    }
+}

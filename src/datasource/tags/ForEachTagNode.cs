@@ -1,0 +1,22 @@
+using net.obteren.tags;
+using ElraNo.net.obteren.arrow.datasource.nodes;
+
+namespace ElraNo.net.obteren.arrow.datasource.tags
+{
+  public class ForEachTagNode : BaseTagNode
+  {
+    public ForEachTagNode(BaseNode parent, IDataSourceInfo datasource, ForEachTag tag) : base(parent, datasource, tag, null)
+    {
+    }
+
+    public override string Select
+    {
+      get { return "${" + tag.getAttribute("var") + "}"; }
+    }
+
+    public override int ImageIndex
+    {
+      get { return 20; }
+    }
+  }
+}

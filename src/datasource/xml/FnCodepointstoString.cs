@@ -1,0 +1,82 @@
+/*
+ * Covers codepoints-to-string for the condition builder, with a single Sequence argument.
+ * ParseFullOp here ends each argument at a closing parenthesis instead of a comma, and GetCond
+ * rebuilds a Codepoints-to-String call from Args up to its first null slot.
+ */
+using System;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+internal class FnCodepointstoString : XPathFuncBase
+    {
+        public int offset;
+        public string Func = "Codepoints-to-String";
+        public string[] Args = new string[4];
+        public String[] ArgsList = new String[] {"Sequence" , "", "", ""};
+        /// <summary>
+        /// 20 is the length of codepoints-to-string; with opPos 25 the offset is 5.
+        /// </summary>
+        public int Length = 20;
+        public int GetOffset() {
+            return offset;
+        }
+
+        public void SetOffset(int opPos) {
+            offset = opPos - this.Length;
+        }
+
+        public string GetFunc() {
+            return Func;
+        }
+
+        public string[] GetArgs() {
+            return Args;
+        }
+
+
+        public string[] GetArgsList() {
+            return ArgsList;
+        }
+
+        public int GetLength() {
+            return Length;
+        }
+
+        public string GetCond() {
+            int i = 0;
+            String tempOutputPackage = "";
+            while (Args[i] != null) {
+                tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
+                i++;
+            }
+            tempOutputPackage = Func + "(" + tempOutputPackage.Substring(0, tempOutputPackage.Length - 1).Trim() + ")";
+
+            return tempOutputPackage;
+        }
+
+        public void ParseFullOp(String fullOp) {
+            String tempFullOp = fullOp;
+            tempFullOp = tempFullOp.Trim() + ",";
+            int currentIndex = 0, tempIndex;
+            string currentBuild;
+            while (tempFullOp.IndexOf(",") != -1) {
+                tempIndex = tempFullOp.IndexOf(",");
+                // First pass only: the split index moves one past the first closing parenthesis,
+                // and the character just after that index is deleted before the argument is cut.
+                if (currentIndex == 0) {
+                    tempIndex = tempFullOp.IndexOf(")") + 1;
+                    tempFullOp = tempFullOp.Remove(tempIndex + 1, 1);
+                }
+
+                // The argument is the trimmed text ahead of the next closing parenthesis; the loop
+                // keeps going while any comma is left in the remaining text.
+                tempIndex = tempFullOp.IndexOf(")");
+                currentBuild = tempFullOp.Substring(0, tempIndex);
+                currentBuild = currentBuild.Trim();
+                Args[currentIndex] = currentBuild;
+                tempFullOp = tempFullOp.Substring(tempIndex + 1);
+                currentIndex++;
+            }
+        }
+	}
+}

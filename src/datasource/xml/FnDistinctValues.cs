@@ -1,0 +1,110 @@
+/*
+ * Holds the Distinct-Values call with one Sequence argument and builds call text from stored
+ * values. ParseFullOp ends each value at the next ')' rather than at a comma, though it keeps
+ * looping while op still holds a comma. GetCond joins the non-null Args as "Distinct-Values(...)".
+ */
+using System;
+using ikvm.extensions;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	internal class FnDistinctValues : XPathFuncBase
+	{
+		public int offset = 0000;
+		
+		public string Func = "Distinct-Values";
+		public string[] Args = new string[4];
+		public string[] ArgsList = new String[]{"Sequence", "", "", "" };
+		/// <summary>
+		/// "Distinct-Values" is 15 characters long.
+		/// </summary>
+		public int Length = 15;
+		
+		public int GetOffset()
+		{
+			return offset;
+		} // GetOffset ----------------------------
+		
+		public void SetOffset(int opPos)
+		{
+			// An opPos of 15 gives an offset of 0.
+			offset = opPos - Length;
+		} // SetOffset ----------------------------
+		
+		public string GetFunc()
+		{
+			return Func;
+		} // GetFunc ----------------------------
+		
+		public string[] GetArgs()
+		{
+			return Args;
+		} // GetArgs ----------------------------
+		
+		public string[] GetArgsList()
+		{
+			return ArgsList;
+		} // GetArgsList ----------------------------
+		
+		public int GetLength()
+		{
+			return Length;
+		} // GetLength ----------------------------
+		
+		public string GetCond()
+		{
+			int i = 0;
+			string cond = "";
+			
+			// Joining stops at the first null slot.
+			while (Args[i] != null)
+			{
+				cond = cond + " " + Args[i] + ",";
+				i++;
+			}
+			
+			cond = Func + "(" + cond.substring(0, cond.Length - 1).Trim() + ")";
+			return cond;
+		} // GetCond ----------------------------
+		
+		/* Parse through Args and store
+		 * values in Args[].
+		 */
+		public void ParseFullOp(string fullOp)
+		{
+			//parse through args and break them into seperate arguments
+			string op = fullOp;
+			op = op.Trim() + ",";
+			int loc;
+			string val;
+			int count = 0;
+			
+			//Loop while comma's are still in string
+			while(op.IndexOf(',') != -1)
+			{
+				//find value
+				if (count == 0)
+				{
+					// On the first pass only, loc points one past the first ')', and the next line
+					// deletes the single character after that.
+					loc = op.IndexOf(')') + 1;
+					op = op.Remove(loc+1, 1);
+				}
+				
+				loc = op.IndexOf(')');
+				// The value is the text before the next ')'. The cut below drops both the value
+				// and that ')'.
+				val = op.Substring(0,loc);
+				//clear spaces
+				val = val.Trim();
+				//add value to Args[]
+				Args[count] = val;
+				//remove added value from op
+				op = op.Substring(loc+1);
+				
+				count++;
+			}
+		} // ParseFullOp ----------------------------
+	}
+
+} // ElraNo.net.windward.arrow.datasource.xml namespace

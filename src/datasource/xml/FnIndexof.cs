@@ -1,0 +1,91 @@
+/*
+ * Holds the Sequence and Item arguments of an Indexof call. Unlike the comma-split parsers,
+ * ParseFullOp cuts its text at ')' characters after a one-time edit on the first pass, so the
+ * argument text must contain ')'. GetCond then joins the stored parts as "Indexof(...)".
+ */
+using System;
+using System.Collections.Generic;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	/// <summary> Indexes of items in a sequence
+	/// </summary>
+	internal class FnIndexof : XPathFuncBase
+	{
+        public string[] Args = new string[4];
+        public int offset = 0;
+        public string Func = "Indexof";
+        public string[] ArgsList = new string[] { "Sequence", "Item", "", "" };
+        public int Length = 7;
+		
+		public int GetOffset()
+		{
+			return offset;
+		}
+		public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+        public string GetFunc()
+        {
+            return Func;
+        }
+        public string[] GetArgs()
+        {
+            return Args;
+        }
+        public string[] GetArgsList()
+        {
+            return ArgsList;
+        }
+        public int GetLength()
+        {
+            return Length;
+        }
+		public string GetCond()
+		{
+			int i = 0;
+			string result = "";
+			while (Args[i] != null)
+			{
+				result = result + " " + Args[i] + ",";
+				i++;
+			}
+			result = Func + "(" + result.Substring(0, result.Length - 1).Trim() + ")";
+			return result;
+		}
+
+        public void ParseFullOp(string fullOp)
+        {
+            String des = fullOp;
+
+            des = des.Trim() + ",";
+            int pos;
+            String subs;
+            int argsCount = 0;
+
+            while (des.IndexOf(',') != -1)
+            {
+
+                // First pass only: the character two places after the first ')' is removed, so
+                // with ')' at index 4, the character at index 6 goes.
+                if (argsCount == 0)
+                {
+                    pos = des.IndexOf(')' )+ 1;
+                    des=des.Remove(pos+1,1);
+                }
+                
+                // Each argument is the text before the next ')', without that ')'; the loop still
+                // runs for as long as any comma is left in des.
+                pos = des.IndexOf(')');
+                subs = des.Substring(0, pos);
+                subs = subs.Trim();
+                Args[argsCount] = subs;
+
+                des = des.Substring(pos + 1);
+
+                argsCount++;
+            }
+        }
+	}
+}

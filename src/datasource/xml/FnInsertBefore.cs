@@ -1,0 +1,94 @@
+/*
+ * Models an Insert-Before call with Sequence, Position and Item labels. ParseFullOp splits the
+ * argument text at ')' characters rather than commas, and edits the text once on the first pass.
+ * GetCond joins the stored pieces into "Insert-Before(...)", and offset marks where the name
+ * begins.
+ */
+using System;
+using System.Collections.Generic;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	/// <summary> Sequence with new items inserted before a target position
+	/// </summary>
+	internal class FnInsertBefore : XPathFuncBase
+	{
+        public string[] Args = new string[4];
+        public int offset = 0;
+        public string Func = "Insert-Before";
+        public string[] ArgsList = new string[] { "Sequence", "Position", "Item", "" };
+        /// <summary>
+        /// Thirteen, the length of "Insert-Before"; opPos 40 gives offset 27.
+        /// </summary>
+        public int Length = 13;
+		
+		public int GetOffset()
+		{
+			return offset;
+		}
+		public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+        public string GetFunc()
+        {
+            return Func;
+        }
+        public string[] GetArgs()
+        {
+            return Args;
+        }
+        public string[] GetArgsList()
+        {
+            return ArgsList;
+        }
+        public int GetLength()
+        {
+            return Length;
+        }
+		public string GetCond()
+		{
+			int i = 0;
+			string result = "";
+			while (Args[i] != null)
+			{
+				result = result + " " + Args[i] + ",";
+				i++;
+			}
+			result = Func + "(" + result.Substring(0, result.Length - 1).Trim() + ")";
+			return result;
+		}
+
+        public void ParseFullOp(string fullOp)
+        {
+            String des = fullOp;
+
+            des = des.Trim() + ",";
+            int pos;
+            String subs;
+            int argsCount = 0;
+
+
+            while (des.IndexOf(',') != -1)
+            {
+                
+                // Runs on the first pass only and deletes the character two positions past the
+                // first ')', so the text must reach that far: for "(a)bc" it drops the "c".
+                if (argsCount == 0)
+                {
+                    pos = des.IndexOf(')') + 1;
+                    des = des.Remove(pos + 1, 1);
+                }
+                // Every pass needs a ')' in des, since each argument ends at IndexOf(')') and that
+                // ')' is cut away with it.
+                pos = des.IndexOf(')');
+                subs = des.Substring(0, pos);
+                subs = subs.Trim();
+                Args[argsCount] = subs;
+                des = des.Substring(pos + 1);
+
+                argsCount++;
+            }
+        }
+	}
+}

@@ -1,0 +1,98 @@
+/*
+ * Models a Min call whose first argument is labelled Sequence. ParseFullOp cuts pieces at ')'
+ * rather than at commas, with a single deletion near the first ')' before the first cut. After a
+ * second piece, ArgsList[1] is labelled Collation, and GetCond prints the pieces as "Min(...)".
+ */
+using System;
+using System.Collections.Generic;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	/// <summary> Minimum value in a sequence
+	/// </summary>
+	internal class FnMin : XPathFuncBase
+	{
+        public string[] Args = new string[4];
+        public int offset = 0;
+        public string Func = "Min";
+        public string[] ArgsList = new string[] { "Sequence", "", "", "" };
+        /// <summary>
+        /// Three characters in "Min"; SetOffset(3) gives offset 0.
+        /// </summary>
+        public int Length = 3;
+		
+		public int GetOffset()
+		{
+			return offset;
+		}
+		public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+        public string GetFunc()
+        {
+            return Func;
+        }
+        public string[] GetArgs()
+        {
+            return Args;
+        }
+        public string[] GetArgsList()
+        {
+            return ArgsList;
+        }
+        public int GetLength()
+        {
+            return Length;
+        }
+		public string GetCond()
+		{
+			int i = 0;
+			string result = "";
+			while (Args[i] != null)
+			{
+				result = result + " " + Args[i] + ",";
+				i++;
+			}
+			result = Func + "(" + result.Substring(0, result.Length - 1).Trim() + ")";
+			return result;
+		}
+
+        public void ParseFullOp(string fullOp)
+        {
+            String des = fullOp;
+
+            des = des.Trim() + ",";
+            int pos;
+            String subs;
+            int argsCount = 0;
+
+
+            while (des.IndexOf(',') != -1)
+            {
+
+                // The text must reach two characters past the first ')', because that character is
+                // deleted: for "(s)xy" the "y" goes.
+                if (argsCount == 0)
+                {
+                    pos = des.IndexOf(')') + 1;
+                    des = des.Remove(pos + 1, 1);
+                }
+
+                // The piece ends just before the next ')', and that ')' is dropped along with it;
+                // des then keeps only what follows.
+                pos = des.IndexOf(')');
+                subs = des.Substring(0, pos);
+                subs = subs.Trim();
+                Args[argsCount] = subs;
+
+                des = des.Substring(pos + 1);
+                if (argsCount == 1) ArgsList[argsCount] = "Collation";
+                
+                
+
+                argsCount++;
+            }
+        }
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using ikvm.extensions;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	internal class FnOneormore: XPathFuncBase
+	{
+		public String Func = "One-or-more";
+		public String[] Args = new String[4];
+		public String[] ArgsList = new String[]{"Sequence","","",""};
+		public int Length = 11;
+		
+		public FnOneormore()
+		{
+			
+		}
+		
+		public int offset;
+		public int GetOffset()
+		{
+			return offset;
+		}
+		public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+		
+		public String GetFunc()
+		{
+			return Func;
+		}
+		
+		public String[] GetArgs()
+		{
+			
+			return Args;
+		}
+		public String[] GetArgsList()
+		{
+			return ArgsList;
+		}
+		public int GetLength()
+		{
+			
+			return Length;
+		}
+		
+		public String GetCond()
+		{
+			
+			int i = 0;
+			String Cond = "";
+			while(Args[i] != null)
+				{
+				Cond = Cond + " " + Args[i] + ",";
+				
+				i = i + 1;
+			}
+			Cond = Func + "(" + Cond.substring(0, Cond.Length-1).Trim() + ")";
+			return Cond;
+		}
+
+		public void ParseFullOp(String fullOp)
+		{
+			
+			string FullOp = fullOp;
+			FullOp = FullOp.Trim() + ",";
+			int pos;
+			string Value;
+			int argsCnt = 0;
+
+
+			while (FullOp.IndexOf(',') != -1)
+			{
+
+				pos = FullOp.IndexOf(',');
+				if (argsCnt == 0)
+				{
+					pos = FullOp.IndexOf(')') + 1;
+					FullOp = FullOp.Remove(pos + 1,1);
+				}
+				pos = FullOp.IndexOf(')');
+				Value = FullOp.Substring(0, pos);
+				Value = Value.Trim();
+				Args[argsCnt] = Value;
+				FullOp = FullOp.Substring(pos + 1);
+				argsCnt = argsCnt + 1;
+
+			}
+		}	
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using ikvm.extensions;
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	internal class FnSecondsfromDateTime: XPathFuncBase
+	{
+		public String Func = "SecondsfromDateTime";
+		public String[] Args = new String[4];
+		public String[] ArgsList = new String[]{"DateTime","","",""};
+		public int Length = 19;
+		
+		public FnSecondsfromDateTime()
+		{
+			
+		}
+		
+		public int offset;
+		public int GetOffset()
+		{
+			return offset;
+		}
+		public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+		
+		public String GetFunc()
+		{
+			return Func;
+		}
+		
+		public String[] GetArgs()
+		{
+			
+			return Args;
+		}
+		public String[] GetArgsList()
+		{
+			return ArgsList;
+		}
+		public int GetLength()
+		{
+			
+			return Length;
+		}
+		
+		public String GetCond()
+		{
+			
+			int i = 0;
+			String Cond = "";
+			while(Args[i] != null)
+				{
+				Cond = Cond + " " + Args[i] + ",";
+				
+				i = i + 1;
+			}
+			Cond = Func + "(" + Cond.substring(0, Cond.Length-1).Trim() + ")";
+			return Cond;
+		}
+
+		public void ParseFullOp(String fullOp)
+		{
+			
+			string FullOp = fullOp;
+			FullOp = FullOp.Trim() + ",";
+			int pos;
+			string Value;
+			int argsCnt = 0;
+
+
+			while (FullOp.IndexOf(',') != -1)
+			{
+
+				pos = FullOp.IndexOf(',');
+				Value = FullOp.Substring(0, pos);
+				Value = Value.Trim();
+				Args[argsCnt] = Value;
+				FullOp = FullOp.Substring(pos + 1);
+				argsCnt = argsCnt + 1;
+
+			}
+		}	
+	}
+}

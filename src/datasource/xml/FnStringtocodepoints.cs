@@ -1,0 +1,80 @@
+using System;
+using Kailua;
+using ikvm.extensions;
+
+
+namespace ElraNo.net.obteren.arrow.datasource.xml
+{
+	
+	internal class FnStringtocodepoints : XPathFuncBase
+	{
+
+		public int GetOffset()
+		{
+			return offset;
+		}
+        public void SetOffset(int opPos)
+		{
+			offset = opPos - Length;
+		}
+		public string GetFunc()
+		{
+			return Func;
+		}
+
+		public string[] GetArgs()
+		{
+			return Args;
+		}
+
+		public string[] GetArgsList()
+		{
+			return ArgsList;
+		}
+
+		public int GetLength()
+		{
+			return Length;
+		}
+        public string GetCond()
+        {
+            int i = 0;
+            string res = "";
+            while(Args[i] != null)
+            {
+                res = res + " " + Args[i] + ",";
+                i++;
+            }
+            res = Func + "(" + res.substring(0,res.Length - 1).Trim() + ")";
+            return res;
+        }
+
+		public void ParseFullOp(string fullOp)
+		{
+			string q;
+			q = fullOp;
+			q = q.Trim() + ",";
+			int pos;
+			string temp;
+			int i = 0;
+			while (q.IndexOf(',') != -1)
+			{
+				pos = q.IndexOf(',');
+				temp = q.Substring(0, pos);
+				temp = temp.Trim();
+				Args[i] = temp;
+				q = q.Substring(pos + 1);
+				i++;
+			}
+		}
+
+        public string Func = "String-to-codepoints";
+		public string[] Args = new string[4];
+		public string[] ArgsList = new string[]{"String", "", "", ""};
+        public int offset;
+		public int Length = 20;
+
+
+	}
+
+}

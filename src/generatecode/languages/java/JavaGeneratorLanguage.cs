@@ -1,0 +1,35 @@
+using Windward.Core.Data.parser.languages;
+using Windward.Core.Data.parser.languages.programminglangs.java;
+using ElraNo.net.obteren.arrow.generatecode.languages;
+using ElraNo.net.obteren.arrow.generatecode.old;
+
+namespace ElraNo.net.obteren.arrow.generatecode.languages.java
+{
+    public class JavaGeneratorLanguage : IGeneratorLanguage
+    {
+        public string Name()
+        {
+            return "Java";
+        }
+
+        public string FileExtension()
+        {
+            return "java";
+        }
+
+        public ICodeGenerator EngineCodeGenerator()
+        {
+            return new JavaCodeGenerator(this);
+        }
+
+        public ICodeGenerator RestFulEngineCodeGenerator()
+        {
+            return new JavaRestfulGenerator(this);
+        }
+
+        public Windward.Core.Data.parser.IQueryLanguage GetLanguageLexer()
+        {
+            return new JavaLanguage();
+        }
+    }
+}
