@@ -143,7 +143,7 @@ namespace ElraNo.net.obteren.arrow.charts
 					ret.Add(MakeOp("4", "radar.layout_4.png", GlobalStrings.ChartOperation_NoTitle));
 					break;
 				default:
-					Kailua.net.windward.utils.Trap.trap();
+					Kailua.net.obteren.utils.Trap.trap();
 					break;
 			}
 
@@ -152,7 +152,7 @@ namespace ElraNo.net.obteren.arrow.charts
 
 		private static ChartOperation MakeOp(String cmd, String filename, String tooltip)
 		{
-			var thumbnail = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+			var thumbnail = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
 			return new ChartOperation(cmd, thumbnail, tooltip);
 		}
 

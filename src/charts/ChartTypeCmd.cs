@@ -337,9 +337,9 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeCmd.</returns>
         private static ChartTypeCmd MakeCmd(string command, string title, string tooltip, string dirname, IList<ChartTypeSubHeader> headers)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + dirname + ".button.png");
-            Bitmap bmpToolbar = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + dirname + ".toolbar.png");
-            Bitmap bmpGreyToolbar = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + dirname + ".toolbar_grey.png");
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + dirname + ".button.png");
+            Bitmap bmpToolbar = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + dirname + ".toolbar.png");
+            Bitmap bmpGreyToolbar = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + dirname + ".toolbar_grey.png");
             return new ChartTypeCmd(command, title, tooltip, bmpButton, bmpToolbar, bmpGreyToolbar, headers);
         }
 
@@ -359,7 +359,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt, ChartSelect.DATA type, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt, type) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 
@@ -381,7 +381,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt1, ChartSelect.DATA type1, string prompt2, ChartSelect.DATA type2, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt1, type1), new ChartTypeSubElement(prompt2, type2) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 
@@ -405,7 +405,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt1, ChartSelect.DATA type1, string prompt2, ChartSelect.DATA type2, string prompt3, ChartSelect.DATA type3, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt1, type1), new ChartTypeSubElement(prompt2, type2), new ChartTypeSubElement(prompt3, type3) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 
@@ -431,7 +431,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt1, ChartSelect.DATA type1, string prompt2, ChartSelect.DATA type2, string prompt3, ChartSelect.DATA type3, string prompt4, ChartSelect.DATA type4, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt1, type1), new ChartTypeSubElement(prompt2, type2), new ChartTypeSubElement(prompt3, type3), new ChartTypeSubElement(prompt4, type4) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 
@@ -459,7 +459,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt1, ChartSelect.DATA type1, string prompt2, ChartSelect.DATA type2, string prompt3, ChartSelect.DATA type3, string prompt4, ChartSelect.DATA type4, string prompt5, ChartSelect.DATA type5, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt1, type1), new ChartTypeSubElement(prompt2, type2), new ChartTypeSubElement(prompt3, type3), new ChartTypeSubElement(prompt4, type4), new ChartTypeSubElement(prompt5, type5) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 
@@ -489,7 +489,7 @@ namespace ElraNo.net.obteren.arrow.charts
         /// <returns>The new ChartTypeSubCmd.</returns>
         private static ChartTypeSubCmd MakeSubCmd(string command, string title, string tooltip, string filename, string prompt1, ChartSelect.DATA type1, string prompt2, ChartSelect.DATA type2, string prompt3, ChartSelect.DATA type3, string prompt4, ChartSelect.DATA type4, string prompt5, ChartSelect.DATA type5, string prompt6, ChartSelect.DATA type6, bool is3d, bool canShowDropLines, bool canShowUpDown, ChartTypeSubCmd.Orient orientation)
         {
-            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.windward.arrow.charts.images." + filename);
+            Bitmap bmpButton = GetButtonBitmap("ElraNo.net.obteren.arrow.charts.images." + filename);
             return new ChartTypeSubCmd(command, title, tooltip, bmpButton, new[] { new ChartTypeSubElement(prompt1, type1), new ChartTypeSubElement(prompt2, type2), new ChartTypeSubElement(prompt3, type3), new ChartTypeSubElement(prompt4, type4), new ChartTypeSubElement(prompt5, type5), new ChartTypeSubElement(prompt6, type6) }, is3d, canShowDropLines, canShowUpDown, orientation);
         }
 

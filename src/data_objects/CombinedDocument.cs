@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.utils;
 
 namespace ElraNo.net.obteren.arrow.data_objects

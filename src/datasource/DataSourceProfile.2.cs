@@ -21,10 +21,7 @@ using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.udt;
 using ElraNo.net.obteren.arrow.datasource.xml;
-using ElraNo.net.obteren.arrow.datasource.xpath;
 using ElraNo.net.obteren.arrow.interfaces;
-using ElraNo.net.obteren.arrow.schedule.run.report;
-using ElraNo.net.obteren.utils.xml;
 using ElraNo.net.obteren.arrow.schedule.run;
 using ElraNo.Resources;
 

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using log4net;
-using Windward.Core.Data;
+using Obteren.Core.Data;
 using ElraNo.Properties;
 using ElraNo.net.obteren.arrow.interfaces;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardInterfaces.net.windward.report.data;
-using WindwardInterfaces.net.windward.utils.config;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenInterfaces.net.obteren.report.data;
+using ObterenInterfaces.net.obteren.utils.config;
 
 namespace ElraNo.net.obteren.arrow.datasource {
     /// <summary>

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Kailua.net.windward.utils;
-using WindwardInterfaces.net.windward.datasource;
+using Kailua.net.obteren.utils;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.salesforce;
 using ElraNo.net.obteren.arrow.datasource.xml;
-using ElraNo.net.obteren.arrow.datasource.xml.mshtml; 
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet; 
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.datasource.json;

@@ -1,7 +1,6 @@
 using ObterenReports.net.obteren.api;
 using ObterenReports.net.obteren.engine;
 using ElraNo.net.obteren.arrow.datasource;
-using ElraNo.net.obteren.arrow.datasource.xml.mshtml;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.tools;
 using ObterenInterfaces.net.obteren.api.csharp;

@@ -16,7 +16,6 @@ using ElraNo.net.obteren.arrow.utils;
 using ElraNo.net.obteren.arrow.utils.options;
 using ObterenInterfaces.net.obteren.api.csharp;
 using ObterenInterfaces.net.obteren.datasource;
-using ElraNo.net.obteren.arrow.log;
 using ElraNo.Resources;
 using Condition = ObterenInterfaces.net.obteren.datasource.FilterCondition.Condition;
 using FilterList = ObterenInterfaces.net.obteren.datasource.FilterList;

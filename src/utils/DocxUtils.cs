@@ -8,7 +8,7 @@ using System.Xml.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.data_objects;
 using net.obteren.datasource;
 using net.obteren.document;

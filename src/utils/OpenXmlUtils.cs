@@ -19,7 +19,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Validation;
 using ElraNo.net.obteren.arrow.data_objects;
-using OptionsServer;
 using Kailua.net.obteren.utils;
 
 using net.obteren.api.csharp;

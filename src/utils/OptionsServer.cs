@@ -6,11 +6,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using Microsoft.Win32;
-using Morph.Objects;
 using net.obteren.xmlreport;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.utils
 {

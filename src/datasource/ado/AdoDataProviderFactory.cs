@@ -4,7 +4,6 @@ using net.obteren.utils.ado;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.interfaces;
-using ElraNo.Reporting.Wizards;
 using System.Linq;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado

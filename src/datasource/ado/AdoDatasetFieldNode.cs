@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardReportsDrivers.net.windward.datasource.ado;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenReportsDrivers.net.obteren.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado

@@ -1,11 +1,11 @@
 using System.Linq;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 using System.Collections.Generic;
-using WindwardReportsDrivers.net.windward.datasource.ado;
-using WindwardInterfaces.net.windward.parser.sql;
+using ObterenReportsDrivers.net.obteren.datasource.ado;
+using ObterenInterfaces.net.obteren.parser.sql;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado
 {

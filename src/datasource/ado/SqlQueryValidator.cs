@@ -1,4 +1,4 @@
-using Windward.Core.Data.parser.antlr.sql;
+using Obteren.Core.Data.parser.antlr.sql;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado
@@ -11,7 +11,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         {
         }
 
-        public override Windward.Core.Data.parser.BaseQuery ValidateQuery(Windward.Core.Data.parser.BaseQuery validateQuery)
+        public override Obteren.Core.Data.parser.BaseQuery ValidateQuery(Obteren.Core.Data.parser.BaseQuery validateQuery)
         {
             query = validateQuery as SqlQuery;
             if (query == null)

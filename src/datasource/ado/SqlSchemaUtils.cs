@@ -3,9 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Kailua.net.windward.utils;
-using Kailua.net.windward.utils.ado;
-using net.obteren.arrow.datasource.nodes;
+using Kailua.net.obteren.utils;
+using Kailua.net.obteren.utils.ado;
+using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 

@@ -5,12 +5,12 @@ using System.Text;
 using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.ado.sql;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardReports.net.windward.datasources;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenReports.net.obteren.datasources;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ikvm.extensions;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 
 namespace ElraNo.net.obteren.arrow.datasource.json
 {

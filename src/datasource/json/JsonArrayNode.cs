@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using System;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using System.Xml;
 using System.Linq;
 

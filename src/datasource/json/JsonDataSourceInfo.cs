@@ -1,6 +1,6 @@
 namespace ElraNo.net.obteren.arrow.datasource.json
 {
-    using Kailua.net.windward.utils;
+    using Kailua.net.obteren.utils;
     using log4net;
     using global::net.obteren.util;
     using global::net.obteren.util.AccessProviders;
@@ -15,8 +15,8 @@ namespace ElraNo.net.obteren.arrow.datasource.json
     using ElraNo.net.obteren.arrow.generatecode;
     using ElraNo.net.obteren.arrow.generatecode.datasource;
     using ElraNo.net.obteren.arrow.schedule;
-    using WindwardReportsAPI.net.windward.api.csharp;
-    using WindwardReportsDrivers.net.windward.AccessProviders;
+    using ObterenReportsAPI.net.obteren.api.csharp;
+    using ObterenReportsDrivers.net.obteren.AccessProviders;
     using ElraNo.Resources;
 
     /// <summary>
@@ -311,7 +311,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         /// <summary>
         /// data for this datasource in a form the engine can read
         /// </summary>
-        public WindwardInterfaces.net.windward.api.csharp.IReportDataSource EngineDataSource
+        public ObterenInterfaces.net.obteren.api.csharp.IReportDataSource EngineDataSource
         {
             get
             {
@@ -401,19 +401,19 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         /// <summary>
         /// datasets (user defined tables) in here, if any
         /// </summary>
-        public WindwardInterfaces.net.windward.datasource.DatasetBase[] Datasets
+        public ObterenInterfaces.net.obteren.datasource.DatasetBase[] Datasets
         {
             get
             {
                 // not supported
-                return new WindwardInterfaces.net.windward.datasource.DatasetBase[0];
+                return new ObterenInterfaces.net.obteren.datasource.DatasetBase[0];
             }
         }
 
         /// <summary>
         /// add a dataset to this datasource
         /// </summary>
-        public void AddDataset(WindwardInterfaces.net.windward.datasource.DatasetBase dataset)
+        public void AddDataset(ObterenInterfaces.net.obteren.datasource.DatasetBase dataset)
         {
             throw new NotSupportedException("Datasets not yet supported.");
         }
@@ -431,7 +431,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         /// </summary>
         /// <param name="datasetName">name of user defined table to change</param>
         /// <param name="dataset">the new data for the user defined table</param>
-        public void UpdateDataset(string datasetName, WindwardInterfaces.net.windward.datasource.DatasetBase dataset)
+        public void UpdateDataset(string datasetName, ObterenInterfaces.net.obteren.datasource.DatasetBase dataset)
         {
             throw new NotSupportedException("Datasets not yet supported.");
         }
@@ -601,9 +601,9 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         /// return the Engine version of this query language
         /// </summary>
         /// <returns></returns>
-        public Windward.Core.Data.parser.IQueryLanguage QueryLanguage()
+        public Obteren.Core.Data.parser.IQueryLanguage QueryLanguage()
         {
-            return new Windward.Core.Data.parser.languages.jsonpath.JsonPathLanguage();
+            return new Obteren.Core.Data.parser.languages.jsonpath.JsonPathLanguage();
         }
 
         /// <summary>

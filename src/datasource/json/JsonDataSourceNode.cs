@@ -9,12 +9,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ObterenReports.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.datasource.nodes;
 using Newtonsoft.Json;
 using net.obteren.datasource.json;
 using System.Xml;
 using net.obteren.datasource;
-using ObterenReports.net.obteren.arrow.datasource.json;
+using ElraNo.net.obteren.arrow.datasource.json;
 
 using net.obteren.datasource.csv;
 using Newtonsoft.Json.Linq;

@@ -14,8 +14,8 @@ using System.Linq;
 using System.Xml;
 using net.obteren.datasource;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ObterenReports.net.obteren.arrow.datasource.json;
-using ObterenReports.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.datasource.json;
+using ElraNo.net.obteren.arrow.datasource.nodes;
 
 using net.obteren.datasource.csv;
 using Newtonsoft.Json;

@@ -10,7 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using net.obteren.xmlreport.velocity;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ObterenReports.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.datasource.nodes;
 
 using net.obteren.datasource.jsonpathj;
 
@@ -18,7 +18,7 @@ using Newtonsoft.Json;
 using net.obteren.datasource.json;
 using System.Xml;
 using net.obteren.datasource;
-using ObterenReports.net.obteren.arrow.datasource.json;
+using ElraNo.net.obteren.arrow.datasource.json;
 
 using net.obteren.datasource.csv;
 using Newtonsoft.Json.Linq;

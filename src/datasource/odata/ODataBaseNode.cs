@@ -4,7 +4,7 @@
  * select strings that subclasses can override. It also walks up the parent chain to find the
  * nearest enclosing entity set or service node.
  */
-using net.obteren.arrow.datasource;
+using ElraNo.net.obteren.arrow.datasource;
 using net.obteren.tags;
 using ObterenInterfaces.net.obteren.datasource;
 using net.obteren.xmlreport;

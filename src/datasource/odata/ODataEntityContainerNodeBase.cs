@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata
 {
@@ -34,7 +34,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public static ODataEntityContainerNodeBase ODataEntitySetNodeFactory(ODataServiceNode parent, ODataSourceInfo dsInfo, object entityContainer)
         {
-            if (dsInfo.EngineDataSource.Datasource is WindwardReportsDrivers.net.windward.datasource.odata.odatav123.ODataDataSource)
+            if (dsInfo.EngineDataSource.Datasource is ObterenReportsDrivers.net.obteren.datasource.odata.odatav123.ODataDataSource)
                 return new ODataEntityContainerNode123(parent, dsInfo, (Microsoft.Data.Edm.IEdmEntityContainer)entityContainer);
             return new ODataEntityContainerNode4(parent, dsInfo, (Microsoft.OData.Edm.IEdmEntityContainer)entityContainer);
         }

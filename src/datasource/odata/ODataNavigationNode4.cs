@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using Microsoft.OData.Edm;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using Microsoft.OData.Edm;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata
 {

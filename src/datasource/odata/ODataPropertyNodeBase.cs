@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata
 {
@@ -27,14 +27,14 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public static ODataPropertyNodeBase ODataPropertyNodeFactory(BaseNode parent, IDataSourceInfo datasource, object property)
         {
-            if (datasource.EngineDataSource.Datasource is WindwardReportsDrivers.net.windward.datasource.odata.odatav123.ODataDataSource)
+            if (datasource.EngineDataSource.Datasource is ObterenReportsDrivers.net.obteren.datasource.odata.odatav123.ODataDataSource)
                 return new ODataPropertyNode123(parent, datasource, (Microsoft.Data.Edm.IEdmStructuralProperty)property);
             return new ODataPropertyNode4(parent, datasource, (Microsoft.OData.Edm.IEdmStructuralProperty)property);
         }
 
         public static ODataPropertyNodeBase ODataPropertyNodeFactory(BaseNode parent, IDataSourceInfo datasource, BaseTag tag, MetaDataElement metaData)
         {
-            if (datasource.EngineDataSource.Datasource is WindwardReportsDrivers.net.windward.datasource.odata.odatav123.ODataDataSource)
+            if (datasource.EngineDataSource.Datasource is ObterenReportsDrivers.net.obteren.datasource.odata.odatav123.ODataDataSource)
                 return new ODataPropertyNode123(parent, datasource, tag, metaData);
             return new ODataPropertyNode4(parent, datasource, tag, metaData);
         }

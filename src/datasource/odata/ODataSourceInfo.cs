@@ -1,5 +1,4 @@
-using Kailua.net.windward.utils;
-using Level8;
+using Kailua.net.obteren.utils;
 using log4net;
 using Microsoft.Data.Edm.Csdl;
 using Microsoft.Data.Edm.Validation;
@@ -10,28 +9,26 @@ using net.obteren.env;
 using net.obteren.tags;
 using net.obteren.util;
 using net.obteren.utils.ado;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.odata;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.odata;
 using ElraNo.Resources;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.schedule;
-using ElraNo.net.obteren.arrow.schedule.encoding;
-using ElraNo.net.windward_clr.preview;
-using WindwardCommonWin.net.windward.winforms;
-using WindwardInterfaces.net.windward.api.csharp;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardReportsAPI.net.windward.api.csharp;
-using WindwardReportsDrivers.net.windward.AccessProviders;
-using WindwardReportsDrivers.net.windward.datasource.authentication;
-using WindwardReportsDrivers.net.windward.datasource.odata;
-using WindwardReportsDrivers.net.windward.datasource.odata.odatav123;
-using WindwardReportsDrivers.net.windward.datasource.odata.odatav4;
+using ObterenCommonWin.net.obteren.winforms;
+using ObterenInterfaces.net.obteren.api.csharp;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenReportsAPI.net.obteren.api.csharp;
+using ObterenReportsDrivers.net.obteren.AccessProviders;
+using ObterenReportsDrivers.net.obteren.datasource.authentication;
+using ObterenReportsDrivers.net.obteren.datasource.odata;
+using ObterenReportsDrivers.net.obteren.datasource.odata.odatav123;
+using ObterenReportsDrivers.net.obteren.datasource.odata.odatav4;
 
-using WindwardReportsDrivers.net.windward.expression.oper;
-using WindwardReportsDrivers.net.windward.jaqlx.nodes;
+using ObterenReportsDrivers.net.obteren.expression.oper;
+using ObterenReportsDrivers.net.obteren.jaqlx.nodes;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -39,14 +36,13 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Linq;
 using System.Text;
-using ElraNo.net.obteren.arrow.datasource.excel;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
-using WindwardInterfaces.net.windward.api;
-using WindwardInterfaces.net.windward.api.csharp;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.api;
+using ObterenInterfaces.net.obteren.api.csharp;
+using ObterenInterfaces.net.obteren.datasource;
 
 
 
@@ -152,10 +148,10 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 		/// </summary>
 		public string ConnectionString { get; set; }
 
-		public System.Collections.Generic.IEnumerable<WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.PropertyInfo> ConnectionProperties {
+		public System.Collections.Generic.IEnumerable<ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.PropertyInfo> ConnectionProperties {
 			get {
-				List<WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.PropertyInfo> ret = new List<WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.PropertyInfo>();
-				ret.Add(new WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.PropertyInfo("Version", "The OData API version", "Version", Convert.ToString(Version), typeof(string), false, new string[] { "1", "2", "3", "4" }));
+				List<ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.PropertyInfo> ret = new List<ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.PropertyInfo>();
+				ret.Add(new ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.PropertyInfo("Version", "The OData API version", "Version", Convert.ToString(Version), typeof(string), false, new string[] { "1", "2", "3", "4" }));
 				return ret;
 			}
 		}
@@ -174,7 +170,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 					Trap.trap();
 					return true;
 				}
-				WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider accessProvider = WindwardReportsDrivers.net.windward.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
+				ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider accessProvider = ObterenReportsDrivers.net.obteren.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
 				if (accessProvider.NeedCredentials(ConnectionString)) {
 					Trap.trap();
 					return true;
@@ -318,7 +314,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 		private bool hasConnectionInfo = true;
 
 		public BaseNode BuildNodes(string filename) {
-			if (this.EngineDataSource.Datasource is WindwardReportsDrivers.net.windward.datasource.odata.odatav123.ODataDataSource)
+			if (this.EngineDataSource.Datasource is ObterenReportsDrivers.net.obteren.datasource.odata.odatav123.ODataDataSource)
 				return BuildNodes123(filename);
 			return BuildNodes4(filename);
 		}
@@ -340,8 +336,8 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 					string serviceBaseUriString = StringUtils.getConnectionStringProperty(ConnectionString, "Url");
 					string metadataUri = FileUtils.UrlCombine(serviceBaseUriString, "$metadata");
 					string connectionString = StringUtils.updateConnectionStringProperty(ConnectionString, "Url", metadataUri);
-					WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider accessProvider = WindwardReportsDrivers.net.windward.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
-					using (WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.ResponseFull result = (WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.ResponseFull)accessProvider.readImport(connectionString, null)) {
+					ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider accessProvider = ObterenReportsDrivers.net.obteren.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
+					using (ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.ResponseFull result = (ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.ResponseFull)accessProvider.readImport(connectionString, null)) {
 						using (XmlReader reader = XmlReader.Create(result.GetResponseStream(), oMetadataSettings)) {
 							IEnumerable<EdmError> metadataErrors;
 							if (!EdmxReader.TryParse(reader, out oMetadataModel, out metadataErrors)) {
@@ -389,8 +385,8 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 					string serviceBaseUriString = StringUtils.getConnectionStringProperty(ConnectionString, "Url");
 					string metadataUri = FileUtils.UrlCombine(serviceBaseUriString, "$metadata");
 					string connectionString = StringUtils.updateConnectionStringProperty(ConnectionString, "Url", metadataUri);
-					WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider accessProvider = WindwardReportsDrivers.net.windward.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
-					using (WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.ResponseFull result = (WindwardReportsDrivers.net.windward.AccessProviders.BaseFullAccessProvider.ResponseFull)accessProvider.readImport(connectionString, null))
+					ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider accessProvider = ObterenReportsDrivers.net.obteren.AccessProviders.FullAccessProviderFactory.GetAccessProvider(ConnectionString);
+					using (ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.ResponseFull result = (ObterenReportsDrivers.net.obteren.AccessProviders.BaseFullAccessProvider.ResponseFull)accessProvider.readImport(connectionString, null))
 					{
 						using (XmlReader reader = XmlReader.Create(result.GetResponseStream(), oMetadataSettings))
 						{

@@ -12,7 +12,7 @@ using ElraNo.net.obteren.arrow.datasource.udt;
 using net.obteren.tags;
 using java.util;
 using ElraNo.net.obteren.arrow.utils;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using System.Drawing;
 
 namespace ElraNo.net.obteren.arrow.datasource.rdl

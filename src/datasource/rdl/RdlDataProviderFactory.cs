@@ -4,14 +4,14 @@ using System.Xml;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.interfaces;
 using ElraNo.net.obteren.arrow.utils;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.sql;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.sql;
 using ElraNo.net.obteren.arrow.datasource.udt;
 using ElraNo.net.obteren.arrow.data_objects;
 using java.util;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
-using AlroVan.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace ElraNo.net.obteren.arrow.datasource.rdl

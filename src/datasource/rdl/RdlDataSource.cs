@@ -6,9 +6,9 @@ using net.obteren.utils.ado;
 using net.obteren.utils.ado.ODBC;
 using net.obteren.utils.ado.OleDb;
 using net.obteren.utils.ado.SqlServer;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.udt;
-using WindwardReportsDrivers.net.windward.datasource.ado;
+using ObterenReportsDrivers.net.obteren.datasource.ado;
 
 namespace ElraNo.net.obteren.arrow.datasource.rdl
 {

@@ -14,7 +14,6 @@ using System.Xml;
 using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ElraNo.net.obteren.arrow.datasource.sql;
 using ObterenReportsDrivers.net.obteren.datasource.ado;
 using net.obteren.utils;
 using net.obteren.utils.ado;

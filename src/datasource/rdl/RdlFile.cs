@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.udt;
 
 namespace ElraNo.net.obteren.arrow.datasource.rdl

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Xml;
 using net.obteren.utils.ado;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using net.obteren.api.csharp;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.schedule;
 
 namespace ElraNo.net.obteren.arrow.datasource.rdl

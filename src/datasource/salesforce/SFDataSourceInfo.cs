@@ -12,25 +12,22 @@ using ElraNo.net.obteren.arrow.interfaces;
 using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.net.obteren.arrow.utils;
 using ElraNo.Resources;
-using ObriTroAPI.net.windward.api.csharp;
-using ObriTroDrivers;
-using ObriTroDrivers.net.windward.AccessProviders;
-using ObriTroDrivers.SalesForce;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.sql;
-using ElraNo.net.obteren.arrow.errors.datasource;
+using ObterenReportsAPI.net.obteren.api.csharp;
+using ObterenReportsDrivers;
+using ObterenReportsDrivers.net.obteren.AccessProviders;
+using ObterenReportsDrivers.SalesForce;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.sql;
 using net.obteren.utils.ado;
-using AlroVan.net.windward.api.csharp;
+using ObterenInterfaces.net.obteren.api.csharp;
 using net.obteren.utils;
-using Kailua.net.windward.utils;
-using ElraNo.net.obteren.arrow.datasource.ado.clients;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.ado;
-using ElraNo.net.obteren.arrow.datasource.ado.nodes;
 using ElraNo.net.obteren.arrow.data_objects;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using net.obteren.env;
-using AlroVan.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.salesforce
 {
@@ -52,7 +49,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
         public SforceService binding;
         public SFDataSourceImpl datasource;
 
-        Kailua.net.windward.utils.FileUtils.CONNECT_MODE protocol = Kailua.net.windward.utils.FileUtils.CONNECT_MODE.Null;
+        Kailua.net.obteren.utils.FileUtils.CONNECT_MODE protocol = Kailua.net.obteren.utils.FileUtils.CONNECT_MODE.Null;
         private bool hasConnectionInfo = true;
         private SFDataBaseNode root;
 
@@ -141,7 +138,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
         public bool NeedCredentials => Credentials != null && Credentials.IncompleteCredentials;
 
         public String[] OtherCredentials { get; set; }
-        public Kailua.net.windward.utils.FileUtils.CONNECT_MODE Protocol { get { return protocol; } set { protocol = value; } }
+        public Kailua.net.obteren.utils.FileUtils.CONNECT_MODE Protocol { get { return protocol; } set { protocol = value; } }
 
         public bool HasConnectionInfo { get { return hasConnectionInfo; } }
 
@@ -194,11 +191,11 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
             return root;
         }
 
-        public AlroVan.net.windward.datasource.DatasetBase[] Datasets => new AlroVan.net.windward.datasource.DatasetBase[0];
+        public ObterenInterfaces.net.obteren.datasource.DatasetBase[] Datasets => new ObterenInterfaces.net.obteren.datasource.DatasetBase[0];
 
-        public void AddDataset(AlroVan.net.windward.datasource.DatasetBase dataset) { throw new NotSupportedException("Salesforce does not support datasets."); }
+        public void AddDataset(ObterenInterfaces.net.obteren.datasource.DatasetBase dataset) { throw new NotSupportedException("Salesforce does not support datasets."); }
         public void RemoveDataset(String datasetName) { throw new NotSupportedException("Salesforce does not support datasets."); }
-        public void UpdateDataset(String datasetName, AlroVan.net.windward.datasource.DatasetBase dataset) { throw new NotSupportedException("Salesforce does not support datasets."); }
+        public void UpdateDataset(String datasetName, ObterenInterfaces.net.obteren.datasource.DatasetBase dataset) { throw new NotSupportedException("Salesforce does not support datasets."); }
 
         public bool HasBaseNode => root != null;
 
@@ -254,7 +251,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
         {
             if (lr != null)
                 xmlWriter.WriteAttributeString("SessionID", lr.sessionId);
-            if (protocol != Kailua.net.windward.utils.FileUtils.CONNECT_MODE.Null)
+            if (protocol != Kailua.net.obteren.utils.FileUtils.CONNECT_MODE.Null)
                 xmlWriter.WriteAttributeString("protocol", protocol.ToString());
             if (!string.IsNullOrEmpty(UdtGuid))
                 xmlWriter.WriteAttributeString("guid", UdtGuid);
@@ -305,7 +302,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
             return new SalesForceDatasourceCodeGenerator(this);
         }
 
-        public Windward.Core.Data.parser.IQueryLanguage QueryLanguage()
+        public Obteren.Core.Data.parser.IQueryLanguage QueryLanguage()
         {
             return new SqlQueryLanguage();
         }

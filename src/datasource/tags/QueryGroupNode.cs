@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 

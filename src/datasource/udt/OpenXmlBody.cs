@@ -8,8 +8,8 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using net.obteren.api.csharp;
 using net.obteren.env;
-using Kailua.net.windward.utils;
-using Kailua.net.windward.utils.xml;
+using Kailua.net.obteren.utils;
+using Kailua.net.obteren.utils.xml;
 using ElraNo.net.obteren.arrow.data_objects;
 using ElraNo.net.obteren.arrow.utils;
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using Kailua.net.windward.utils;
-using Kailua.net.windward.utils.xml;
+using Kailua.net.obteren.utils;
+using Kailua.net.obteren.utils.xml;
 using net.obteren.env;
 
 namespace ElraNo.net.obteren.arrow.datasource.udt

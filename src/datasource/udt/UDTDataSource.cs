@@ -1,4 +1,4 @@
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.udt
 {

@@ -8,7 +8,7 @@ namespace ElraNo.net.obteren.arrow.datasource.udt
   {
     public XlsxBody() : base(CombinedDocument.FILE_TYPE.XLSX)
     {
-      Kailua.net.windward.utils.Trap.trap();
+      Kailua.net.obteren.utils.Trap.trap();
     }
 
     public XlsxBody(XmlNode node) : base(node, CombinedDocument.FILE_TYPE.XLSX)

@@ -7,7 +7,7 @@
 using System;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.xml
 {

@@ -16,7 +16,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Schema;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 
 namespace ElraNo.net.obteren.arrow.datasource.xml
@@ -41,7 +41,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         /// Schema path: numNodes comes in as the running total for the whole tree and goes out
         /// raised by every descendant this element adds.
         /// </summary>
-        public ElementNode(DomNode dom, ElementNode parent, XmlSchemaSet xsi, XmlSchema schema, XmlSchemaElement elem, IDataSourceInfo datasource, WindwardInterfaces.net.windward.datasource.MetaDataElement metaData, ref int numNodes) : base(parent, datasource, null, metaData)
+        public ElementNode(DomNode dom, ElementNode parent, XmlSchemaSet xsi, XmlSchema schema, XmlSchemaElement elem, IDataSourceInfo datasource, ObterenInterfaces.net.obteren.datasource.MetaDataElement metaData, ref int numNodes) : base(parent, datasource, null, metaData)
         {
             ctor(dom, xsi, schema, elem, ref numNodes, null);
         }
@@ -103,7 +103,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         /// Builds the children from metadata, sorting each converted child into attributes or
         /// elements; converted nodes of any other kind are dropped.
         /// </summary>
-        public ElementNode(BaseNode parent, IDataSourceInfo datasource, global::net.obteren.tags.BaseTag tag, WindwardInterfaces.net.windward.datasource.MetaDataElement metaData) : base(parent, datasource, tag, metaData)
+        public ElementNode(BaseNode parent, IDataSourceInfo datasource, global::net.obteren.tags.BaseTag tag, ObterenInterfaces.net.obteren.datasource.MetaDataElement metaData) : base(parent, datasource, tag, metaData)
         {
             attributes = new List<BaseNode>();
             elements = new List<BaseNode>();
@@ -233,7 +233,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 var elem = child as XmlSchemaElement;
                 if (elem != null)
                 {
-                    WindwardInterfaces.net.windward.datasource.MetaDataElement meta = null;
+                    ObterenInterfaces.net.obteren.datasource.MetaDataElement meta = null;
                     // Only a simple-typed child whose value type maps to a DbType other than
                     // Object gets metadata. Its full name is this node's path plus the child name,
                     // for example "root/order" + "/qty".
@@ -242,7 +242,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                         var desc = GetDocumentation(elem.Annotation);
                         var dbType = global::net.obteren.utils.ado.WrColumn.SystemTypeToDbType(elem.ElementSchemaType.Datatype.ValueType);
                         if (dbType != DbType.Object)
-                            meta = new WindwardInterfaces.net.windward.datasource.MetaDataElement(elem.Name, Select + "/" + elem.Name, null, desc, dbType, WindwardInterfaces.net.windward.datasource.MetaDataElement.NODE_TYPE.ELEMENT);
+                            meta = new ObterenInterfaces.net.obteren.datasource.MetaDataElement(elem.Name, Select + "/" + elem.Name, null, desc, dbType, ObterenInterfaces.net.obteren.datasource.MetaDataElement.NODE_TYPE.ELEMENT);
                     }
                     // The child's constructor is given numNodes by ref, so its whole subtree is
                     // counted before the child itself is counted below.
@@ -280,7 +280,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                         atr = (XmlSchemaAttribute)GetReference(xsi, atr.RefName);
                     }
                     string description = GetDocumentation(atr.Annotation);
-                    WindwardInterfaces.net.windward.datasource.MetaDataElement meta = null;
+                    ObterenInterfaces.net.obteren.datasource.MetaDataElement meta = null;
                     if (atr.AttributeSchemaType.Datatype != null)
                     {
                         // Metadata is attached only when the type maps to something other than
@@ -289,7 +289,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                         var dbType = global::net.obteren.utils.ado.WrColumn.SystemTypeToDbType(atr.AttributeSchemaType.Datatype.ValueType);
                         Trap.trap(dbType == DbType.Object);
                         if (dbType != DbType.Object)
-                            meta = new WindwardInterfaces.net.windward.datasource.MetaDataElement(atr.Name, Select + "/@" + atr.Name, null, description, dbType, WindwardInterfaces.net.windward.datasource.MetaDataElement.NODE_TYPE.ATTRIBUTE);
+                            meta = new ObterenInterfaces.net.obteren.datasource.MetaDataElement(atr.Name, Select + "/@" + atr.Name, null, description, dbType, ObterenInterfaces.net.obteren.datasource.MetaDataElement.NODE_TYPE.ATTRIBUTE);
                     }
                     else
                         Trap.trap();
@@ -472,7 +472,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                     ret["Namespace"] = nodeNamespace.Url;
                 if (!string.IsNullOrEmpty(Description))
                     ret["Description"] = Description;
-                ret["Meta Type"] = WindwardInterfaces.net.windward.datasource.MetaDataElement.NODE_TYPE.ELEMENT.ToString();
+                ret["Meta Type"] = ObterenInterfaces.net.obteren.datasource.MetaDataElement.NODE_TYPE.ELEMENT.ToString();
                 ret["Is Complex Type"] = IsComplexType.ToString(CultureInfo.InvariantCulture);
                 return ret;
             }
@@ -588,7 +588,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             if (elem.HasAttribute("namespace"))
                 nodeNamespace = dom.GetNamespace(elem.GetAttribute("namespace"));
             if (elem.HasAttribute("metadata-dbtype"))
-                metaData = new WindwardInterfaces.net.windward.datasource.MetaDataElement(text, elem.GetAttribute("metadata-fullname"), null, description, (DbType)Enum.Parse(typeof(DbType), elem.GetAttribute("metadata-dbtype")), WindwardInterfaces.net.windward.datasource.MetaDataElement.NODE_TYPE.ELEMENT);
+                metaData = new ObterenInterfaces.net.obteren.datasource.MetaDataElement(text, elem.GetAttribute("metadata-fullname"), null, description, (DbType)Enum.Parse(typeof(DbType), elem.GetAttribute("metadata-dbtype")), ObterenInterfaces.net.obteren.datasource.MetaDataElement.NODE_TYPE.ELEMENT);
             if (elem.HasAttribute("complex-type"))
                 complexElementNode = dom.ComplexTypes.FirstOrDefault(node => ((IComplexTypeNode)node).TypeName == elem.GetAttribute("complex-type"));
             ChildrenBuildFromXml(dom, elem);

@@ -121,4 +121,4 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		} // ParseFullOp ----------------------------
 	}
 
-} // ElraNo.net.windward.arrow.datasource.xml namespace
+} // ElraNo.net.obteren.arrow.datasource.xml namespace

@@ -102,4 +102,4 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		} // ParseFullOp ----------------------------
 	}
 
-} // ElraNo.net.windward.arrow.datasource.xml namespace
+} // ElraNo.net.obteren.arrow.datasource.xml namespace

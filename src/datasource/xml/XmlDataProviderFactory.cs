@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ElraNo.net.obteren.arrow.datasource.xml.Controls;
 using ElraNo.net.obteren.arrow.interfaces;
 using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.Properties;

@@ -5,12 +5,12 @@ using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.datasource;
 using net.obteren.tags;
 using net.obteren.utils.ado;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardReportsDrivers.net.windward.datasource.xml;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenReportsDrivers.net.obteren.datasource.xml;
 using net.obteren.api.csharp;
 using net.obteren.env;
 using log4net;
-using Trap = Kailua.net.windward.utils.Trap;
+using Trap = Kailua.net.obteren.utils.Trap;
 
 
 namespace ElraNo.net.obteren.arrow.datasource.xml

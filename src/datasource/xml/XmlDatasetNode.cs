@@ -7,8 +7,8 @@ using System;
 using net.obteren.tags;
 using net.obteren.utils.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using WindwardInterfaces.net.windward.datasource;
-using WindwardReportsDrivers.net.windward.datasource.xml;
+using ObterenInterfaces.net.obteren.datasource;
+using ObterenReportsDrivers.net.obteren.datasource.xml;
 
 namespace ElraNo.net.obteren.arrow.datasource.xml
 {

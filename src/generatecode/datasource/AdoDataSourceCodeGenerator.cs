@@ -42,7 +42,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource
 
             if (jdbcData == null)
             {
-                Kailua.net.windward.utils.Trap.trap();
+                Kailua.net.obteren.utils.Trap.trap();
                 return new string[] {
                     String.Format("// We don't have a JDBC mapping for the ADO connector {0}\n", ds.FactoryClass) +
                     "// Determine what JDBC connector and url syntax you need and then add something in the form of:\n" +

@@ -25,7 +25,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ElraNo.net.windward.arrow.generatecode.languages.CodeTemplates", typeof(CodeTemplates).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ElraNo.net.obteren.arrow.generatecode.languages.CodeTemplates", typeof(CodeTemplates).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Windward.Core.Data.parser;
+using Obteren.Core.Data.parser;
 using ElraNo.net.obteren.arrow.generatecode.languages.csharp;
 using ElraNo.net.obteren.arrow.generatecode.languages.java;
 using ElraNo.net.obteren.arrow.generatecode.languages.php;

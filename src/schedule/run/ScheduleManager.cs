@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using log4net;
 using Microsoft.Win32;
 using net.obteren.api.csharp;

@@ -4,7 +4,6 @@ using ikvm.extensions;
 using net.obteren.api.csharp;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.interfaces;
-using ElraNo.net.obteren.arrow.metadata;
 using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.net.obteren.arrow.utils;
 

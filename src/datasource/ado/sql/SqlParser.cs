@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.utils.ado;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado.sql

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Kailua.net.windward.utils;
+using Kailua.net.obteren.utils;
 using net.obteren.utils.ado;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado.sql

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ElraNo.net.obteren.arrow.datasource.service;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata.utils {
     public class ODataParser {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ElraNo.net.obteren.exception;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata.utils
 {

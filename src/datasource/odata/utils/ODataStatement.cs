@@ -2,7 +2,6 @@ using Kailua.net.obteren.utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElraNo.net.obteren.exception;
 
 namespace ElraNo.net.obteren.arrow.datasource.odata.utils
 {

@@ -14,15 +14,15 @@ using ElraNo.net.obteren.arrow.datasource.providers;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
-using WindwardInterfaces.net.windward.api.csharp;
-using WindwardReports.net.windward.utils;
-using WindwardReportsDrivers.net.windward.AccessProviders;
-using WindwardReportsDrivers.net.windward.datasource.xml;
+using ObterenInterfaces.net.obteren.api.csharp;
+using ObterenReports.net.obteren.utils;
+using ObterenReportsDrivers.net.obteren.AccessProviders;
+using ObterenReportsDrivers.net.obteren.datasource.xml;
 using AccessProviderFactory = net.obteren.env.AccessProviderFactory;
 using BaseTag = net.obteren.tags.BaseTag;
 using ChartTag = net.obteren.tags.ChartTag;
 using LoadStream = net.obteren.xmlreport.LoadStream;
-using Trap = Kailua.net.windward.utils.Trap;
+using Trap = Kailua.net.obteren.utils.Trap;
 using Win32 = System.Windows.Forms.IWin32Window;
 
 

@@ -8,10 +8,10 @@ using ElraNo.net.obteren.arrow.datasource.providers;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
-using WindwardInterfaces.net.windward.api.csharp;
-using WindwardReports.net.windward.utils;
-using WindwardReportsDrivers.net.windward.AccessProviders;
-using Trap = Kailua.net.windward.utils.Trap;
+using ObterenInterfaces.net.obteren.api.csharp;
+using ObterenReports.net.obteren.utils;
+using ObterenReportsDrivers.net.obteren.AccessProviders;
+using Trap = Kailua.net.obteren.utils.Trap;
 using Win32 = System.Windows.Forms.IWin32Window;
 
 namespace ElraNo.net.obteren.arrow.datasource.xml.saxon

@@ -1,5 +1,5 @@
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using XPathQuery = Windward.Core.Data.parser.antlr.xpathv1.XPathQuery;
+using XPathQuery = Obteren.Core.Data.parser.antlr.xpathv1.XPathQuery;
 
 namespace ElraNo.net.obteren.arrow.datasource.xml.xpath1
 {
@@ -17,7 +17,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml.xpath1
 		/// </summary>
         /// <param name="validateQuery"></param>
 		/// <returns>Fixed up query (null if error).</returns>
-		public override Windward.Core.Data.parser.BaseQuery ValidateQuery(Windward.Core.Data.parser.BaseQuery validateQuery)
+		public override Obteren.Core.Data.parser.BaseQuery ValidateQuery(Obteren.Core.Data.parser.BaseQuery validateQuery)
 		{
             query = validateQuery as XPathQuery;
             if (query == null)

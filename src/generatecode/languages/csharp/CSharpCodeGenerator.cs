@@ -20,7 +20,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
         internal String GetTemplate()
         {
             Assembly assem = Assembly.GetExecutingAssembly();
-            using (Stream stream = assem.GetManifestResourceStream("ElraNo.net.windward.arrow.generatecode.languages.csharp.CSharpEngineTemplate.txt"))
+            using (Stream stream = assem.GetManifestResourceStream("ElraNo.net.obteren.arrow.generatecode.languages.csharp.CSharpEngineTemplate.txt"))
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
@@ -34,7 +34,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
         {
             if (datasources.Count <= 0)
             {
-                Kailua.net.windward.utils.Trap.trap();
+                Kailua.net.obteren.utils.Trap.trap();
                 return "// process datasources here using: myReport.ProcessData(dataSources);";
             }
 
@@ -59,7 +59,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
         {
             if (doc.DocData.TemplateVars.Length == 0)
             {
-                Kailua.net.windward.utils.Trap.trap();
+                Kailua.net.obteren.utils.Trap.trap();
                 return "// add variables here using: mapVariables.Add(\"key\", value);";
             }
 

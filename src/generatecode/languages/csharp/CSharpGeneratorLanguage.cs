@@ -1,6 +1,6 @@
 using System;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.programminglangs.csharp;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.programminglangs.csharp;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp

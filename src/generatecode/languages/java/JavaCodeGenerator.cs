@@ -8,8 +8,8 @@ using ElraNo.net.obteren.arrow.generatecode.languages;
 using ElraNo.net.obteren.arrow.generatecode.old;
 using ElraNo.net.obteren.arrow.interfaces;
 using ElraNo.net.obteren.arrow.schedule;
-using ElraNo.properties;
-using Kailua.net.windward.utils;
+using ElraNo.Properties;
+using Kailua.net.obteren.utils;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.java
 {
@@ -23,7 +23,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.java
         {
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
-            using (var resourceStream = assembly.GetManifestResourceStream("ElraNo.net.windward.arrow.generatecode.languages.java.JavaEngineTemplate.txt"))
+            using (var resourceStream = assembly.GetManifestResourceStream("ElraNo.net.obteren.arrow.generatecode.languages.java.JavaEngineTemplate.txt"))
             {
                 using (var reader = new StreamReader(resourceStream))
                 {

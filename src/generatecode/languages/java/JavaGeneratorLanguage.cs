@@ -1,5 +1,5 @@
-using Windward.Core.Data.parser.languages;
-using Windward.Core.Data.parser.languages.programminglangs.java;
+using Obteren.Core.Data.parser.languages;
+using Obteren.Core.Data.parser.languages.programminglangs.java;
 using ElraNo.net.obteren.arrow.generatecode.languages;
 using ElraNo.net.obteren.arrow.generatecode.old;
 
@@ -27,7 +27,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.java
             return new JavaRestfulGenerator(this);
         }
 
-        public Windward.Core.Data.parser.IQueryLanguage GetLanguageLexer()
+        public Obteren.Core.Data.parser.IQueryLanguage GetLanguageLexer()
         {
             return new JavaLanguage();
         }

@@ -1,5 +1,5 @@
 using org.apache.commons.lang;
-using Windward.Core.Data.parser;
+using Obteren.Core.Data.parser;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 using ElraNo.net.obteren.arrow.generatecode.languages;
@@ -7,8 +7,8 @@ using ElraNo.net.obteren.arrow.generatecode.languages.java;
 using ElraNo.net.obteren.arrow.generatecode.languages.vb;
 using ElraNo.net.obteren.arrow.generatecode.old;
 using ElraNo.net.obteren.arrow.interfaces;
-using ElraNo.properties;
-using Kailua.net.windward.utils;
+using ElraNo.Properties;
+using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.generatecode.languages.csharp;
 using ElraNo.net.obteren.arrow.generatecode.languages.python;
 

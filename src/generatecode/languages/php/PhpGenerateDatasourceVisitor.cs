@@ -1,6 +1,5 @@
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.ado;
-using ElraNo.net.obteren.arrow.datasource.nosql.database;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
 using ElraNo.net.obteren.arrow.generatecode.datasource;

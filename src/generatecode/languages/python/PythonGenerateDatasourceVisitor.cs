@@ -89,7 +89,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.python
             code.InitalizeCode += saxonDatasource;
         }
 
-        private string MakeCredentialsBlock(Kailua.net.windward.utils.WrCredentials credentials)
+        private string MakeCredentialsBlock(Kailua.net.obteren.utils.WrCredentials credentials)
         {
             var list = "";
             if (credentials != null)

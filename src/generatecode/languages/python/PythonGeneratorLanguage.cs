@@ -1,9 +1,9 @@
 using System;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages;
-using Windward.Core.Data.parser.languages.programminglangs.python;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages;
+using Obteren.Core.Data.parser.languages.programminglangs.python;
 using ElraNo.net.obteren.arrow.generatecode.old;
-using ElraNo.properties;
+using ElraNo.Properties;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.python
 {

@@ -2,7 +2,7 @@ using ElraNo.net.obteren.arrow.generatecode.datasource;
 using ElraNo.net.obteren.arrow.generatecode.languages.python;
 using ElraNo.net.obteren.arrow.generatecode.old;
 using ElraNo.net.obteren.arrow.interfaces;
-using ElraNo.properties;
+using ElraNo.Properties;
 using ElraNo.net.obteren.arrow.generatecode.languages.csharp;
 using ElraNo.net.obteren.arrow.schedule;
 

@@ -1,5 +1,5 @@
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.programminglangs.ruby;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.programminglangs.ruby;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Windward.Core.Data.parser;
-using Windward.Core.Data.parser.languages.programminglangs.typescript;
+using Obteren.Core.Data.parser;
+using Obteren.Core.Data.parser.languages.programminglangs.typescript;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.typescript

@@ -9,8 +9,8 @@ using ElraNo.net.obteren.arrow.generatecode.languages.csharp;
 using ElraNo.net.obteren.arrow.generatecode.old;
 using ElraNo.net.obteren.arrow.interfaces;
 using ElraNo.net.obteren.arrow.schedule;
-using ElraNo.properties;
-using Kailua.net.windward.utils;
+using ElraNo.Properties;
+using Kailua.net.obteren.utils;
 
 namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 {
@@ -24,7 +24,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
         {
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
-            using (var resourceStream = assembly.GetManifestResourceStream("ElraNo.net.windward.arrow.generatecode.languages.vb.VBEngineTemplate.txt"))
+            using (var resourceStream = assembly.GetManifestResourceStream("ElraNo.net.obteren.arrow.generatecode.languages.vb.VBEngineTemplate.txt"))
             {
                 using (var reader = new StreamReader(resourceStream))
                 {

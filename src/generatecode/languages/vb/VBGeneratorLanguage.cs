@@ -1,5 +1,5 @@
-using Windward.Core.Data.parser.languages;
-using Windward.Core.Data.parser.languages.programminglangs.vbscript;
+using Obteren.Core.Data.parser.languages;
+using Obteren.Core.Data.parser.languages.programminglangs.vbscript;
 using ElraNo.net.obteren.arrow.generatecode.languages;
 using ElraNo.net.obteren.arrow.generatecode.languages.csharp;
 using ElraNo.net.obteren.arrow.generatecode.old;
@@ -28,7 +28,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
             return new VBRestFulGenerator(this);
         }
 
-        public Windward.Core.Data.parser.IQueryLanguage GetLanguageLexer()
+        public Obteren.Core.Data.parser.IQueryLanguage GetLanguageLexer()
         {
             return new VbScriptLanguage();
         }

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Xml;
-using net.obteren.arrow.datasource.ado.sql;
-using net.obteren.arrow.datasource.nodes;
-using net.obteren.arrow.utils;
+using ElraNo.net.obteren.arrow.datasource.ado.sql;
+using ElraNo.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.utils;
 using net.obteren.utils.ado;
 using net.obteren.datasource;
 
-namespace net.obteren.arrow.datasource.ado
+namespace ElraNo.net.obteren.arrow.datasource.ado
 {
     public class ColumnNode : BaseDbNode
     {

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using net.obteren.arrow.datasource.nodes;
-using net.obteren.arrow.datasource.rdl;
-using net.obteren.arrow.utils;
+using ElraNo.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.datasource.rdl;
+using ElraNo.net.obteren.arrow.utils;
 using net.obteren.utils;
 using net.obteren.utils.ado;
 
-namespace net.obteren.arrow.datasource.ado
+namespace ElraNo.net.obteren.arrow.datasource.ado
 {
     public class DatabaseNode : BaseDbNode, IDatasourceNode<DatabaseNode.ComplexBaseNode>
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace net.obteren.arrow.datasource.ado
+namespace ElraNo.net.obteren.arrow.datasource.ado
 {
     internal class NoCaseStrCompare : EqualityComparer<string>
     {

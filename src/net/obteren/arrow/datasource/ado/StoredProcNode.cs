@@ -3,14 +3,14 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using net.obteren.arrow.datasource.ado.sql;
+using ElraNo.net.obteren.arrow.datasource.ado.sql;
 using net.obteren.tags;
-using net.obteren.arrow.utils;
+using ElraNo.net.obteren.arrow.utils;
 using net.obteren.datasource;
 using net.obteren.utils;
 using net.obteren.utils.ado;
 
-namespace net.obteren.arrow.datasource.ado
+namespace ElraNo.net.obteren.arrow.datasource.ado
 {
     public class StoredProcNode : BaseDbNode
     {

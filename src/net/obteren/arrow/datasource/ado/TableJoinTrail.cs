@@ -5,7 +5,7 @@ using System.Xml;
 using net.obteren.utils;
 
 
-namespace net.obteren.arrow.datasource.ado
+namespace ElraNo.net.obteren.arrow.datasource.ado
 {
     public class TableJoinTrail
     {
