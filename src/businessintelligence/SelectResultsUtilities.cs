@@ -302,7 +302,7 @@ namespace ElraNo.net.obteren.arrow.businessintelligence
                 Trap.trap();
 				// replace the "*" with the Sql equivalent.
                 searchValue = StringUtils.ConvertExcelWildToSqlSelect(searchValue, true);
-                searchFilter = new Filter(var.Dataset.Fields.Select(fieldOn => new Filter.Operation(fieldOn, ObterenInterfaces.net.obteren.datasource.FilterCondition.Condition.OPERATION.OPERATION_CONTAINS, searchValue)).ToArray(), false);
+                searchFilter = new Filter(var.Dataset.Fields.Select(fieldOn => new Filter.Operation(fieldOn, ObterenInterfaces.net.obteren.datasource.FilterCondition.Condition.OPERATION.CP_CONTAINS, searchValue)).ToArray(), false);
 				sel = profile.DataSourceInfo.SelectItem(var);
 			}
             

@@ -34,7 +34,6 @@ using IDataSourceProviderMetaData = ObterenInterfaces.net.obteren.datasource.IDa
 using net.obteren.api.csharp;
 using net.obteren.chart;
 using net.obteren.tags;
-using net.obteren.util.macro;
 using net.obteren.datasource;
 using net.obteren.datasource.design.metadata;
 using net.obteren.env;
@@ -896,7 +895,7 @@ namespace ElraNo.net.obteren.arrow.datasource
                     return (IMetaData)(DataSourceNode)nodeStack[index];
             }
 
-            TRAP.trap();
+            Trap.trap();
 
             return (IMetaData)(DataSourceNode)nodeStack[nodeStack.Count - 1];
         }

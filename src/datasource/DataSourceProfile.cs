@@ -10,7 +10,6 @@ using ElraNo.Properties;
 using ElraNo.net.obteren.arrow.interfaces;
 using ObterenInterfaces.net.obteren.datasource;
 using ObterenInterfaces.net.obteren.report.data;
-using ObterenInterfaces.net.obteren.utils.config;
 
 namespace ElraNo.net.obteren.arrow.datasource {
     /// <summary>

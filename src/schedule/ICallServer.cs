@@ -1,5 +1,3 @@
-using ObterenReports.net.obteren.api;
-using ObterenReports.net.obteren.engine;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.tools;

@@ -744,19 +744,19 @@ namespace ElraNo.net.obteren.arrow.schedule
         {
             switch (item.Format)
             {
-                case Report.REPORT_TYPE.ReportDocx:
+                case Report.REPORT_TYPE.DOCX:
                     return new ReportDocx(template);
-                case Report.REPORT_TYPE.ReportHtml:
+                case Report.REPORT_TYPE.HTML_WORD_DIV:
                     return new ReportHtml(template);
-                case Report.REPORT_TYPE.ReportPdf:
+                case Report.REPORT_TYPE.PDF:
                     return new ReportPdf(template);
-                case Report.REPORT_TYPE.ReportPptx:
+                case Report.REPORT_TYPE.PPTX:
                     return new ReportPptx(template);
-                case Report.REPORT_TYPE.ReportRtf:
+                case Report.REPORT_TYPE.RTF:
                     return new ReportRtf(template);
-                case Report.REPORT_TYPE.ReportText:
+                case Report.REPORT_TYPE.TEXT:
                     return new ReportText(template);
-                case Report.REPORT_TYPE.ReportXlsx:
+                case Report.REPORT_TYPE.XLSX_TRY_XLS:
                     return new ReportXlsx(template);
                 default:
                     throw new ApplicationException("unknown report extension " + item.Format);

@@ -319,7 +319,7 @@ namespace ElraNo.net.obteren.arrow.tools
                     case Report.REPORT_TYPE.DOCX:
                         run = new ReportDocx(template, outStream);
                         break;
-                    case Report.REPORT_TYPE.HTML:
+                    case Report.REPORT_TYPE.HTML_WORD_DIV:
                         run = new ReportHtml(template, outStream);
                         if (!String.IsNullOrEmpty(props.HtmlImageDiskPath) && !String.IsNullOrEmpty(props.HtmlImageHtmlPath))
                             ((ReportHtml)run).SetImagePath(props.HtmlImageDiskPath, props.HtmlImageHtmlPath, props.HtmlImageFilenamePrefix);
@@ -336,10 +336,10 @@ namespace ElraNo.net.obteren.arrow.tools
                     case Report.REPORT_TYPE.RTF:
                         run = new ReportRtf(template, outStream);
                         break;
-                    case Report.REPORT_TYPE.TXT:
+                    case Report.REPORT_TYPE.TEXT:
                         run = new ReportText(template, outStream);
                         break;
-                    case Report.REPORT_TYPE.XLSX:
+                    case Report.REPORT_TYPE.XLSX_TRY_XLS:
                         run = new ReportXlsx(template, outStream);
                         break;
                     default:

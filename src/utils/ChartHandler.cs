@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
-using net.obteren.format;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.data_objects;
 using Drawing = DocumentFormat.OpenXml.Drawing;

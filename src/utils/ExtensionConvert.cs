@@ -3,14 +3,14 @@ using net.obteren.api.csharp;
 using net.obteren.utils.ado;
 
 namespace ElraNo.net.obteren.arrow.utils {
-	public class ExtensionConvert {
+	public static class ExtensionConvert {
 
 		/// <summary>
 		/// Convert a ElraNo format to a default extension for it.
 		/// </summary>
 		/// <param name="format">format to convert.</param>
 		/// <returns>file extension for that format.</returns>
-		public static string ToExtension(Report.REPORT_TYPE format) {
+		public static string ToExtension(this Report.REPORT_TYPE format) {
 			switch (format) {
 				case Report.REPORT_TYPE.DOCX:
 					return "docx";
@@ -76,7 +76,7 @@ namespace ElraNo.net.obteren.arrow.utils {
 		/// </summary>
 		/// <param name="format">format to convert.</param>
 		/// <returns>content type for that format.</returns>
-		public static string ToContentType(Report.REPORT_TYPE format) {
+		public static string ToContentType(this Report.REPORT_TYPE format) {
 			switch (format) {
 				case Report.REPORT_TYPE.HTML_WORD_DIV:
 					return "text/html";

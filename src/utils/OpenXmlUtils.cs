@@ -22,6 +22,7 @@ using ElraNo.net.obteren.arrow.data_objects;
 using Kailua.net.obteren.utils;
 
 using net.obteren.api.csharp;
+using TAG_FORMAT = ElraNo.net.obteren.arrow.utils.OptionsServer.TAG_FORMAT;
 
 namespace ElraNo.net.obteren.arrow.utils
 {
@@ -107,7 +108,7 @@ namespace ElraNo.net.obteren.arrow.utils
             // before that point.
             using (CombinedDocument doc = new CombinedDocument(fileType))
             {
-                Package package = doc.Package.Package;
+                Package package = (Package)typeof(OpenXmlPackage).GetProperty("Package").GetValue(doc.Package);
                 // The first pass skips relationship parts: relationships are rebuilt through the
                 // package API in the second pass instead of being written as raw parts.
                 var parts = from p in wordOpenXML.Root.Elements()

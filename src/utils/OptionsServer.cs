@@ -105,7 +105,7 @@ namespace ElraNo.net.obteren.arrow.utils
                         return global::net.obteren.api.csharp.Report.TAG_STYLE.FIELD_2007;
 
                     case TAG_FORMAT.FIELDS:
-                        return global::net.obteren.api.csharp.Report.TAG_STYLE.FIELD;
+                        return global::net.obteren.api.csharp.Report.TAG_STYLE.FIELDS;
 
                     case TAG_FORMAT.TEXT:
                         return global::net.obteren.api.csharp.Report.TAG_STYLE.TEXT;

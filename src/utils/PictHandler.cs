@@ -22,6 +22,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using Kailua.net.obteren.utils;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.data_objects;
+using Anchor = DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor;
 
 namespace ElraNo.net.obteren.arrow.utils
 {

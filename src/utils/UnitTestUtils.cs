@@ -4,7 +4,6 @@ using System.IO;
 using System;
 using System.Xml.Serialization;
 using log4net;
-using Shape = DocumentFormat.OpenXml.Drawing.Wordprocessing.Shape;
 using System.Web.Configuration;
 
 namespace ElraNo.net.obteren.arrow.utils

@@ -16,7 +16,7 @@ namespace ElraNo.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://sharepoint.example/_vti_bin/Lists.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost/_vti_bin/Lists.asmx")]
         public string ElraNo_ListsService_Lists {
             get {
                 return ((string)(this["ElraNo_ListsService_Lists"]));

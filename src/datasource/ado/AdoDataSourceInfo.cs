@@ -24,7 +24,6 @@ using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.net.obteren.arrow.utils;
 using ObterenInterfaces.net.obteren.api.csharp;
 using ObterenInterfaces.net.obteren.datasource;
-using ObterenReportsDrivers.net.obteren;
 using ObterenReportsDrivers.net.obteren.AccessProviders;
 using ObterenReportsDrivers.net.obteren.datasource.ado;
 using net.obteren.api.csharp;
@@ -34,7 +33,6 @@ using net.obteren.interfaces;
 using net.obteren.utils.ado;
 using net.obteren.tags;
 using net.obteren.util;
-using net.obteren.Utils;
 using net.obteren.xmlreport;
 using StringUtils = net.obteren.util.StringUtils;
 

@@ -23,12 +23,12 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 
         public DatasetField Field
         {
-            get { return field; }
+            get { return this.field; }
         }
 
         public AdoDatasetField AdoField
         {
-            get { return field; }
+            get { return this.field; }
         }
 
 
@@ -37,14 +37,14 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         /// </summary>
         public override string Name
         {
-            get { return field.FieldName; }
+            get { return this.field.FieldName; }
         }
 
         public override string Select
         {
             get
             {
-                return "${" + ((AdoDatasetNode) parent).Dataset.Name + "." + field.FieldName + "}";
+                return "${" + ((AdoDatasetNode) parent).Dataset.Name + "." + this.field.FieldName + "}";
             }
         }
 
@@ -56,10 +56,10 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     return metaData.Properties;
 
                 var properties = new Dictionary<string, string>();
-                properties["Name"] = field.FieldName;
-                properties["Db Type"] = "" + field.FieldType;
-                if (!string.IsNullOrEmpty(field.Description))
-                    properties["Description"] = field.Description;
+                properties["Name"] = this.field.FieldName;
+                properties["Db Type"] = "" + this.field.FieldType;
+                if (!string.IsNullOrEmpty(this.field.Description))
+                    properties["Description"] = this.field.Description;
                 properties["Meta Type"] = "SQL_DATASET_FIELD";
 
                 return properties;
@@ -68,7 +68,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 
         public override string Text
         {
-            get { return field.FieldName; }
+            get { return this.field.FieldName; }
         }
     }
 }

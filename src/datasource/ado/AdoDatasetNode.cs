@@ -2,7 +2,6 @@ using System.Linq;
 using ObterenInterfaces.net.obteren.datasource;
 using System.Collections.Generic;
 using ObterenReportsDrivers.net.obteren.datasource.ado;
-using ObterenInterfaces.net.obteren.parser.sql;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
 using Kailua.net.obteren.utils;

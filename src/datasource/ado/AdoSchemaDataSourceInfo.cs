@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using ElraNo.Resources;
 using net.obteren.env;
-using net.obteren.utils;
 using net.obteren.utils.ado;
 using Kailua.net.obteren.utils;
 using System.Linq;

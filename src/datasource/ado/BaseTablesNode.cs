@@ -93,7 +93,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
             dbElements = new List<BaseNode>();
 
             AdoDataSourceInfo dsi = parent.AdoDataSource;
-            AdoDataset[] datasets = dsi.Datasets;
+            AdoDataset[] datasets = dsi.Datasets.Cast<AdoDataset>().ToArray();
             if (datasets.Length == 0)
                 return;
             foreach (AdoDataset ds in datasets)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Kailua.net.obteren.utils;
-using Kailua.net.obteren.utils.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
@@ -34,7 +33,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado {
           ShowBuildStatus(WrDatabase.TYPE.WriteLine, string.Format("Creating SQL schema file {0}", path));
         XmlTextWriter writer = new XmlTextWriter(path, Encoding.UTF8) { Formatting = Formatting.Indented };
         writer.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
-        writer.WriteStartElement("windward-sql-schema");
+        writer.WriteStartElement("obteren-sql-schema");
         writer.WriteAttributeString("version", "7.1");
         writer.WriteComment("type= DB2, MySql, ODBC, OleDb, Oracle, SQL Server");
         writer.WriteComment("credentials='identity' OR username= and password=");

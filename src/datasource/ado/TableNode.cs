@@ -10,7 +10,6 @@ using ElraNo.net.obteren.arrow.datasource.ado.sql;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.utils.ado;
 using ObterenInterfaces.net.obteren.datasource;
-using ObterenReports.net.obteren.datasources;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado
 {

@@ -4,8 +4,6 @@
  * Subclasses override Text, Select and Children with their own rules, and their Select values
  * chain through parent.Select to build each node's path.
  */
-using IKVM.Attributes;
-using IKVM.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +15,6 @@ using net.obteren.datasource.json;
 using net.obteren.datasource;
 using ElraNo.net.obteren.arrow.datasource.json;
 
-using net.obteren.datasource.csv;
 using System.Data;
 using Newtonsoft.Json.Linq;
 

@@ -3,6 +3,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
     using Kailua.net.obteren.utils;
     using log4net;
     using global::net.obteren.util;
+    using StringUtils = global::net.obteren.util.StringUtils;
     using global::net.obteren.util.AccessProviders;
     using global::net.obteren.utils.ado;
     using System;

@@ -3,8 +3,6 @@
  * child, a root object node, is created the first time Children is read. That child parses the
  * source text in its own constructor.
  */
-using IKVM.Attributes;
-using IKVM.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +14,6 @@ using System.Xml;
 using net.obteren.datasource;
 using ElraNo.net.obteren.arrow.datasource.json;
 
-using net.obteren.datasource.csv;
 using Newtonsoft.Json.Linq;
 
 
@@ -53,7 +50,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
 
             // If the root node's constructor throws on bad JSON, the list already exists and is
             // empty. Later Children reads then return it empty instead of parsing again.
-            children.Add(new JsonRootObjectNode(this, datasource));
+            children.Add(new JsonRootObjectNode(this, ew));
             
         }
         public string JsonText {

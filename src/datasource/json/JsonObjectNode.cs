@@ -4,8 +4,6 @@
  * below it is therefore built recursively when it is created. Its path is the parent's path plus a
  * dot and the key.
  */
-using IKVM.Attributes;
-using IKVM.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +15,6 @@ using System.Xml;
 using net.obteren.datasource;
 using ElraNo.net.obteren.arrow.datasource.json;
 
-using net.obteren.datasource.csv;
 using Newtonsoft.Json.Linq;
 
 
@@ -71,11 +68,11 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                 if (element.Value.Type == JTokenType.Array)
                 {
-                    children.Add(new JsonArrayNode(this, datasource, element));
+                    children.Add(new JsonArrayNode(this, ew, element));
                 }
                 else if (element.Value.Type == JTokenType.Object || element.Value.Type == JTokenType.Property)
                 {
-                    children.Add(new JsonObjectNode(this, datasource, element));
+                    children.Add(new JsonObjectNode(this, ew, element));
                 }
                 else if (element.Value.Type == JTokenType.Comment)
                 {
@@ -83,7 +80,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 }
                 else
                 {
-                    children.Add(new JsonValueNode(this, datasource, element));
+                    children.Add(new JsonValueNode(this, ew, element));
                 }
             }
         }

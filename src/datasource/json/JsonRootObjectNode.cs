@@ -5,8 +5,6 @@
  * placeholder key and parsed again. The data source must be a JsonDataSourceInfo, since the
  * constructor casts it directly.
  */
-using IKVM.Attributes;
-using IKVM.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +15,6 @@ using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.json;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 
-using net.obteren.datasource.csv;
 using Newtonsoft.Json;
 using net.obteren.datasource.json;
 using Newtonsoft.Json.Linq;
@@ -65,11 +62,11 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                if (element.Value.Type == JTokenType.Array)
                 {
-                    children.Add(new JsonArrayNode(this, this.datasource, element));
+                    children.Add(new JsonArrayNode(this, this.ew, element));
                 }
                 else if (element.Value.Type == JTokenType.Object || element.Value.Type == JTokenType.Property)
                 {
-                    children.Add(new JsonObjectNode(this, this.datasource, element));
+                    children.Add(new JsonObjectNode(this, this.ew, element));
                 }
                 else if (element.Value.Type == JTokenType.Comment)
                 {
@@ -77,7 +74,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 }
                 else
                 {
-                    children.Add(new JsonValueNode(this, this.datasource, element));
+                    children.Add(new JsonValueNode(this, this.ew, element));
                 }
             }
         }

@@ -3,16 +3,12 @@
  * and marks itself as a single-value field for reports. It keeps only the property name, not the
  * value. Its path is the parent's path plus a dot and that name.
  */
-using IKVM.Attributes;
-using IKVM.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using net.obteren.xmlreport.velocity;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 
-using net.obteren.datasource.jsonpathj;
 
 using Newtonsoft.Json;
 using net.obteren.datasource.json;
@@ -20,7 +16,6 @@ using System.Xml;
 using net.obteren.datasource;
 using ElraNo.net.obteren.arrow.datasource.json;
 
-using net.obteren.datasource.csv;
 using Newtonsoft.Json.Linq;
 
 namespace ElraNo.net.obteren.arrow.datasource.json

@@ -3,10 +3,8 @@ using System.Windows.Forms;
 using System.Xml;
 using MongoDB.Driver;
 using net.obteren.tags;
-using net.obteren.utils.collections;
 using ElraNo.net.obteren.arrow.interfaces;
 using ObterenInterfaces.net.obteren.datasource;
-using ObterenReportsDrivers.net.obteren;
 
 namespace ElraNo.net.obteren.arrow.datasource.mongodb
 {

@@ -7,9 +7,7 @@ using Kailua.net.obteren.utils;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Kailua.net.obteren.utils;
-using net.obteren.utils;
 using net.obteren.utils.ado;
-using net.obteren.utils.collections;
 using Obteren.Core.Data.parser;
 using Obteren.Core.Data.parser.languages.sql;
 using ElraNo.net.obteren.arrow.datasource.ado;
@@ -373,7 +371,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
         }
         #endregion Serialize
 
-        public DataSourceUtils.QUERY_MODE GetQueryMode(string query,BaseTag tag)
+        public DataSourceUtils.QUERY_MODE GetQueryMode(string query,global::net.obteren.tags.BaseTag tag)
         {
            return DataSourceUtils.GetQueryMode(DataSourceUtils.SELECT_TYPE.MONGODB,query,tag);
         }

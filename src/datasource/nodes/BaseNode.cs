@@ -41,6 +41,16 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
         protected bool displayAutoComplete = true;
 
         /// <summary>
+        /// Image list indices of the group icons (as laid out in StockImages).
+        /// </summary>
+        public enum ICON
+        {
+            Tables = 2,
+            Views = 4,
+            StoredProcedures = 6
+        }
+
+        /// <summary>
         /// Properties the Node can have.
         /// </summary>
         [System.Flags]

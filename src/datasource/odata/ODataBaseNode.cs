@@ -8,7 +8,6 @@ using ElraNo.net.obteren.arrow.datasource;
 using net.obteren.tags;
 using ObterenInterfaces.net.obteren.datasource;
 using net.obteren.xmlreport;
-using net.obteren.xmlreport.datasource;
 using ElraNo.net.obteren.arrow.datasource.odata;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Xml;
 using net.obteren.tags;
-using ObterenReports.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.interfaces;
 

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using net.obteren.env;
 using net.obteren.tags;
 using net.obteren.util;
+using StringUtils = net.obteren.util.StringUtils;
 using net.obteren.utils.ado;
 using Obteren.Core.Data.parser;
 using Obteren.Core.Data.parser.languages.odata;
@@ -17,7 +18,6 @@ using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.schedule;
-using ObterenCommonWin.net.obteren.winforms;
 using ObterenInterfaces.net.obteren.api.csharp;
 using ObterenInterfaces.net.obteren.datasource;
 using ObterenReportsAPI.net.obteren.api.csharp;
@@ -27,8 +27,6 @@ using ObterenReportsDrivers.net.obteren.datasource.odata;
 using ObterenReportsDrivers.net.obteren.datasource.odata.odatav123;
 using ObterenReportsDrivers.net.obteren.datasource.odata.odatav4;
 
-using ObterenReportsDrivers.net.obteren.expression.oper;
-using ObterenReportsDrivers.net.obteren.jaqlx.nodes;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -125,7 +123,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 					string windowsIdentity = StringUtils.getConnectionStringProperty(ConnectionString, "WindowsIdentity");
 					if (windowsIdentity == "true") {
 						Trap.trap();
-						return new WrCredentials(WrCredentials.CREDENTIALS_MODE.WINDOWSIDENTITY);
+						return new WrCredentials(WrCredentials.CREDENTIALS_MODE.WINDOWS_IDENTITY);
 					}
 					return new WrCredentials(WrCredentials.CREDENTIALS_MODE.NONE);
 				}

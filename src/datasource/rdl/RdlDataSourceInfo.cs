@@ -15,7 +15,6 @@ using Kailua.net.obteren.utils;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ObterenReportsDrivers.net.obteren.datasource.ado;
-using net.obteren.utils;
 using net.obteren.utils.ado;
 using System.Collections;
 

@@ -48,23 +48,23 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                 switch (typeName.ToLower())
                 {
                     case "boolean":
-                        type = TemplateVariable.VAR_TYPE.Boolean;
+                        type = TemplateVariable.VAR_TYPE.VAR_SELECT;
                         break;
                     case "datetime":
-                        type = TemplateVariable.VAR_TYPE.DateTime;
+                        type = TemplateVariable.VAR_TYPE.VAR_DATE;
                         break;
                     case "integer":
-                        type = TemplateVariable.VAR_TYPE.Int;
+                        type = TemplateVariable.VAR_TYPE.VAR_NUMBER;
                         break;
                     case "float":
-                        type = TemplateVariable.VAR_TYPE.Real;
+                        type = TemplateVariable.VAR_TYPE.VAR_PERCENT;
                         break;
                     case "string":
-                        type = TemplateVariable.VAR_TYPE.String;
+                        type = TemplateVariable.VAR_TYPE.VAR_STRING;
                         break;
                     default:
                         Trap.trap();
-                        type = TemplateVariable.VAR_TYPE.String;
+                        type = TemplateVariable.VAR_TYPE.VAR_STRING;
                         break;
                 }
                 // ReSharper restore StringLiteralTypo
@@ -74,7 +74,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                 if (defaultValues != null)
                 {
                     foreach (XmlNode node in defaultValues)
-                        defaultValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.Static, ConvertObject(typeName, node)));
+                        defaultValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.LITERAL, ConvertObject(typeName, node)));
                 }
 
                 var validValList = new List<TemplateVarValue>();
@@ -89,9 +89,9 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         var val = ConvertObject(typeName, value);
                         var labelNode = validValue.SelectSingleNode("./def:Label", manager);
                         if (labelNode == null)
-                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.Static, val));
+                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.LITERAL, val));
                         else
-                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.Static, val, labelNode.InnerText));
+                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.LITERAL, val, labelNode.InnerText));
                     }
                 }
                 validValues = parameter.SelectNodes("./def:ValidValues/def:DataSetReference", manager);
@@ -108,9 +108,9 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         var valExpression = "${" + setName + "} where " + valueVar.InnerText + " = ${EmployeeID}";
                         var labelVar = dataSetRef.SelectSingleNode("./def:LabelField", manager);
                         if (labelVar == null)
-                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.Expression, valExpression));
+                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.EXPRESSION, valExpression));
                         else
-                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.Expression, valExpression, "${" + setName + "." + labelVar.InnerText + "}"));
+                            validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.EXPRESSION, valExpression, "${" + setName + "." + labelVar.InnerText + "}"));
                     }
                 }
                 parameterList.Add(new RdlReportParameter(name, type, prompt, allowBlank, defaultValList.ToArray(), validValList.ToArray()));

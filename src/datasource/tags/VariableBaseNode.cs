@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using net.obteren.tags;
 using net.obteren.xmlreport;
-using net.obteren.xmlreport.tag;
 using System.Xml;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ObterenInterfaces.net.obteren.datasource;

@@ -5,7 +5,6 @@
 using System;
 
 using java.lang;
-using java.sql;
 using java.util;
 using Microsoft.Win32;
 using SystemType = System.Type;

@@ -76,7 +76,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         /// <summary>
         /// Used for element node replacement.
         /// </summary>
-	    public ElementNode(BaseNode parent, string text) : base(parent, null)
+	    public ElementNode(BaseNode parent, string text) : base(parent, (IDataSourceInfo)null)
 	    {
 	        this.text = text;
 	        elements = new List<BaseNode>();

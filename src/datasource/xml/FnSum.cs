@@ -1,5 +1,4 @@
 using System;
-using Kailua;
 using ikvm.extensions;
 
 

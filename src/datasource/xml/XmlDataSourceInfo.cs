@@ -8,6 +8,7 @@ using log4net;
 using net.obteren.tags;
 using net.obteren.util;
 using Kailua.net.obteren.utils;
+using StringUtils = net.obteren.util.StringUtils;
 using ObterenInterfaces.net.obteren.api.csharp;
 using ObterenInterfaces.net.obteren.datasource;
 using ObterenReportsDrivers.net.obteren.AccessProviders;

@@ -172,7 +172,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			var xmlds = (XmlDataSourceInfo)ew;
 			datasets = new XmlDatasetsNode(this, xmlds);
 			// copy over the document so we can create a dataset
-			foreach (var dataset in ew.Datasets)
+			foreach (XPathDataset dataset in ew.Datasets)
 			{
 				var meta = ((IDataSourceProviderMetaData)xmlds.EngineDataSource.Datasource).RootNode.GetMetaData(MakeTag(dataset), 0, new DataSourceNode[0]);
 				var ds = new XmlDatasetNode(datasets, ew, meta[0], dataset);

@@ -64,5 +64,11 @@ internal class XmlDatasetsNode : BaseNode
     {
         get { return 9; }
     }
+
+
+    // the datasets are saved with their data source (XmlDataSourceInfo.ToXml), not in the node tree.
+    public override void ToXml(System.Xml.XmlWriter xmlWriter)
+    {
+    }
 }
 }

@@ -1,3 +1,4 @@
+using System;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;

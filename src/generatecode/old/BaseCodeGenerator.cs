@@ -45,7 +45,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
             }
 
             string templateFn = EscapeFilename(Path.GetFullPath(doctlFn));
-            var pdfFn = EscapeFilename(Path.Combine(Path.GetDirectoryName(templateFn), Path.GetFileNameWithoutExtension(templateFn) + ".pdf"));
+            var pdfFn = EscapeFilename(Path.ChangeExtension(Path.GetFullPath(doctlFn), ".pdf"));
             string str = GetTemplate();
             string varStr = GetIndent(str, "{2}");
             string dataStr = GenerateVarCode(doc);

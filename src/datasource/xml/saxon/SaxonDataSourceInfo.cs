@@ -4,13 +4,12 @@ using System.Xml;
 using net.obteren.api.csharp;
 using net.obteren.datasource;
 using net.obteren.env;
-using ElraNo.net.obteren.arrow.datasource.providers;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
 using ObterenInterfaces.net.obteren.api.csharp;
-using ObterenReports.net.obteren.utils;
 using ObterenReportsDrivers.net.obteren.AccessProviders;
+using ObterenReportsDrivers.net.obteren.datasource.xml;
 using Trap = Kailua.net.obteren.utils.Trap;
 using Win32 = System.Windows.Forms.IWin32Window;
 

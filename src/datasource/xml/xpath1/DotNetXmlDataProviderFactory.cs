@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Windows.Forms;
 using ElraNo.net.obteren.arrow.datasource.nodes;
-using ElraNo.net.obteren.arrow.datasource.providers;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
 using ElraNo.net.obteren.arrow.interfaces;
 using net.obteren.tags;

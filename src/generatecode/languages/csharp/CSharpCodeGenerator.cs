@@ -78,12 +78,12 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
                 strDefValue = var.DefaultValues[0].Value.toString();
                 switch (var.VarType)
                 {
-                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.DATE:
+                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_DATE:
                         strDefValue = String.Format("Convert.ToDateTime(\"{0}\")", strDefValue);
                         break;
-                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.PICTURE:
-                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.LIST:
-                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.STRING:
+                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_IMAGE:
+                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_TEXT:
+                    case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_STRING:
                         strDefValue = "\"" + strDefValue.Replace("\\", "\\\\") + "\"";
                         break;
                 }
@@ -105,22 +105,22 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
         {
            switch (var.VarType)
             {
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.BOOLEAN:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_SELECT:
                     defaultValue = "true";
                     break;
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.DATE:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_DATE:
                     defaultValue = "DateTime.Now";
                     break;
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.FP:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_PERCENT:
                     defaultValue = "1.1";
                     break;
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.INT:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_NUMBER:
                     defaultValue = "2";
                     break;
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.LIST:
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.PICTURE:
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.LINE:
-                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.STRING:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_TEXT:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_IMAGE:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_CURRENCY:
+                case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_STRING:
                     defaultValue = "\"put your value here\"";
                     break;
             }

@@ -40,7 +40,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
             if (IsValidDefaultValue(variable))
             {
                 value = variable.DefaultValues[0].Value.ToString();
-                if (variable.VarType == global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.DATE)
+                if (variable.VarType == global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_DATE)
                     value = string.Format("Convert.ToDateTime(\"{0}\")", value);
             }
             else

@@ -7,6 +7,7 @@ using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.utils;
 using net.obteren.utils.ado;
 using net.obteren.datasource;
+using ObterenInterfaces.net.obteren.datasource;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado
 {
@@ -16,7 +17,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         {
         }
 
-        public ColumnNode(BaseNode parent, IDataSourceInfo datasource, net.obteren.tags.BaseTag tag, MetaDataElement metaData) : base(parent, datasource, tag, metaData,
+        public ColumnNode(BaseNode parent, IDataSourceInfo datasource, global::net.obteren.tags.BaseTag tag, MetaDataElement metaData) : base(parent, datasource, tag, metaData,
           null)
         {
         }
@@ -92,7 +93,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                 props["Db Type"] = ColumnElement.DbType.ToString();
                 if (!String.IsNullOrEmpty(Description))
                     props["Description"] = Description;
-                props["Meta Type"] = MetaDataElement.NODE_TYPE.Column.ToString();
+                props["Meta Type"] = MetaDataElement.NODE_TYPE.COLUMN.ToString();
                 return props;
             }
         }

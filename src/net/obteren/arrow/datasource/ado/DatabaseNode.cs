@@ -5,7 +5,6 @@ using System.Xml;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.rdl;
 using ElraNo.net.obteren.arrow.utils;
-using net.obteren.utils;
 using net.obteren.utils.ado;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado

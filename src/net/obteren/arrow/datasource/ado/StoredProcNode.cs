@@ -6,8 +6,10 @@ using System.Xml;
 using ElraNo.net.obteren.arrow.datasource.ado.sql;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.utils;
+using ElraNo.net.obteren.arrow.datasource.nodes;
 using net.obteren.datasource;
-using net.obteren.utils;
+using ObterenInterfaces.net.obteren.datasource;
+using Kailua.net.obteren.utils;
 using net.obteren.utils.ado;
 
 namespace ElraNo.net.obteren.arrow.datasource.ado

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml;
-using net.obteren.utils;
+using Kailua.net.obteren.utils;
 
 
 namespace ElraNo.net.obteren.arrow.datasource.ado

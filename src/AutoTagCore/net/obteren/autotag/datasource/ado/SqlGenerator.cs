@@ -98,13 +98,13 @@ namespace AutoTagCore.net.obteren.autotag.datasource.ado
         private bool IsOutputParameter(WrProcParam paramOn)
         {
             return paramOn.Direction == ParameterDirection.Output && 
-                (datasource.Vendor.SelectParams & VendorAdoBase.SELECT_PARAMS.OUTPUT) != 0;
+                (datasource.Vendor.SelectParams & SqlBuilder.PARAM_HANDLING.ADD_OUT) != 0;
         }
 
         private bool IsReturnParameter(WrProcParam paramOn)
         {
             return paramOn.Direction == ParameterDirection.ReturnValue && 
-                (datasource.Vendor.SelectParams & VendorAdoBase.SELECT_PARAMS.RETURN_VALUE) != 0;
+                (datasource.Vendor.SelectParams & SqlBuilder.PARAM_HANDLING.ADD_RETURN) != 0;
         }
 
         private string GenerateInputParameter(WrProcParam paramOn, string paramPart)

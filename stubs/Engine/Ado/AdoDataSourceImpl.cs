@@ -1,0 +1,212 @@
+// Stand-in for the reporting engine's SQL data source, as this library calls it.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Linq;
+using net.obteren.datasource;
+using net.obteren.tags;
+using net.obteren.utils.ado;
+using ObterenInterfaces.net.obteren.datasource;
+
+namespace ObterenReportsDrivers.net.obteren.datasource.ado
+{
+    /// <summary>A dataset (a named select) of a SQL data source.</summary>
+    public partial class AdoDataset : DatasetBase
+    {
+        public AdoDataset(string name, string select)
+        {
+            Name = name;
+            Select = select;
+        }
+
+        /// <summary>Read a dataset as DatasetBase.ToXml writes it.</summary>
+        public AdoDataset(XmlElement element)
+        {
+            Name = element.GetAttribute("name");
+            Description = element.HasAttribute("description") ? element.GetAttribute("description") : null;
+            Select = Child(element, "select");
+            SelectCount = Child(element, "select-count");
+            SelectCheck = Child(element, "select-check");
+            SelectAllFormat = Child(element, "select-all-format");
+        }
+
+        private static string Child(XmlElement element, string name)
+        {
+            return (element.SelectSingleNode("./" + name) as XmlElement)?.InnerText;
+        }
+
+        /// <summary>The datasets of an RDL report that read the data source named datasourceName.</summary>
+        public static AdoDataset[] ReadRdl(string datasourceName, Stream rdl)
+        {
+            XDocument doc;
+            using (rdl)
+                doc = XDocument.Load(rdl);
+            var list = new List<AdoDataset>();
+            foreach (XElement ds in doc.Descendants().Where(e => e.Name.LocalName == "DataSet"))
+            {
+                XElement query = ds.Elements().FirstOrDefault(e => e.Name.LocalName == "Query");
+                string source = Value(query, "DataSourceName");
+                if (query == null || (!string.IsNullOrEmpty(datasourceName) && source != datasourceName))
+                    continue;
+                var dataset = new AdoDataset((string) ds.Attribute("Name"), Value(query, "CommandText"));
+                XElement fields = ds.Elements().FirstOrDefault(e => e.Name.LocalName == "Fields");
+                if (fields != null)
+                    foreach (XElement field in fields.Elements().Where(e => e.Name.LocalName == "Field"))
+                    {
+                        Type type = Type.GetType(Value(field, "TypeName") ?? "System.String") ?? typeof(string);
+                        dataset.Fields.Add(new AdoDatasetField(dataset, Value(field, "DataField") ?? (string) field.Attribute("Name"), ToDbType(type), null));
+                    }
+                list.Add(dataset);
+            }
+            return list.ToArray();
+        }
+
+        private static string Value(XElement parent, string localName)
+        {
+            return parent?.Elements().FirstOrDefault(e => e.Name.LocalName == localName)?.Value;
+        }
+
+        private static DbType ToDbType(Type type)
+        {
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.Boolean: return DbType.Boolean;
+                case TypeCode.Byte: return DbType.Byte;
+                case TypeCode.Int16: return DbType.Int16;
+                case TypeCode.Int32: return DbType.Int32;
+                case TypeCode.Int64: return DbType.Int64;
+                case TypeCode.Single: return DbType.Single;
+                case TypeCode.Double: return DbType.Double;
+                case TypeCode.Decimal: return DbType.Decimal;
+                case TypeCode.DateTime: return DbType.DateTime;
+                case TypeCode.String: return DbType.String;
+            }
+            return DbType.Object;
+        }
+    }
+
+    /// <summary>A field (column) of an AdoDataset.</summary>
+    public partial class AdoDatasetField : DatasetField
+    {
+        public AdoDatasetField(AdoDataset parent, string fieldName, DbType fieldType, string description) : base(parent, null, false)
+        {
+            FieldName = fieldName;
+            FieldType = fieldType;
+            Description = description;
+        }
+
+        public string FieldName { get; }
+
+        public DbType FieldType { get; }
+
+        public string Description { get; }
+    }
+
+    /// <summary>A SQL data source handed to the engine: ADO.NET provider and connection string.</summary>
+    public partial class AdoDataSourceImpl : ObterenInterfaces.net.obteren.api.csharp.IReportDataSource, IDisposable
+    {
+        private readonly global::net.obteren.datasource.ado.AdoDataSource provider;
+
+        public AdoDataSourceImpl(string providerClass, string connectionString)
+        {
+            DbProviderFactory factory = WrProviderFactories.CreateProvider(providerClass).Factory ?? DbProviderFactories.GetFactory(providerClass);
+            provider = new global::net.obteren.datasource.ado.AdoDataSource(factory, connectionString);
+        }
+
+        public DataSourceProvider Datasource => provider;
+
+        public IDictionary<string, object> Map
+        {
+            get => provider.Map;
+            set => provider.Map = value;
+        }
+
+        /// <summary>The datasets a select may name as ${dataset}.</summary>
+        public AdoDataset[] Datasets
+        {
+            get => provider.Datasets;
+            set => provider.Datasets = value;
+        }
+
+        public void Close() => provider.Close();
+
+        public void Dispose() => Close();
+    }
+}
+
+namespace net.obteren.datasource.ado
+{
+    /// <summary>
+    /// The data of a SQL database: a forEach runs its select (a dataset's select where it names one as ${dataset})
+    /// with each ${variable} of the Map passed as a parameter, and gives the rows as a DataTable.
+    /// </summary>
+    public partial class AdoDataSource : DataSourceProvider
+    {
+        private readonly DbProviderFactory factory;
+        private readonly string connectionString;
+
+        public AdoDataSource(DbProviderFactory factory, string connectionString)
+        {
+            this.factory = factory;
+            this.connectionString = connectionString;
+        }
+
+        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
+
+        public ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[] Datasets { get; set; } = new ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[0];
+
+        public override DataSourceNode getRootNode() => new AdoDataSourceNode(this);
+
+        /// <summary>Run a select and return its rows.</summary>
+        public DataTable Execute(string select)
+        {
+            select = select.Trim();
+            var dataset = Datasets.FirstOrDefault(ds => "${" + ds.Name + "}" == select);
+            if (dataset != null)
+                select = dataset.Select;
+            using (var conn = new WrConnection(factory) { ConnectionString = connectionString })
+            {
+                conn.Open();
+                using (WrCommand cmd = conn.CreateCommand())
+                {
+                    var values = new List<object>();
+                    cmd.CommandText = Regex.Replace(select, @"\$\{([^}]+)\}", m =>
+                    {
+                        if (Map == null || !Map.TryGetValue(m.Groups[1].Value, out object value))
+                            return m.Value;
+                        values.Add(value);
+                        return "?";
+                    });
+                    for (int i = 0; i < values.Count; i++)
+                        cmd.Set(i, values[i]);
+                    var table = new DataTable();
+                    using (IDataReader reader = cmd.ExecuteReader())
+                        table.Load(reader);
+                    return table;
+                }
+            }
+        }
+
+        public void Close()
+        {
+        }
+    }
+
+    /// <summary>The root of a SQL data source: a forEach gives the rows of its select.</summary>
+    public partial class AdoDataSourceNode : DataSourceNode
+    {
+        private readonly AdoDataSource source;
+
+        public AdoDataSourceNode(AdoDataSource source) : base(source)
+        {
+            this.source = source;
+        }
+
+        public override object GetForEach(ForEachTag tag, IList<DataSourceNode> stack) => source.Execute(AdjustSelect(tag.getNode(), stack));
+    }
+}
