@@ -35,7 +35,6 @@ using net.obteren.api.csharp;
 using net.obteren.chart;
 using net.obteren.tags;
 using net.obteren.datasource;
-using net.obteren.datasource.design.metadata;
 using net.obteren.env;
 using net.obteren.morph;
 using net.obteren.util;

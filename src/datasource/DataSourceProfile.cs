@@ -5,11 +5,9 @@ using System.Linq;
 using System.Xml;
 using Kailua.net.obteren.utils;
 using log4net;
-using Obteren.Core.Data;
 using ElraNo.Properties;
 using ElraNo.net.obteren.arrow.interfaces;
 using ObterenInterfaces.net.obteren.datasource;
-using ObterenInterfaces.net.obteren.report.data;
 
 namespace ElraNo.net.obteren.arrow.datasource {
     /// <summary>

@@ -29,7 +29,6 @@ using ObterenReportsDrivers.net.obteren.datasource.ado;
 using net.obteren.api.csharp;
 using net.obteren.datasource.ado;
 using net.obteren.env;
-using net.obteren.interfaces;
 using net.obteren.utils.ado;
 using net.obteren.tags;
 using net.obteren.util;

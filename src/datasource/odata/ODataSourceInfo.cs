@@ -38,7 +38,6 @@ using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.generatecode;
 using ElraNo.net.obteren.arrow.generatecode.datasource;
-using ObterenInterfaces.net.obteren.api;
 using ObterenInterfaces.net.obteren.api.csharp;
 using ObterenInterfaces.net.obteren.datasource;
 

@@ -10,7 +10,6 @@ using net.obteren.env;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using Kailua.net.obteren.utils.xml;
-using ObterenInterfaces.net.obteren.AdvancedConnection;
 using ObterenReportsDrivers.net.obteren.datasource.xml;
 using XmlException = System.Xml.XmlException;
 using XmlReader = System.Xml.XmlReader;

@@ -1,4 +1,3 @@
-using Obteren.Core.Data.parser.languages;
 using Obteren.Core.Data.parser.languages.programminglangs.java;
 using ElraNo.net.obteren.arrow.generatecode.languages;
 using ElraNo.net.obteren.arrow.generatecode.old;

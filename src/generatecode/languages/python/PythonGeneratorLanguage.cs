@@ -1,6 +1,5 @@
 using System;
 using Obteren.Core.Data.parser;
-using Obteren.Core.Data.parser.languages;
 using Obteren.Core.Data.parser.languages.programminglangs.python;
 using ElraNo.net.obteren.arrow.generatecode.old;
 using ElraNo.Properties;
