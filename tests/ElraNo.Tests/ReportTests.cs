@@ -1,0 +1,6 @@
+namespace ElraNo.Tests
+{
+    public class ReportTests
+    {
+    }
+}
