@@ -127,7 +127,7 @@ namespace ElraNo.net.obteren.arrow.generatecode
                     value = "true";
                     break;
                 case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_DATE:
-                    value = "DateTime.Now()";
+                    value = "DateTime.Now";
                     break;
                 case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_PERCENT:
                     value = "1.1";

@@ -172,7 +172,7 @@ namespace ElraNo.net.obteren.arrow.schedule
                                 }
 
                                 SmtpClient sc = new SmtpClient();
-                                sc.UseDefaultCredentials = true;
+                                sc.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                                 sc.Host = server;
                                 string[] emails = item.EmailTo.Split(';');
                                 string desc = String.IsNullOrEmpty(item.Description) ? item.Title : item.Description;
@@ -350,7 +350,7 @@ namespace ElraNo.net.obteren.arrow.schedule
                         }
 
                         SmtpClient sc = new SmtpClient();
-                        sc.UseDefaultCredentials = true;
+                        sc.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                         sc.Host = server;
                         string[] emails = item.EmailTo.Split(';');
                         string desc = String.IsNullOrEmpty(item.Description) ? item.Title : item.Description;
@@ -529,7 +529,7 @@ namespace ElraNo.net.obteren.arrow.schedule
                         }
 
                         SmtpClient sc = new SmtpClient();
-                        sc.UseDefaultCredentials = true;
+                        sc.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                         sc.Host = server;
                         string[] emails = item.EmailTo.Split(';');
                         string desc = String.IsNullOrEmpty(item.Description) ? item.Title : item.Description;

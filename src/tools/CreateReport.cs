@@ -411,10 +411,11 @@ namespace ElraNo.net.obteren.arrow.tools
                                 props.ProcessLocation = String.Format(GlobalStrings.CreateReport_ProcessDatasource, profile.Name);
                                 datasources.Add(profile.Name, ds);
                             }
-                            finally
+                            catch
                             {
                                 if (ds != null)
                                     ds.Close();
+                                throw;
                             }
                         }
 

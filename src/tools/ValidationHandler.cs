@@ -249,7 +249,7 @@ namespace ElraNo.net.obteren.arrow.tools
                                 string v2 = "${" + pos.Tag.getAttribute("var") + ".";
                                 if (n.IndexOf(v) != -1 || n.IndexOf(v2) != -1)
                                 {
-                                    errorMessage(pos, string.Format(GlobalStrings.ValidationHandler_SelfReferVar, pos.Tag.getAttribute("var")), ERROR_LEVEL.ERROR);
+                                    errorMessage(pos, string.Format(GlobalStrings.ValidationHandler_SelfReferVar, pos.Tag.getAttribute("var"), Array.IndexOf(stack, pos)), ERROR_LEVEL.ERROR);
                                 }
                                 break;
                         }
@@ -327,7 +327,7 @@ namespace ElraNo.net.obteren.arrow.tools
 
                 // go through nested list and make sure doc ends properly
                 foreach (TagPosition tp in nested)
-                    errorMessage(tp, string.Format(GlobalStrings.ValidationHandler_OrphanTag, tp.Tag.toText()), ERROR_LEVEL.ERROR);
+                    errorMessage(tp, string.Format(GlobalStrings.ValidationHandler_OrphanTag, tp.Tag.toText(), Array.IndexOf(stack, tp)), ERROR_LEVEL.ERROR);
             }
             finally
             {
@@ -417,7 +417,7 @@ namespace ElraNo.net.obteren.arrow.tools
                     else
                     {
                         if (!hasVar || var != varName)
-                            errorMessage(pos, string.Format(GlobalStrings.ValidationHandler_VarDoesNotExist, var), ERROR_LEVEL.ERROR);
+                            errorMessage(pos, string.Format(GlobalStrings.ValidationHandler_VarDoesNotExist, pos.Tag.toText(), Array.IndexOf(stack, pos), var), ERROR_LEVEL.ERROR);
                         // if the select doesn't work, don't try to use it below
                         selSkip = true;
                     }

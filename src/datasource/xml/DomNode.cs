@@ -55,7 +55,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 }
                 if (schemaFile != null)
                 {
-                    var schemaResponse = AccessProviderFactory.getAccessProvider(datasource.SchemaConnectionString).readImport(datasource.SchemaConnectionString, null);
+                    string schemaConnectionString = datasource.Schema == XmlDataSourceInfo.SCHEMA.xsi ? FileUtils.CombineFullPath(FileUtils.GetDirectoryName(datasource.Url), schemaFile) : datasource.SchemaConnectionString;
+                    var schemaResponse = AccessProviderFactory.getAccessProvider(schemaConnectionString).readImport(schemaConnectionString, null);
                     using (var schemaReader = XmlReader.Create(new DotNetInputStream(schemaResponse.getStream()), readerSettings))
                         xschemas.Add(XmlSchema.Read(schemaReader, null));
                     schemaResponse.close();

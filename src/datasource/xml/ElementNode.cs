@@ -423,7 +423,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 if (numNodes <= MaxNodes)
                     continue;
                 Trap.trap();
-                elements.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                finalNode.elements.Add(new ErrorNode(finalNode, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                 break;
             }
         }

@@ -62,15 +62,13 @@ internal class FnAvg : XPathFuncBase
             while (tempFullOp.IndexOf(",") != -1) {
                 tempIndex = tempFullOp.IndexOf(",");
                 // On the first pass only, the split index is set one past the first closing
-                // parenthesis, and the character right after that index is removed from the text.
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (currentIndex == 0) {
                     tempIndex = tempFullOp.IndexOf(")") + 1;
-                    tempFullOp = tempFullOp.Remove(tempIndex + 1, 1);
                 }
 
-                // Each argument is then the trimmed text before the next closing parenthesis, and
-                // the loop continues while a comma remains.
-                tempIndex = tempFullOp.IndexOf(")");
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
                 Args[currentIndex] = currentBuild;

@@ -60,16 +60,14 @@ internal class FnBoolean : XPathFuncBase
             string currentBuild;
             while (tempFullOp.IndexOf(",") != -1) {
                 tempIndex = tempFullOp.IndexOf(",");
-                // Only the first pass moves the split index one past the first closing parenthesis
-                // and deletes the character after that index; later passes skip this step.
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (currentIndex == 0) {
                     tempIndex = tempFullOp.IndexOf(")") + 1;
-                    tempFullOp = tempFullOp.Remove(tempIndex + 1, 1);
                 }
 
-                // The stored argument is the trimmed text before the next closing parenthesis, and
-                // the text after it is kept for the next pass.
-                tempIndex = tempFullOp.IndexOf(")");
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
                 Args[currentIndex] = currentBuild;

@@ -61,16 +61,14 @@ internal class FnCodepointstoString : XPathFuncBase
             string currentBuild;
             while (tempFullOp.IndexOf(",") != -1) {
                 tempIndex = tempFullOp.IndexOf(",");
-                // First pass only: the split index moves one past the first closing parenthesis,
-                // and the character just after that index is deleted before the argument is cut.
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (currentIndex == 0) {
                     tempIndex = tempFullOp.IndexOf(")") + 1;
-                    tempFullOp = tempFullOp.Remove(tempIndex + 1, 1);
                 }
 
-                // The argument is the trimmed text ahead of the next closing parenthesis; the loop
-                // keeps going while any comma is left in the remaining text.
-                tempIndex = tempFullOp.IndexOf(")");
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
                 Args[currentIndex] = currentBuild;

@@ -85,15 +85,14 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//find value
 				if (count == 0)
 				{
-					// On the first pass only, loc points one past the first ')', and the next line
-					// deletes the single character after that, two places past the ')'.
+					// On the first pass only, the split index is set one past the first closing
+					// parenthesis, so the first argument is the whole parenthesized sequence.
 					loc = op.IndexOf(')') + 1;
-					op = op.Remove(loc+1, 1);
 				}
 				
-				// Each value ends just before the next ')'. The cut below drops both the value and
-				// that ')' from op.
-				loc = op.IndexOf(')');
+				// Each argument is the trimmed text before the split index (on later passes the
+				// next comma), and the loop continues while a comma remains.
+				else loc = op.IndexOf(',');
 				val = op.Substring(0,loc);
 				//clear spaces
 				val = val.Trim();

@@ -67,17 +67,16 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             while (des.IndexOf(',') != -1)
             {
 
-                // First pass only: the character two places after the first ')' is removed, so
-                // with ')' at index 4, the character at index 6 goes.
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (argsCount == 0)
                 {
                     pos = des.IndexOf(')' )+ 1;
-                    des=des.Remove(pos+1,1);
                 }
                 
-                // Each argument is the text before the next ')', without that ')'; the loop still
-                // runs for as long as any comma is left in des.
-                pos = des.IndexOf(')');
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
+                else pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
                 Args[argsCount] = subs;

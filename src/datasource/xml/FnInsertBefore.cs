@@ -72,16 +72,15 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             while (des.IndexOf(',') != -1)
             {
                 
-                // Runs on the first pass only and deletes the character two positions past the
-                // first ')', so the text must reach that far: for "(a)bc" it drops the "c".
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (argsCount == 0)
                 {
                     pos = des.IndexOf(')') + 1;
-                    des = des.Remove(pos + 1, 1);
                 }
-                // Every pass needs a ')' in des, since each argument ends at IndexOf(')') and that
-                // ')' is cut away with it.
-                pos = des.IndexOf(')');
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
+                else pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
                 Args[argsCount] = subs;

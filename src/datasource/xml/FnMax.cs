@@ -71,15 +71,14 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             while (des.IndexOf(',') != -1)
             {
 
-                // First pass only: removes the character at the index of the first ')' plus two,
-                // for example index 7 when ')' is at 5.
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (argsCount == 0)
                 {
                     pos = des.IndexOf(')') + 1;
-                    des = des.Remove(pos + 1, 1);
                 }
                 
-                pos = des.IndexOf(')');
+                else pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
                 Args[argsCount] = subs;

@@ -71,17 +71,16 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             while (des.IndexOf(',') != -1)
             {
 
-                // The text must reach two characters past the first ')', because that character is
-                // deleted: for "(s)xy" the "y" goes.
+                // On the first pass only, the split index is set one past the first closing
+                // parenthesis, so the first argument is the whole parenthesized sequence.
                 if (argsCount == 0)
                 {
                     pos = des.IndexOf(')') + 1;
-                    des = des.Remove(pos + 1, 1);
                 }
 
-                // The piece ends just before the next ')', and that ')' is dropped along with it;
-                // des then keeps only what follows.
-                pos = des.IndexOf(')');
+                // Each argument is the trimmed text before the split index (on later passes the
+                // next comma), and the loop continues while a comma remains.
+                else pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
                 Args[argsCount] = subs;

@@ -78,9 +78,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				if (argsCnt == 0)
 				{
 					pos = FullOp.IndexOf(')') + 1;
-					FullOp = FullOp.Remove(pos + 1,1);
 				}
-				pos = FullOp.IndexOf(')');
 				Value = FullOp.Substring(0, pos);
 				Value = Value.Trim();
 				Args[argsCnt] = Value;

@@ -62,9 +62,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				if(i == 0)
 				{
 					pos = q.IndexOf(')') + 1;
-					q = q.Remove(pos+1, 1);
 				}
-				pos = q.IndexOf(')');
 				temp = q.Substring(0, pos);
 				temp = temp.Trim();
 				Args[i] = temp;

@@ -93,9 +93,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				if (arg == 0)
 				{
 					idx = fo.IndexOf(')') + 1;
-					fo = fo.Remove(idx+1, 1);
 				}
-				idx = fo.IndexOf(')');
 				string sub = fo.Substring(0, idx);
 				sub = sub.Trim();
 

@@ -262,6 +262,30 @@ public class XPathFuncFactory
                 return new FnSubtractdateTimesyieldingyearMonthDuration();
             case "sum":
                 return new FnSum();
+            case "timezone-from-date":
+                return new FnTimezonefromdate();
+            case "timezone-from-datetime":
+                return new FnTimezonefromdateTime();
+            case "timezone-from-time":
+                return new FnTimezonefromtime();
+            case "tokenize":
+                return new FnTokenize();
+            case "trace":
+                return new FnTrace();
+            case "translate":
+                return new FnTranslate();
+            case "true":
+                return new FnTrue();
+            case "unordered":
+                return new FnUnordered();
+            case "upper-case":
+                return new FnUpperCase();
+            case "year-from-date":
+                return new FnYearfromdate();
+            case "year-from-datetime":
+                return new FnYearfromdatetime();
+            case "years-from-yearmonthduration":
+                return new FnYearsFromyearMonthDuration();
             case "zero-or-one":
                 return new FnZeroorone();
             // Any name not listed above ends here, and RetrieveFunc turns the exception into a

@@ -103,8 +103,8 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
       /// </summary>
       /// <param name="literal">Item to make literal.</param>
       /// <returns>The literal.</returns>
-      protected string MakeStringLiteral(String literal) {
-         return "\"" + literal + "\"";
+      protected virtual string MakeStringLiteral(String literal) {
+         return "\"" + literal?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
       }
 
       public string GetName(DataSourceProfile profile) {

@@ -349,7 +349,7 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 						try
 						{
 							cmd.Transaction = txn;
-							cmd.CommandText = "select * from Schedule order by runNext, scheduleId top 1";
+							cmd.CommandText = "select * from Schedule order by runNext, scheduleId limit 1";
 							ScheduleItem item;
 							using (WrDataReader reader = cmd.WrExecuteReader())
 							{

@@ -92,7 +92,11 @@ namespace net.obteren.api.csharp
         public static TemplateMetrics GetMetrics(Stream template)
         {
             TemplateMetrics metrics = new TemplateMetrics();
-            List<string> tags = tagRegex.Matches(TemplateText(template)).Cast<Match>().Select(m => System.Net.WebUtility.HtmlDecode(m.Value)).ToList();
+            MemoryStream data = new MemoryStream();
+            template.CopyTo(data);
+            metrics.AutoTagData = DesignerData(data.ToArray());
+            data.Position = 0;
+            List<string> tags = tagRegex.Matches(TemplateText(data)).Cast<Match>().Select(m => System.Net.WebUtility.HtmlDecode(m.Value)).ToList();
             HashSet<string> defined = new HashSet<string>(tags.SelectMany(t => varDefRegex.Matches(t).Cast<Match>()).Select(m => m.Groups[1].Value));
             metrics.Datasources.AddRange(tags.SelectMany(t => datasourceRegex.Matches(t).Cast<Match>()).Select(m => m.Groups[1].Value)
                 .Where(name => name.Length > 0).Distinct());
@@ -152,30 +156,37 @@ namespace net.obteren.api.csharp
         public void ProcessData(IReportDataSource dataSource, string name)
         {
             dataSources[name ?? ""] = dataSource;
+            Apply(dataSource, name);
         }
 
         /// <summary>Apply all data sources to the template at once.</summary>
         public void ProcessData(IDictionary<string, IReportDataSource> sources)
         {
             foreach (KeyValuePair<string, IReportDataSource> pair in sources)
+            {
                 dataSources[pair.Key ?? ""] = pair.Value;
+                Apply(pair.Value, pair.Key);
+            }
         }
 
         /// <summary>Clean the selects of the given data sources in the template.</summary>
         public void CleanSelects(CleanDatasource[] datasources, DataSourceWrapper.PARAM_MODE parameters, bool fixExpressions)
         {
+            Clean(datasources);
         }
 
         /// <summary>Update the imported pods in the template.</summary>
         public void UpdatePods(List<PodUpdate> updates)
         {
+            Update(updates);
         }
 
         /// <summary>Build the report.</summary>
         public void ProcessComplete()
         {
             report = new MemoryStream();
-            report.Write(templateData, 0, templateData.Length);
+            byte[] data = Render();
+            report.Write(data, 0, data.Length);
             if (output != null)
                 report.WriteTo(output);
             report.Position = 0;
@@ -306,5 +317,14 @@ namespace net.obteren.api.csharp
     /// <summary>An update to make to the pods a template imports.</summary>
     public partial class PodUpdate
     {
+        public PodUpdate(string oldSelect, string newSelect)
+        {
+            OldSelect = oldSelect;
+            NewSelect = newSelect;
+        }
+
+        /// <summary>The select (file) of the import tags to point elsewhere.</summary>
+        public string OldSelect { get; private set; }
+        public string NewSelect { get; private set; }
     }
 }

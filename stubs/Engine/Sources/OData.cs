@@ -16,7 +16,12 @@ namespace ObterenReportsDrivers.net.obteren.datasource.odata
         {
             ConnectionString = connectionString;
             Url = Property(connectionString, "Url");
+            // the service describes itself first: one that isn't there (or refuses the credentials) fails here
+            Metadata = Download("$metadata");
         }
+
+        /// <summary>the service's $metadata document (CSDL), read when the data source is created.</summary>
+        public string Metadata { get; private set; }
 
         public string ConnectionString { get; private set; }
 
@@ -29,7 +34,8 @@ namespace ObterenReportsDrivers.net.obteren.datasource.odata
         public override IEnumerable<object> selectRows(BaseTag tag, string select, global::net.obteren.datasource.DataSourceNode[] stack)
         {
             JToken result = Read(getRootNode().AdjustSelect(select, stack).Trim());
-            JToken rows = result["value"] ?? (result["d"] is JObject && result["d"]["results"] != null ? result["d"]["results"] : result["d"]) ?? result;
+            // an entry set ({"value":[...]}, v1-3 verbose {"d":{"results":[...]}}), or a single value such as a /$count
+            JToken rows = !(result is JObject) ? result : result["value"] ?? (result["d"] is JObject && result["d"]["results"] != null ? result["d"]["results"] : result["d"]) ?? result;
             return (rows is JArray ? rows.Children().ToList() : new List<JToken> { rows }).Cast<object>().ToList();
         }
 
@@ -50,14 +56,20 @@ namespace ObterenReportsDrivers.net.obteren.datasource.odata
 
         private JToken Read(string select)
         {
-            using (WebClient client = new WebClient())
+            return JToken.Parse(Download(select));
+        }
+
+        /// <summary>The text the service answers for a resource path (relative to the service root) or a full URL.</summary>
+        private string Download(string select)
+        {
+            using (WebClient client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
             {
                 string user = Property(ConnectionString, "Username");
                 if (!string.IsNullOrEmpty(user))
                     client.Credentials = new NetworkCredential(user, Property(ConnectionString, "Password"), Property(ConnectionString, "Domain"));
                 client.Headers[HttpRequestHeader.Accept] = Version < 3 ? "application/json;odata=verbose" : "application/json";
                 string url = select.Contains("://") ? select : Url.TrimEnd('/') + "/" + select.TrimStart('/');
-                return JToken.Parse(client.DownloadString(url));
+                return client.DownloadString(url);
             }
         }
 

@@ -84,7 +84,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_IMAGE:
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_TEXT:
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_STRING:
-                        strDefValue = "\"" + strDefValue.Replace("\\", "\\\\") + "\"";
+                        strDefValue = "\"" + strDefValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                         break;
                 }
             }

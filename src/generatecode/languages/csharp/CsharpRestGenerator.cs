@@ -42,11 +42,13 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
                 value = variable.DefaultValues[0].Value.ToString();
                 if (variable.VarType == global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_DATE)
                     value = string.Format("Convert.ToDateTime(\"{0}\")", value);
+                else
+                    value = "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             }
             else
                 value = FillerVariableDefaultValue(variable, value);
 
-            var line = string.Format("variableList.Add(new TemplateVariable() {{Name = \"{0}\", Value = \"{1}\"}});",
+            var line = string.Format("variableList.Add(new TemplateVariable() {{Name = \"{0}\", Value = {1}}});",
                 variable.Name,
                 value);
             return line;

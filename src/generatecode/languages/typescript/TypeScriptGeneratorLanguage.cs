@@ -66,11 +66,11 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.typescript
         {
             string value = "";
             if (IsValidDefaultValue(variable))
-                value = variable.DefaultValues[0].Value.ToString();
+                value = "\"" + variable.DefaultValues[0].Value.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             else
                 value = FillerVariableDefaultValue(variable, value);
 
-            string line = string.Format("new Variable.TemplateVariable[(\"{0}\", \"{1}\")]", variable.Name, value);
+            string line = string.Format("new Variable.TemplateVariable[(\"{0}\", {1})]", variable.Name, value);
             return line;
         }
 

@@ -79,7 +79,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_STRING:
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_TEXT:
                     case global::net.obteren.api.csharp.TemplateVariable.VAR_TYPE.VAR_IMAGE:
-                        value = "\"" + (value.Replace("\\", "\\\\")) + "\"";
+                        value = "\"" + (value.Replace("\"", "\"\"")) + "\"";
                         break;
                 }
             }

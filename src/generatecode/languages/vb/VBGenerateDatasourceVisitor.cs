@@ -49,6 +49,11 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
             ev.InitalizeCode += addDataSourceToMap;
         }
 
+        protected override string MakeStringLiteral(string literal)
+        {
+            return "\"" + literal?.Replace("\"", "\"\"") + "\"";
+        }
+
         private string GenerateAddDatasourceToMap(string datasource)
         {
             return Environment.NewLine + string.Format("dataSources.Add({0},{1})", MakeStringLiteral(datasourceName), datasource);

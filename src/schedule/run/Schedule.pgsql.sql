@@ -1,0 +1,52 @@
+-- The schedule store (ScheduleManager) on PostgreSQL: the scheduled reports, their variables and their runs.
+CREATE TABLE Schedule (
+  scheduleId BIGSERIAL PRIMARY KEY,
+  sTitle VARCHAR(255) NOT NULL,
+  sDescription TEXT NULL,
+  templateFilename VARCHAR(1024) NOT NULL,
+  reportFormat SMALLINT NOT NULL,
+  runTime TIMESTAMP NOT NULL,
+  repeatType SMALLINT NOT NULL,
+  runCycle SMALLINT NULL,
+  runPeriod SMALLINT NULL,
+  runDay SMALLINT NULL,
+  runWeek SMALLINT NULL,
+  runWeekday SMALLINT NULL,
+  saveFolder VARCHAR(1024) NULL,
+  saveNum INT NULL,
+  emailTo VARCHAR(1024) NULL,
+  revStamp BIGINT NOT NULL DEFAULT 0,
+  runLast TIMESTAMP NULL,
+  runResult TEXT NULL,
+  runNext TIMESTAMP NOT NULL,
+  timezone VARCHAR(255) NOT NULL,
+  runCulture VARCHAR(64) NOT NULL,
+  tSiteUrl VARCHAR(1024) NULL,
+  system VARCHAR(64) NULL,
+  dspGuid VARCHAR(64) NULL,
+  isRptAsm VARCHAR(5) NULL,
+  saveSiteUrl VARCHAR(1024) NULL
+);
+-- the revision stamp: every update of a row bumps it
+CREATE FUNCTION ScheduleRevStamp() RETURNS TRIGGER AS $$ BEGIN NEW.revStamp := OLD.revStamp + 1; RETURN NEW; END $$ LANGUAGE plpgsql;
+CREATE TRIGGER ScheduleRevStamp BEFORE UPDATE ON Schedule FOR EACH ROW EXECUTE PROCEDURE ScheduleRevStamp();
+CREATE TABLE ScheduleVars (
+  scheduleId BIGINT NOT NULL,
+  varName VARCHAR(255) NOT NULL,
+  varText TEXT NULL,
+  varDate TIMESTAMP NULL,
+  varLong BIGINT NULL,
+  varDouble DOUBLE PRECISION NULL,
+  calOffset SMALLINT NOT NULL,
+  PRIMARY KEY (scheduleId, varName),
+  FOREIGN KEY (scheduleId) REFERENCES Schedule (scheduleId)
+);
+CREATE TABLE ScheduleRun (
+  runId BIGSERIAL PRIMARY KEY,
+  scheduleId BIGINT NOT NULL,
+  runTime TIMESTAMP NOT NULL,
+  runResult TEXT NULL,
+  savedFile VARCHAR(1024) NULL,
+  sentTo VARCHAR(1024) NULL,
+  FOREIGN KEY (scheduleId) REFERENCES Schedule (scheduleId)
+);
