@@ -362,7 +362,7 @@ namespace ElraNo.Tests
             config.Save(file);
             AppDomain domain = AppDomain.CreateDomain("schedule", null,
                 new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(assembly), ConfigurationFile = file });
-            // not unloaded: Mono fails to load Npgsql's generic types again once a domain that used them is unloaded
+            // not unloaded: on Mono, a domain made after unloading others that used Npgsql crashed the runtime in Npgsql's type handlers
             Remote remote = (Remote)domain.CreateInstanceAndUnwrap(typeof(Remote).Assembly.FullName, typeof(Remote).FullName);
             string error = remote.Call(body, args);
             Assert.True(error == null, error);

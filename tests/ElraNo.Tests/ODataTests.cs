@@ -1,0 +1,166 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Xml;
+using ElraNo.net.obteren.arrow.datasource.nodes;
+using ElraNo.net.obteren.arrow.datasource.odata;
+using ElraNo.net.obteren.arrow.datasource.odata.utils;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ElraNo.Tests
+{
+    /// <summary>OData sources (v1-3 and v4) against the replacement service in stubs/ODataService: keeping, connecting, browsing $metadata, parsing queries.</summary>
+    public class ODataTests
+    {
+        /// <summary>The replacement OData service, serving data/odata/shop.json under the metadata of the version asked for; stopped on dispose.</summary>
+        private sealed class Service : IDisposable
+        {
+            private readonly Process process;
+            public readonly string Url;
+
+            public Service(int version)
+            {
+                int port = FreePort();
+                string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "odata");
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ODataService.exe");
+                string args = port + " \"" + Path.Combine(dir, version == 4 ? "shop-v4.xml" : "shop-v3.xml") + "\" \"" + Path.Combine(dir, "shop.json") + "\"";
+                bool mono = Type.GetType("Mono.Runtime") != null;
+                process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args)
+                {
+                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, CreateNoWindow = true
+                });
+                string first = process.StandardOutput.ReadLine();
+                Assert.StartsWith("listening", first);
+                Url = "http://127.0.0.1:" + port + "/";
+            }
+
+            public void Dispose()
+            {
+                process.StandardInput.Close();
+                if (!process.WaitForExit(5000))
+                    process.Kill();
+                process.Dispose();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static BaseNode Child(BaseNode node, string text) => node.Children.Single(c => c.Text == text);
+
+        // ---- the job, for each protocol: keep, connect, browse $metadata, read data, parse a query ----
+
+        [Fact]
+        public void ODataV3_KeptConnectedBrowsedAndParsed() => Job(3);
+
+        [Fact]
+        public void ODataV4_KeptConnectedBrowsedAndParsed() => Job(4);
+
+        private static void Job(int version)
+        {
+            using (var service = new Service(version))
+            {
+                var info = new ODataSourceInfo("Url=" + service.Url + ";Version=" + version + ";Username=ann;Password=secret;");
+
+                // kept: ToXml, then the factory's FromXml
+                var sb = new StringBuilder();
+                using (XmlWriter w = XmlWriter.Create(sb))
+                {
+                    w.WriteStartElement("datasource");
+                    info.ToXml(w, null, false);
+                    w.WriteEndElement();
+                }
+                var doc = new XmlDocument();
+                doc.LoadXml(sb.ToString());
+                var back = (ODataSourceInfo)new ODataProviderFactory().CreateDatasourceFromXml(doc.DocumentElement, null);
+                Assert.Equal(service.Url, back.Url);
+                Assert.Equal(version, back.Version);
+                Assert.Equal("ann", back.Credentials.Username);
+                Assert.Equal("secret", back.Credentials.Password);
+
+                Assert.True(info.CanConnect(null), info.Error?.ToString());
+
+                // browse: service / container / entity sets / properties and navigation links
+                var service0 = (ODataServiceNode)info.BuildNodes(null);
+                Assert.Equal("ODATA : ", service0.Text.Substring(0, 8));
+                BaseNode container = service0.Children.Single();
+                Assert.Equal("ShopContainer", container.Text);
+                Assert.Equal(new[] { "Customers", "Orders" }, container.Children.Select(c => c.Text));
+                BaseNode customers = Child(container, "Customers");
+                Assert.Equal("Customers", customers.Select);
+                Assert.Equal(new[] { "ID", "Name", "Age", "Address", "Orders" }, customers.Children.Select(c => c.Text));
+                Assert.Equal("Customers?$select=Name&$top=1", Child(customers, "Name").Select);
+                Assert.True(Child(customers, "Address").IsComplexType);
+                var orders = (ODataPropertyNodeBase)Child(customers, "Orders");
+                Assert.Equal("Customers?$expand=Orders&$select=Orders", orders.Select);
+
+                // a navigation link opened: its properties hang under the node that holds them
+                BaseNode opened = orders.InstantiateComplexType(orders);
+                Assert.Equal(new[] { "ID", "Amount", "Customer" }, opened.Children.Select(c => c.Text));
+                foreach (BaseNode child in opened.Children)
+                    Assert.Same(opened, child.Parent);
+
+                // the engine's data source reads entries and counts from the service
+                var engine = info.EngineDataSource.Datasource;
+                var rows = engine.selectRows(null, "Customers?$filter=Age gt 30 and startswith(Name,'A')&$select=Name&$orderby=Name desc", null).Cast<JObject>().ToList();
+                Assert.Equal(new[] { "Ann", "Alf" }, rows.Select(r => (string)r["Name"]));
+                Assert.Null(rows[0]["Age"]);
+                Assert.Equal(3L, ((JValue)engine.selectRows(null, "Customers/$count", null).Single()).Value);
+
+                // a query parsed against the model
+                string query = "Customers?$select=Name,Age&$filter=Age gt 30 and startswith(Name,'A')&$orderby=Name";
+                ODataStatement stmt = version == 4
+                    ? ODataParserV4.Parse((Microsoft.OData.Edm.IEdmModel)service0.Model, query, info)
+                    : ODataParserV123.Parse((Microsoft.Data.Edm.IEdmModel)service0.Model, query, info);
+                Assert.Equal("Customers", stmt.Resource.Text);
+                Assert.Equal(new[] { "Name", "Age" }, stmt.Selects.Select(p => p.Text));
+                Assert.Equal("Name", stmt.OrderBys.Single().Text);
+                Assert.True(stmt.Filter.IsAnd);
+                var age = (ODataStatement.Operation)stmt.Filter.Operations[0];
+                Assert.Equal("Age", age.Property.Text);
+                Assert.Equal("gt", age.Op);
+                Assert.Equal("30", age.Value);
+                var starts = (ODataStatement.Operation)stmt.Filter.Operations[1];
+                Assert.True(starts.IsFunction);
+                Assert.Equal("startswith", starts.Function.Name);
+                Assert.Equal("Name", starts.Function.Property.Text);
+                Assert.Equal("A", starts.Function.Value);
+            }
+        }
+
+        // ---- a service that isn't there ----
+
+        [Fact]
+        public void CanConnect_NoService_FalseWithReason()
+        {
+            var info = new ODataSourceInfo("Url=http://127.0.0.1:" + FreePort() + "/;Version=4;");
+            Assert.False(info.CanConnect(null));
+            Assert.IsType<global::net.obteren.datasource.DataConnectionException>(info.Error);
+            Assert.IsType<WebException>(info.Error.InnerException);
+        }
+
+        // ---- the selects the designer builds ----
+
+        [Fact]
+        public void SelectTopNAndCount()
+        {
+            var info = new ODataSourceInfo("Url=http://127.0.0.1/;");
+            Assert.Equal("Customers?$top=5", info.SelectTopN("Customers", 5));
+            Assert.Equal("Customers?$select=Name&$top=5", info.SelectTopN("Customers?$select=Name", 5));
+            Assert.Equal("Customers?$top=2", info.SelectTopN("Customers?$top=2", 5));
+            var var = new ElraNo.net.obteren.arrow.schedule.TemplateVar { Name = "Id", Dataset = new ObterenInterfaces.net.obteren.datasource.DatasetBase { Select = "Customers" } };
+            Assert.Equal("Customers/$count", info.SelectCount(var));
+        }
+    }
+}
