@@ -52,7 +52,7 @@ namespace ElraNo.net.obteren.arrow.charts
 					ret.Add(MakeOp("9", "line.layout_9.png", GlobalStrings.ChartOperation_TitleAbove_LegendRight_DataLabels));
 					ret.Add(MakeOp("10", "line.layout_10.png", GlobalStrings.ChartOperation_Title_Legend_Labels));
 					ret.Add(MakeOp("11", "line.layout_11.png", GlobalStrings.ChartOperation_LinesOnly));
-					ret.Add(MakeOp("11", "line.layout_12.png", GlobalStrings.ChartOperation_NoTitle_LegendRight_NoLabels));
+					ret.Add(MakeOp("12", "line.layout_12.png", GlobalStrings.ChartOperation_NoTitle_LegendRight_NoLabels));
 					break;
 				case "pie":
 					ret.Add(MakeOp("1", "pie.layout_1.png", GlobalStrings.ChartOperation_TitleAbove_NoLegend));

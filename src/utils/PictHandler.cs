@@ -143,13 +143,13 @@ namespace ElraNo.net.obteren.arrow.utils
 
             // Example: wrap=SQUARE gives SQUARE, while wrap=square or no wrap attribute gives
             // INLINE because the key must match exactly.
-            wrap = mapPropToWrap.ContainsKey(tag.getAttribute("wrap")) ? mapPropToWrap[tag.getAttribute("wrap")] : WRAP.INLINE;
+            wrap = mapPropToWrap.ContainsKey(tag.getAttribute("wrap") ?? "") ? mapPropToWrap[tag.getAttribute("wrap")] : WRAP.INLINE;
             // Alignment defaults to OFFSET, meaning the picture is placed by its left or top
             // offset; position references default to INLINE.
-            alignHorz = mapPropToHorzAlign.ContainsKey(tag.getAttribute("horz-align")) ? mapPropToHorzAlign[tag.getAttribute("horz-align")] : ALIGN_HORZ.OFFSET;
-            posHorz = mapPropToHorzPos.ContainsKey(tag.getAttribute("horz-position")) ? mapPropToHorzPos[tag.getAttribute("horz-position")] : POS_HORZ.INLINE;
-            alignVert = mapPropToVertAlign.ContainsKey(tag.getAttribute("vert-align")) ? mapPropToVertAlign[tag.getAttribute("vert-align")] : ALIGN_VERT.OFFSET;
-            posVert = mapPropToVertPos.ContainsKey(tag.getAttribute("vert-position")) ? mapPropToVertPos[tag.getAttribute("vert-position")] : POS_VERT.INLINE;
+            alignHorz = mapPropToHorzAlign.ContainsKey(tag.getAttribute("horz-align") ?? "") ? mapPropToHorzAlign[tag.getAttribute("horz-align")] : ALIGN_HORZ.OFFSET;
+            posHorz = mapPropToHorzPos.ContainsKey(tag.getAttribute("horz-position") ?? "") ? mapPropToHorzPos[tag.getAttribute("horz-position")] : POS_HORZ.INLINE;
+            alignVert = mapPropToVertAlign.ContainsKey(tag.getAttribute("vert-align") ?? "") ? mapPropToVertAlign[tag.getAttribute("vert-align")] : ALIGN_VERT.OFFSET;
+            posVert = mapPropToVertPos.ContainsKey(tag.getAttribute("vert-position") ?? "") ? mapPropToVertPos[tag.getAttribute("vert-position")] : POS_VERT.INLINE;
             // TryParse writes 0 on failure, so a non-numeric value behaves like a missing one.
             if (tag.containsAttribute("width"))
                 int.TryParse(tag.getAttribute("width"), out width);

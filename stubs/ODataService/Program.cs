@@ -273,6 +273,8 @@ namespace ODataService
                 return inner;
             }
             var left = Operand();
+            if (Array.IndexOf(new[] { "eq", "ne", "gt", "ge", "lt", "le" }, Peek) < 0)
+                return row => left(row).Type == JTokenType.Boolean && (bool)left(row);    // startswith(...) alone
             string op = Next();
             var right = Operand();
             switch (op)

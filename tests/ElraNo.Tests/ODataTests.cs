@@ -126,12 +126,14 @@ namespace ElraNo.Tests
                 Assert.Equal("Customers", stmt.Resource.Text);
                 Assert.Equal(new[] { "Name", "Age" }, stmt.Selects.Select(p => p.Text));
                 Assert.Equal("Name", stmt.OrderBys.Single().Text);
-                Assert.True(stmt.Filter.IsAnd);
-                var age = (ODataStatement.Operation)stmt.Filter.Operations[0];
+                // the filter is one bracketed "and" of a comparison and a function
+                var where = (ODataStatement.Comparison)stmt.Filter.Operations.Single();
+                Assert.True(where.IsAnd);
+                var age = (ODataStatement.Operation)where.Operations[0];
                 Assert.Equal("Age", age.Property.Text);
                 Assert.Equal("gt", age.Op);
                 Assert.Equal("30", age.Value);
-                var starts = (ODataStatement.Operation)stmt.Filter.Operations[1];
+                var starts = (ODataStatement.Operation)where.Operations[1];
                 Assert.True(starts.IsFunction);
                 Assert.Equal("startswith", starts.Function.Name);
                 Assert.Equal("Name", starts.Function.Property.Text);
@@ -146,7 +148,7 @@ namespace ElraNo.Tests
         {
             var info = new ODataSourceInfo("Url=http://127.0.0.1:" + FreePort() + "/;Version=4;");
             Assert.False(info.CanConnect(null));
-            Assert.IsType<global::net.obteren.datasource.DataConnectionException>(info.Error);
+            Assert.IsType<global::net.obteren.env.DataConnectionException>(info.Error);
             Assert.IsType<WebException>(info.Error.InnerException);
         }
 

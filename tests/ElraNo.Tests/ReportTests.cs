@@ -87,6 +87,23 @@ namespace ElraNo.Tests
             }
             Assert.StartsWith("%PDF-", Encoding.ASCII.GetString(Run(new CreateReport.RunReportParams(Report.REPORT_TYPE.PDF), doc, template)));
 
+            // HTML: the template's images go to the image folder and are kept with the report
+            using (var docx = WordprocessingDocument.Open(template, true))
+            using (var bmp = new System.Drawing.Bitmap(4, 4))
+            using (var png = new MemoryStream())
+            {
+                bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                png.Position = 0;
+                docx.MainDocumentPart.AddImagePart(ImagePartType.Png).FeedData(png);
+            }
+            var html = new CreateReport.RunReportParams(Report.REPORT_TYPE.HTML_WORD_DIV) { HtmlImageDiskPath = dir, HtmlImageHtmlPath = "img", HtmlImageFilenamePrefix = "r1_" };
+            var htmlOut = new MemoryStream();
+            var htmlRun = (ReportHtml)CreateReport.RunReport(html, null, doc, null, template, File.OpenRead(template), htmlOut);
+            string image = Assert.Single(htmlRun.Bitmaps).Filename;
+            Assert.StartsWith("r1_", image);
+            Assert.Contains("<img src=\"img/" + image + "\"/>", Encoding.UTF8.GetString(htmlOut.ToArray()));
+            Assert.True(File.Exists(Path.Combine(dir, image)));
+
             // spreadsheet and presentation templates: the tags in their cells and slides
             string xlsx = Path.Combine(dir, "t.xlsx"), pptx = Path.Combine(dir, "t.pptx");
             MakePackage(xlsx, "/xl/sharedStrings.xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml",
@@ -122,10 +139,11 @@ namespace ElraNo.Tests
         public void RunReport_TwoSources_EachSourceIsOpenWhileTheDataIsProcessed()
         {
             string dir = TestSettings.NewFolder();
-            string template = MakeDocx(Path.Combine(dir, "t.docx"), new[] { "<wr:out select='/root/person[1]/name' datasource='people'/>", "<wr:out select='/cities/city' datasource='cities'/>" });
+            string template = MakeDocx(Path.Combine(dir, "t.docx"), new[] { "<wr:out select='/root/person[1]/name' datasource='people'/>", "<wr:out select='/cities/city' datasource='cities'/>",
+                "<wr:if select='/cities/city' datasource='cities'>", "yes", "<wr:else>", "no", "<wr:endIf>" });
             DocGlobal doc = Doc(XmlProfile(dir, "people", People, true), XmlProfile(dir, "cities", Cities, true));
 
-            Assert.Equal("Alice|Oslo", DocxText(Run(new CreateReport.RunReportParams(Report.REPORT_TYPE.DOCX), doc, template)));
+            Assert.Equal("Alice|Oslo||yes|", DocxText(Run(new CreateReport.RunReportParams(Report.REPORT_TYPE.DOCX), doc, template)));
             Assert.All(doc.AllDataSources, p => Assert.True(((ClosableXmlInfo)p.DataSourceInfo).Closed));
         }
 
@@ -215,9 +233,9 @@ namespace ElraNo.Tests
 
             Assert.Equal("ERROR: missing datasource @0", Assert.Single(Validate(doc, vars, "<wr:out select='/root' datasource='nowhere'/>")));
             Assert.Single(Validate(doc, vars, "<wr:endForEach>"));
-            Assert.Single(Validate(doc, vars, "<wr:forEach select='/root/person' var='p'>"));
+            Assert.Contains("must be in a 'foreach'", Assert.Single(Validate(doc, vars, "<wr:forEach select='/root/person' var='p'>")));
             Assert.Contains(Validate(doc, vars, "<wr:out select='${q}/name'/>"), m => m.StartsWith("ERROR") && m.Contains("(q)"));
-            Assert.Contains(Validate(doc, vars, "<wr:forEach select='${p}/x' var='p'>", "<wr:endForEach>"), m => m.StartsWith("ERROR"));
+            Assert.Contains(Validate(doc, vars, "<wr:forEach select='${p}/x' var='p'>", "<wr:endForEach>"), m => m.StartsWith("ERROR") && m.Contains("own source"));
             Assert.Contains(Validate(doc, vars, "<wr:out select='/root/[' />"), m => m.StartsWith("ERROR"));
         }
     }

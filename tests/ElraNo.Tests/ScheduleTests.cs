@@ -73,7 +73,7 @@ namespace ElraNo.Tests
                 Assert.All(smtp.Messages, m => Assert.Contains("Subject: Sales by region", m));
                 Assert.All(smtp.Messages, m => Assert.Contains("Sales.txt", m));
                 string report = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "out", "Sales_3.txt")));
-                Assert.Equal(2, smtp.Messages.Count(m => m.Replace("\r\n", "").Contains(report)));
+                Assert.Equal(2, smtp.Messages.Count(m => m.Replace("\n", "").Contains(report)));
             }
         }
 
@@ -216,7 +216,8 @@ namespace ElraNo.Tests
                 string data = Path.Combine(folder, "sales.xml");
                 File.WriteAllText(data, "<sales><region name='East' total='800'/><region name='West' total='1200'/></sales>");
                 string[] lines = { "Sales report", "West: <wr:out select=\"/sales/region[@name='${region}']/@total\" datasource=\"sales\"/>",
-                    "Regions: <wr:out select=\"count(/sales/region)\" datasource=\"sales\"/>" };
+                    "Regions: <wr:out select=\"count(/sales/region)\" datasource=\"sales\"/>",
+                    "Week of <wr:out select=\"concat('${week}', '')\" datasource=\"sales\"/>, quarter of <wr:out select=\"concat('${quarter}', '')\" datasource=\"sales\"/>" };
                 string text = Path.Combine(folder, "sales.txt");
                 File.WriteAllLines(text, lines);
                 DataSourceProfileCollection profiles = new DataSourceProfileCollection
@@ -232,9 +233,15 @@ namespace ElraNo.Tests
                 item.SaveFolder = Path.Combine(folder, "out");
                 item.EmailTo = "boss@example.test; team@example.test";
                 item.Variables.Add(new ScheduleVarItem(0, "region", "West", ScheduleVarItem.CAL_OFFSET.FIXED));
+                item.Variables.Add(new ScheduleVarItem(0, "week", null, ScheduleVarItem.CAL_OFFSET.START_OF_WEEK));
+                item.Variables.Add(new ScheduleVarItem(0, "quarter", null, ScheduleVarItem.CAL_OFFSET.START_OF_QUARTER));
                 mgr.Insert(item);
                 item = mgr.FindById(item.Id);
-                string expected = string.Join(Environment.NewLine, "Sales report", "West: 1200", "Regions: 2");
+                // dates in the item's culture (de-DE: weeks start on Monday)
+                DateTime today = DateTime.Now.Date;
+                string week = today.AddDays(-(((int)today.DayOfWeek + 6) % 7)).ToString("dd.MM.yyyy");
+                string quarter = new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1).ToString("dd.MM.yyyy");
+                string expected = string.Join(Environment.NewLine, "Sales report", "West: 1200", "Regions: 2", "Week of " + week + ", quarter of " + quarter);
 
                 // the data sources the template's metadata names
                 ScheduleRunItem run = RunScheduledReport.Run(item);

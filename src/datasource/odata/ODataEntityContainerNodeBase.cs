@@ -41,7 +41,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public object Container { get; protected set; }
 
-        public abstract string Text { get; }
+        public abstract override string Text { get; }
 
         public override string Select
         {

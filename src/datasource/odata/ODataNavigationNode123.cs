@@ -118,10 +118,10 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                 switch (eprop.PropertyKind)
                 {
                     case EdmPropertyKind.Structural:
-                        ret.children.Add(ODataPropertyNodeFactory(this, ew, eprop as IEdmStructuralProperty));
+                        ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop as IEdmStructuralProperty));
                         break;
                     case EdmPropertyKind.Navigation:
-                        ret.children.Add(new ODataNavigationNode123(this, ew, eprop as IEdmNavigationProperty));
+                        ret.children.Add(new ODataNavigationNode123(ret, ew, eprop as IEdmNavigationProperty));
                         break;
                 }
             }

@@ -1,6 +1,7 @@
 // Stand-in for the reporting engine's data source providers, as this library calls them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using java.util;
 using net.obteren.chart;
@@ -39,7 +40,7 @@ namespace net.obteren.datasource
         /// <summary>The rows (DataRow, XPathNavigator, JToken...) a forEach or query select gives.</summary>
         public virtual IEnumerable<object> selectRows(BaseTag tag, string select, DataSourceNode[] stack)
         {
-            throw NotHere();
+            return DataSourceNode.Rows(selectData(tag, select, stack));
         }
 
         /// <summary>The value a select gives, relative to the row of node.</summary>
@@ -93,10 +94,10 @@ namespace net.obteren.datasource
         public DataSourceProvider getDataSourceProvider() { return provider; }
 
         /// <summary>The row of data this node is on; null for the root.</summary>
-        public object getRow() { return row; }
+        public virtual object getRow() { return row; }
 
         /// <summary>The var of the forEach this node is a row of.</summary>
-        public string getVar() { return var; }
+        public virtual string getVar() { return var; }
 
         /// <summary>The iterator over this node's children (the rows of the last forEach run on it); null if none.</summary>
         public DataSourceIterator getIterator() { return iteratorOn; }
@@ -114,8 +115,8 @@ namespace net.obteren.datasource
                     continue;
                 object value;
                 found = true;
-                if (node.var == name)
-                    return field == null ? node.row : node.provider.selectValue(null, field, node, stack);
+                if (node.getVar() == name)
+                    return field == null ? node.getRow() : node.provider.selectValue(null, field, node, stack);
                 if (node.variables.TryGetValue(name, out value))
                     return value;
             }
@@ -168,7 +169,86 @@ namespace net.obteren.datasource
         }
 
         /// <summary>The data of a chart tag: the evaluated data of its graph selects.</summary>
-        public virtual ChartDataSet getData(ChartTag tag, DataSourceNode[] stack, Locale locale) { throw NotHere(); }
+        public virtual ChartDataSet getData(ChartTag tag, DataSourceNode[] stack, Locale locale)
+        {
+            var graphs = new List<GraphDataSet>();
+            for (int graph = 0; graph < 20; graph++)
+            {
+                string select = tag.getAttribute(BaseTag.indexProperty("graph{0}-select", graph));
+                if (string.IsNullOrEmpty(select))
+                    break;
+                string rowsSelect = tag.getAttribute(BaseTag.indexProperty("graph{0}-rows-select", graph));
+                var series = new List<ChartSeries>();
+                var points = new List<PlotPoint>();
+                DataSourceIterator it = iterator(LoopTag(select, "series", tag.getDatasource()), stack);
+                while (it.hasNext())
+                {
+                    DataSourceNode seriesOn = (DataSourceNode)it.next();
+                    object[] cells = Cells(seriesOn.getRow());
+                    if (string.IsNullOrEmpty(rowsSelect))
+                    {
+                        // no rows select: each row of the select is a point (category, value, ...) of one series
+                        points.Add(new PlotPoint(cells));
+                        continue;
+                    }
+                    // a rows select: each row of the select is a series, its points the rows of the rows select within it
+                    var inner = new List<DataSourceNode>(stack ?? new DataSourceNode[0]) { seriesOn };
+                    DataSourceIterator rows = seriesOn.iterator(LoopTag(rowsSelect, "data", tag.getDatasource()), inner.ToArray());
+                    var seriesPoints = new List<PlotPoint>();
+                    while (rows.hasNext())
+                        seriesPoints.Add(new PlotPoint(Cells(((DataSourceNode)rows.next()).getRow())));
+                    rows.close();
+                    series.Add(new ChartSeries(cells.Length == 0 ? "" : Convert.ToString(cells[0]), seriesPoints.ToArray()));
+                }
+                it.close();
+                if (string.IsNullOrEmpty(rowsSelect))
+                    series.Add(new ChartSeries(tag.getAttribute(BaseTag.indexProperty("graph{0}-title", graph)) ?? "", points.ToArray()));
+                graphs.Add(new GraphDataSet(series));
+            }
+            return new ChartDataSet(graphs.ToArray());
+        }
+
+        private static ForEachTag LoopTag(string select, string var, string datasource)
+        {
+            var attrs = new HashMap();
+            attrs.put("select", select);
+            attrs.put("var", var);
+            if (!string.IsNullOrEmpty(datasource))
+                attrs.put("datasource", datasource);
+            return new ForEachTag(attrs);
+        }
+
+        /// <summary>The values of a row: the columns of a DataRow, the child elements (or the text) of an XML node.</summary>
+        public static object[] Cells(object row)
+        {
+            if (row is System.Data.DataRow)
+                return ((System.Data.DataRow)row).ItemArray.Select(v => v is DBNull ? null : v).ToArray();
+            var nav = row as System.Xml.XPath.XPathNavigator;
+            if (nav != null)
+            {
+                var cells = new List<object>();
+                var child = nav.Clone();
+                if (child.MoveToFirstChild())
+                    do
+                        if (child.NodeType == System.Xml.XPath.XPathNodeType.Element)
+                            cells.Add(child.Value);
+                    while (child.MoveToNext());
+                return cells.Count > 0 ? cells.ToArray() : new object[] { nav.Value };
+            }
+            return row == null ? new object[0] : new[] { row };
+        }
+
+        /// <summary>The rows of a select's data: the rows of a DataTable, the items of a list, else the one value.</summary>
+        public static List<object> Rows(object data)
+        {
+            if (data == null)
+                return new List<object>();
+            if (data is System.Data.DataTable)
+                return ((System.Data.DataTable)data).Rows.Cast<object>().ToList();
+            if (data is System.Collections.IEnumerable && !(data is string))
+                return ((System.Collections.IEnumerable)data).Cast<object>().ToList();
+            return new List<object> { data };
+        }
 
         /// <summary>The template an import tag selects.</summary>
         public virtual object getImport(ImportTag tag, DataSourceNode[] stack, Locale locale, object context)
@@ -195,7 +275,7 @@ namespace net.obteren.datasource
         /// <summary>Run a query tag; its var then names the rows. False if it gives no row.</summary>
         public virtual bool addQuery(QueryTag tag, DataSourceNode[] stack)
         {
-            List<object> rows = new List<object>(provider.selectRows(tag, tag.getNode(), stack));
+            List<object> rows = Rows(GetQuery(tag, stack));
             variables[tag.getAttribute("var") ?? ""] = rows;
             return rows.Count > 0;
         }
@@ -323,10 +403,11 @@ namespace net.obteren.datasource
             return peeked != null;
         }
 
+        /// <summary>The next row; null when there are no more.</summary>
         public object next()
         {
             if (!hasNext())
-                throw new InvalidOperationException("No more rows.");
+                return null;
             hasPeeked = false;
             return peeked;
         }

@@ -72,8 +72,13 @@ namespace net.obteren.api.csharp
                 pos = m.Index + m.Length;
                 Token token = new Token { Text = m.Value, Tag = tag };
                 int type = tag.getXmlType();
-                if (type == 1 && open.Count > 0)
-                    tokens[open.Peek()].Else = tokens.Count;
+                if ((type == 1 || type == 23) && open.Count > 0)
+                {
+                    // an else or case belongs to the data source of its if or switch
+                    token.Match = open.Peek();
+                    if (type == 1)
+                        tokens[open.Peek()].Else = tokens.Count;
+                }
                 else if (blockEnds.ContainsValue(type) && open.Count > 0 && blockEnds[tokens[open.Peek()].Tag.getXmlType()] == type)
                 {
                     token.Match = open.Peek();
@@ -267,6 +272,22 @@ namespace net.obteren.api.csharp
             return lines;
         }
 
+        /// <summary>The images of a package template: file name and data.</summary>
+        protected List<KeyValuePair<string, byte[]>> Images()
+        {
+            List<KeyValuePair<string, byte[]>> images = new List<KeyValuePair<string, byte[]>>();
+            if (IsPackage)
+                using (Package package = System.IO.Packaging.Package.Open(new MemoryStream(templateData), FileMode.Open, FileAccess.Read))
+                    foreach (PackagePart part in package.GetParts().Where(p => p.ContentType.StartsWith("image/")))
+                        using (Stream strm = part.GetStream())
+                        using (MemoryStream ms = new MemoryStream())
+                        {
+                            strm.CopyTo(ms);
+                            images.Add(new KeyValuePair<string, byte[]>(Path.GetFileName(part.Uri.OriginalString), ms.ToArray()));
+                        }
+            return images;
+        }
+
         /// <summary>The report in the output's own form.</summary>
         protected virtual byte[] Render()
         {
@@ -281,8 +302,19 @@ namespace net.obteren.api.csharp
 
     public partial class ReportHtml
     {
-        protected override byte[] Render() => Encoding.UTF8.GetBytes("<html><head><title>" + SecurityElement.Escape(Title ?? Description ?? "") + "</title></head><body>\n"
-            + string.Concat(Lines().Select(l => "<p>" + SecurityElement.Escape(l) + "</p>\n")) + "</body></html>\n");
+        /// <summary>The lines as paragraphs, then the template's images: written to the image disk path when one is
+        /// set, and kept in Bitmaps.</summary>
+        protected override byte[] Render()
+        {
+            Bitmaps = Images().Select(img => new HtmlBitmap((ImageFilenamePrefix ?? "") + img.Key, img.Value)).ToArray();
+            if (!string.IsNullOrEmpty(ImageDiskPath))
+                foreach (HtmlBitmap bmp in Bitmaps)
+                    File.WriteAllBytes(Path.Combine(ImageDiskPath, bmp.Filename), bmp.Filedata);
+            string src = string.IsNullOrEmpty(ImageHtmlPath) ? "" : ImageHtmlPath.TrimEnd('/') + "/";
+            return Encoding.UTF8.GetBytes("<html><head><title>" + SecurityElement.Escape(Title ?? Description ?? "") + "</title></head><body>\n"
+                + string.Concat(Lines().Select(l => "<p>" + SecurityElement.Escape(l) + "</p>\n"))
+                + string.Concat(Bitmaps.Select(b => "<img src=\"" + SecurityElement.Escape(src + b.Filename) + "\"/>\n")) + "</body></html>\n");
+        }
     }
 
     public partial class ReportRtf

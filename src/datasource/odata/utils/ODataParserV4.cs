@@ -193,7 +193,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
         /// <param name="resourceUri">The entity we are querying off of.</param>
         static void WriteFilterElement(IEdmModel model, Stack<ODataStatement.Comparison> stackWheres, ODataServiceNode root, string resourceUri, ref string property, ref string operation, ref string textVariable)
         {
-            if (operation == null)
+            if (operation == null && property == null)
                 return;
             var comparison = stackWheres.Peek();
             var parenF1 = property.IndexOf('(');
@@ -338,7 +338,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
                         string op = string.Empty;
                         // see if it starts with something special
                         foreach (string t in ops)
-                            if (s.StartsWith(t))
+                            if (s.StartsWith(t) && (!char.IsLetter(t[0]) || (offset == startOffset && (s.Length == t.Length || !char.IsLetterOrDigit(s[t.Length])))))
                             {
                                 op = t;
                                 break;
