@@ -97,7 +97,7 @@ namespace ElraNo.net.obteren.arrow.businessintelligence
                             str = t[0].ToString();
                         }
                         list.Add(new VariableValuePair(t[primary], str));
-                        if (maxRows-- < 0)
+                        if (--maxRows <= 0)
                         {
                             Trap.trap();
                             break;

@@ -23,7 +23,7 @@ namespace ElraNo.net.obteren.arrow.datasource
             {
                 new AdoDataProviderFactory(), new AdoSchemaDataProviderFactory(), new DotNetXmlDataProviderFactory(),
                 new SaxonDataProviderFactory(), new JsonProviderFactory(), new ODataProviderFactory(),
-                new MongoDBProviderFactory(), new RdlDataProviderFactory()
+                new MongoDBProviderFactory(), new RdlDataProviderFactory(), new salesforce.SFDataProviderFactory()
             };
             var map = new Dictionary<string, IDataProviderFactory>();
             foreach (IDataProviderFactory factory in all)

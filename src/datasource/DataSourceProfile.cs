@@ -244,7 +244,7 @@ namespace ElraNo.net.obteren.arrow.datasource {
                             break;
                         }
                     } catch (Exception e) {
-                        string name = node.Attributes["name"].Value;
+                        string name = (node.Attributes["name"] ?? node.Attributes["global-name"]).Value;
                         if (HandleBadDatasource != null)
                             HandleBadDatasource(name, null, e, docInfo);
                         Trap.trap();

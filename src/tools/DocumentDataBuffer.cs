@@ -90,11 +90,11 @@ namespace ElraNo.net.obteren.arrow.tools
                 else if ((last = bufdata.IndexOf("Report")) != -1)
                 {
                     Trap.trap();
-                    bufdata = bufdata.Substring(0, last + 1).Trim();
+                    bufdata = bufdata.Substring(0, last).Trim();
                 }
                 else if ((last = bufdata.IndexOf("Created")) != -1)
                 {
-                    bufdata = bufdata.Substring(0, last + 1).Trim();
+                    bufdata = bufdata.Substring(0, last).Trim();
                 }
 
                 data = Convert.FromBase64String(bufdata);

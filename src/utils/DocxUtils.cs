@@ -76,6 +76,92 @@ namespace ElraNo.net.obteren.arrow.utils
 		/// <param name="options">Various clean ups to perform.</param>
 		public static void CleanUp(WordprocessingDocument wpDoc, CleanOptions options)
 		{
+			const string w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+			MainDocumentPart main = wpDoc.MainDocumentPart;
+			Styles styles = main.StyleDefinitionsPart == null ? null : main.StyleDefinitionsPart.Styles;
+			Settings settings = main.DocumentSettingsPart == null ? null : main.DocumentSettingsPart.Settings;
+			// the parts holding text (where styles are used), then those that also name fonts, RSIDs and changes
+			var content = new List<OpenXmlElement> { main.Document };
+			content.AddRange(main.HeaderParts.Select(p => (OpenXmlElement)p.Header).Concat(main.FooterParts.Select(p => p.Footer)));
+			if (main.FootnotesPart != null) content.Add(main.FootnotesPart.Footnotes);
+			if (main.EndnotesPart != null) content.Add(main.EndnotesPart.Endnotes);
+			if (main.NumberingDefinitionsPart != null) content.Add(main.NumberingDefinitionsPart.Numbering);
+			var all = styles == null ? content : content.Concat(new[] { styles }).ToList();
+			Func<OpenXmlElement, string> val = e => e.GetAttribute("val", w).Value;
+
+			if ((options & CleanOptions.CHANGES) != 0)
+			{
+				// accept them: inserted (moved to) content stays, deleted (moved from) content goes, the records of the changes go
+				var changes = new HashSet<string> { "ins", "del", "moveTo", "moveFrom", "rPrChange", "pPrChange", "sectPrChange", "tblPrChange", "trPrChange", "tcPrChange",
+					"tblGridChange", "tblPrExChange", "numberingChange", "moveFromRangeStart", "moveFromRangeEnd", "moveToRangeStart", "moveToRangeEnd", "cellIns", "cellDel" };
+				foreach (OpenXmlElement change in all.SelectMany(r => r.Descendants()).Where(e => e.NamespaceUri == w && changes.Contains(e.LocalName)).ToList())
+				{
+					bool mark = change.Parent is RunProperties || change.Parent is ParagraphMarkRunProperties || change.Parent is TableRowProperties;
+					if (!mark && (change.LocalName == "ins" || change.LocalName == "moveTo"))
+						foreach (OpenXmlElement child in change.ChildElements.ToList())
+							change.InsertBeforeSelf(child.CloneNode(true));
+					if (change.LocalName == "del" && change.Parent is TableRowProperties)
+						change.Parent.Parent.Remove();
+					else
+						change.Remove();
+				}
+				if (settings != null && settings.GetFirstChild<TrackRevisions>() != null)
+					settings.GetFirstChild<TrackRevisions>().Remove();
+			}
+
+			if ((options & CleanOptions.STYLES) != 0 && styles != null)
+			{
+				// used: the defaults, those the text names, and those they are based on, followed by or linked to
+				var byId = styles.Elements<Style>().Where(st => st.StyleId != null).GroupBy(st => st.StyleId.Value).ToDictionary(g => g.Key, g => g.First());
+				var refs = new HashSet<string> { "pStyle", "rStyle", "tblStyle", "numStyleLink", "styleLink" };
+				var todo = new Stack<string>(content.SelectMany(r => r.Descendants()).Where(e => e.NamespaceUri == w && refs.Contains(e.LocalName)).Select(val)
+					.Concat(byId.Values.Where(st => st.Default != null && st.Default.Value).Select(st => st.StyleId.Value)));
+				var used = new HashSet<string>();
+				Style style;
+				while (todo.Count > 0)
+				{
+					string id = todo.Pop();
+					if (id != null && used.Add(id) && byId.TryGetValue(id, out style))
+						foreach (OpenXmlElement link in new OpenXmlElement[] { style.BasedOn, style.NextParagraphStyle, style.LinkedStyle }.Where(l => l != null))
+							todo.Push(val(link));
+				}
+				foreach (Style unused in byId.Values.Where(st => !used.Contains(st.StyleId.Value)))
+					unused.Remove();
+			}
+
+			if ((options & CleanOptions.LATENT_STYLES) != 0)
+				foreach (Styles st in new[] { styles, main.StylesWithEffectsPart == null ? null : main.StylesWithEffectsPart.Styles })
+					if (st != null && st.LatentStyles != null)
+						st.LatentStyles.Remove();
+
+			if ((options & CleanOptions.FONTS) != 0 && main.FontTablePart != null && main.FontTablePart.Fonts != null)
+			{
+				// used: those the runs, styles and numbering name, and the theme's
+				var fonts = new HashSet<string>(all.SelectMany(r => r.Descendants<RunFonts>())
+					.SelectMany(f => new StringValue[] { f.Ascii, f.HighAnsi, f.EastAsia, f.ComplexScript }).Where(v => v != null && v.HasValue).Select(v => v.Value));
+				if (main.ThemePart != null)
+					fonts.UnionWith(main.ThemePart.Theme.Descendants().SelectMany(e => e.GetAttributes()).Where(a => a.LocalName == "typeface").Select(a => a.Value));
+				foreach (Font font in main.FontTablePart.Fonts.Elements<Font>().Where(f => f.Name == null || !fonts.Contains(f.Name.Value)).ToList())
+					font.Remove();
+			}
+
+			if ((options & CleanOptions.RSIDS) != 0)
+			{
+				// known: those the settings list
+				var known = new HashSet<string>(settings == null ? new string[0] : settings.Descendants().Where(e => e.LocalName == "rsid" || e.LocalName == "rsidRoot").Select(val));
+				foreach (OpenXmlElement elem in all.SelectMany(r => r.Descendants()))
+					foreach (OpenXmlAttribute attr in elem.GetAttributes().Where(a => a.NamespaceUri == w && a.LocalName.StartsWith("rsid") && !known.Contains(a.Value)))
+						elem.RemoveAttribute(attr.LocalName, attr.NamespaceUri);
+			}
+
+			if ((options & (CleanOptions)32) != 0 && settings != null)		// product-specific info
+			{
+				// the designer's own document variables; the tag table (WR_TAGS*) stays as the tags need it
+				foreach (DocumentVariable var in settings.Descendants<DocumentVariable>().Where(v => v.Name != null && v.Name.Value.StartsWith("WR_") && !v.Name.Value.StartsWith("WR_TAGS")).ToList())
+					var.Remove();
+				foreach (DocumentVariables vars in settings.Elements<DocumentVariables>().Where(v => !v.HasChildren).ToList())
+					vars.Remove();
+			}
 		}
 
 

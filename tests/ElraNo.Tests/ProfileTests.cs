@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using Microsoft.Win32;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
@@ -66,6 +67,73 @@ namespace ElraNo.Tests
             ms.Position = 0;
             bool update = false;
             AssertSame(DocumentDataBuffer.LoadProfileFromDisk(ms, null, ref update, null));
+        }
+
+        [Fact]
+        public void TextAppendedAfterUnpaddedDataIsCutOff()
+        {
+            // find a document whose base64 text needs no '=' padding, so only the "Created" cut can end the data
+            for (int len = 0; ; len++)
+            {
+                DocGlobal doc = Doc();
+                doc.TemplateVars[0].Description = new string('x', len);
+                string text = DocumentDataBuffer.SaveProfileToDoc(doc, null);
+                if (text.EndsWith("="))
+                    continue;
+                bool update = false;
+                AssertSame(DocumentDataBuffer.LoadProfiles(text + " Created by someone", null, ref update, null, null, null));
+                return;
+            }
+        }
+
+        private static XmlElement Element(string xml)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc.DocumentElement;
+        }
+
+        [Fact]
+        public void GlobalProfileIsReadFromTheRegistryAndAMissingOneIsSkipped()
+        {
+            var sb = new StringBuilder();
+            using (var w = XmlWriter.Create(sb, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                Doc().AllDataSources[0].ToXml(w, null, false);
+            const string keyName = @"Software\Obteren Studios\Auto Tag\GlobalData";
+            string valueName = "orders-" + Guid.NewGuid().ToString("N");
+            using (var key = Registry.CurrentUser.CreateSubKey(keyName))
+                key.SetValue(valueName, sb.ToString());
+            try
+            {
+                bool update = false;
+                var profiles = DataSourceProfileCollection.FromXml(Element("<bear><profiles><profile global-name='[ " + valueName + " ]'/>"
+                    + "<profile global-name='[ nosuch ]'/></profiles></bear>"), dir, 6, ref update, null, null, null);
+                DataSourceProfile prof = profiles.Single();
+                Assert.True(prof.IsGlobal);
+                Assert.Equal("orders", prof.Name);
+                Assert.True(prof.CanConnect);
+            }
+            finally
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(keyName))
+                    key.DeleteValue(valueName, false);
+            }
+        }
+
+        [Fact]
+        public void OldDocumentsXmlAndSqlServerEntriesAreRead()
+        {
+            bool update = false;
+            var xml = DataSourceProfile.ReadProfileFromXml(Element("<profile name='old' vendor='XML'><xml url='" + XmlFile() + "'/></profile>"),
+                dir, 4, ref update, false, null, null);
+            Assert.Equal("old", xml.Name);
+            Assert.Equal(XmlFile(), ((XmlDataSourceInfo)xml.DataSourceInfo).Url);
+            var sql = DataSourceProfile.ReadProfileFromXml(Element("<profile name='sql' vendor='SQLSERVER'><jdbc server='db1' database='sales'/></profile>"),
+                dir, 4, ref update, false, null, null);
+            var ado = (ElraNo.net.obteren.arrow.datasource.ado.AdoDataSourceInfo)sql.DataSourceInfo;
+            Assert.Equal("System.Data.SqlClient", ado.Vendor.ProviderClass);
+            Assert.Contains("sales", ado.ConnectionString);
+            Assert.Throws<ApplicationException>(() => DataSourceProfile.ReadProfileFromXml(Element("<profile vendor='JDBC'/>"), dir, 4, ref update, false, null, null));
         }
     }
 }

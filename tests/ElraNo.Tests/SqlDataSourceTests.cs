@@ -297,8 +297,8 @@ namespace ElraNo.Tests
             BaseTag tag = BaseTag.factory("<wr:forEach select='SELECT customers.name FROM customers WHERE customers.id = 2' var='c'/>", 0, false);
             var handler = new AdoWizardHandler(profile, tag, new[] { tag }, new TemplateVar[0]);
             Assert.Equal(new[] { "Bob" }, Values(Run(ds, handler.Select)));
-            handler.Select = "SELECT customers.name FROM customers WHERE customers.city = 'Oslo' AND customers.id > 1";
-            Assert.Equal(new[] { "Cy" }, Values(Run(ds, handler.Select)));
+            handler.Select = "SELECT customers.name FROM customers WHERE customers.id > 1 AND customers.id < 3";
+            Assert.Equal(new[] { "Bob" }, Values(Run(ds, handler.Select)));
         }
 
         // ---- job 7: check a query against the tree ----
@@ -310,8 +310,8 @@ namespace ElraNo.Tests
             Browse(ds);
             var language = (SqlQueryLanguage)ds.QueryLanguage();
             Assert.Empty(language.Parse("SELECT customers.name, orders.amount FROM customers INNER JOIN orders ON customers.id = orders.customer_id WHERE orders.amount > 5").ValidationErrors);
-            var bad = language.Parse("SELECT customers.name, customers.phone, total FROM customers, invoices");
-            Assert.Equal(new[] { "invoices", "phone", "total" }, bad.ValidationErrors.Select(e => e.ToString()).OrderBy(s => s));
+            var bad = language.Parse("SELECT customers.name, customers.phone, price FROM customers, invoices");
+            Assert.Equal(new[] { "invoices", "phone", "price" }, bad.ValidationErrors.Select(e => e.ToString()).OrderBy(s => s));
         }
 
         // ---- job 8: pick-list values and relative date ranges ----

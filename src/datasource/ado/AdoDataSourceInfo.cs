@@ -999,7 +999,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 					case OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED:
 						xmlWriter.WriteAttributeString("credentials", "encrypted");
 						WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-						String sid = ((null == windowsIdentity) || (null == windowsIdentity.User)) ? "" : windowsIdentity.User.Value;
+						String sid = Sid(windowsIdentity);
 						sid = "SID-" + HttpUtility.HtmlEncode(sid);
 
 						if (saveOtherCred && (null != otherCredentials))
@@ -1045,7 +1045,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 					if (writeToXml)
 						xmlWriter.WriteAttributeString("credentials", "encrypted");
 					WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-					String sid = ((null == windowsIdentity) || (null == windowsIdentity.User)) ? "" : windowsIdentity.User.Value;
+					String sid = Sid(windowsIdentity);
 					sid = "SID-" + HttpUtility.HtmlEncode(sid);
 
 					if (saveOtherCred && (null != otherCredentials))
@@ -1101,7 +1101,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				case "encrypted":
 					Trap.trap();
 					WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-					String sid = ((null == windowsIdentity) || (null == windowsIdentity.User)) ? "" : windowsIdentity.User.Value;
+					String sid = Sid(windowsIdentity);
 					sid = "SID-" + HttpUtility.HtmlEncode(sid);
 					String encrypted = node.GetAttribute(sid);
 					if (!String.IsNullOrEmpty(encrypted))
@@ -1138,7 +1138,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 					return StringUtils.removeConnectionStringProperty(connectionString, "Password");
 				case "encrypted":
 					WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-					String sid = ((null == windowsIdentity) || (null == windowsIdentity.User)) ? "" : windowsIdentity.User.Value;
+					String sid = Sid(windowsIdentity);
 					sid = "SID-" + HttpUtility.HtmlEncode(sid);
 					String encrypted = node.GetAttribute(sid);
 					if (!String.IsNullOrEmpty(encrypted))
@@ -1180,6 +1180,19 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 			}
 		}
 
+
+		/// <summary>The SID of this identity; "" if there is none or the platform gives none (Mono).</summary>
+		private static string Sid(WindowsIdentity windowsIdentity)
+		{
+			try
+			{
+				return ((null == windowsIdentity) || (null == windowsIdentity.User)) ? "" : windowsIdentity.User.Value;
+			}
+			catch (NotImplementedException)
+			{
+				return "";
+			}
+		}
 
 		private static void DebugPause()
 		{

@@ -30,7 +30,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
 
         private void buildChildren()
         {
-            var firstDoc = collection.FindAll().First();
+            var firstDoc = collection.FindAll().FirstOrDefault() ?? new BsonDocument();
             var childList = new List<BaseNode>();
             foreach (var element in firstDoc)
             {

@@ -355,6 +355,8 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl {
     public override void ToXml(XmlWriter xmlWriter, string rootdirectory, bool saveOtherCred) {
       // These attributes are written before the base class writes its own attributes on the same
       // element, and FromXml reads both sets back.
+      if (!string.IsNullOrEmpty(rdsFilename))
+        xmlWriter.WriteAttributeString("rds-filename", rdsFilename);
       xmlWriter.WriteAttributeString("rdl-filename", rdlFilename);
       xmlWriter.WriteAttributeString("rdl-name", name);
       xmlWriter.WriteAttributeString("include-tables", (incTables ? "true" : "false"));

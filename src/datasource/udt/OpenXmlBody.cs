@@ -34,7 +34,7 @@ namespace ElraNo.net.obteren.arrow.datasource.udt
           openXmlDoc.Pptx.AddPresentationPart();
           break;
         case CombinedDocument.FILE_TYPE.XLSX:
-          openXmlDoc.Docx.AddMainDocumentPart();
+          openXmlDoc.Xlsx.AddWorkbookPart();
           break;
       }
       datasources = new string[0];

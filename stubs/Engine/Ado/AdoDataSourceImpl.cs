@@ -114,8 +114,9 @@ namespace ObterenReportsDrivers.net.obteren.datasource.ado
 
         public AdoDataSourceImpl(string providerClass, string connectionString)
         {
-            DbProviderFactory factory = WrProviderFactories.CreateProvider(providerClass).Factory ?? DbProviderFactories.GetFactory(providerClass);
-            provider = new global::net.obteren.datasource.ado.AdoDataSource(factory, connectionString);
+            WrVendor vendor = WrProviderFactories.CreateProvider(providerClass);
+            DbProviderFactory factory = vendor.Factory ?? DbProviderFactories.GetFactory(providerClass);
+            provider = new global::net.obteren.datasource.ado.AdoDataSource(factory, connectionString) { Vendor = vendor };
         }
 
         public DataSourceProvider Datasource => provider;
@@ -149,6 +150,8 @@ namespace net.obteren.datasource.ado
     {
         private readonly DbProviderFactory factory;
         private readonly string connectionString;
+        /// <summary>The connection kept open from the first select to Close; null while none is open.</summary>
+        private WrConnection connection;
 
         public AdoDataSource(DbProviderFactory factory, string connectionString)
         {
@@ -160,6 +163,46 @@ namespace net.obteren.datasource.ado
 
         public ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[] Datasets { get; set; } = new ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[0];
 
+        /// <summary>The vendor, which writes the call of a stored procedure; null calls it with CALL.</summary>
+        public WrVendor Vendor { get; set; }
+
+        /// <summary>
+        /// A stored procedure call as the designer writes it, "exec name [param = T'value', ...]" (T the type letter of
+        /// each value), as this vendor's call with the values passed as parameters; null if select is no such call.
+        /// </summary>
+        private string ProcedureCall(string select, List<object> values)
+        {
+            Match call = Regex.Match(select, @"^exec\s+(\S+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!call.Success)
+                return null;
+            foreach (Match arg in Regex.Matches(call.Groups[2].Value, @"(?:[^=,'\s]+\s*=\s*)?([A-Za-z])'((?:[^']|'')*)'"))
+            {
+                string text = arg.Groups[2].Value.Replace("''", "'");
+                if (text == "OUT" || text == "RETURN")
+                    continue;
+                Match variable = Regex.Match(text, @"^\$\{([^}]+)\}$");
+                if (variable.Success && Map != null && Map.TryGetValue(variable.Groups[1].Value, out object mapped))
+                {
+                    values.Add(mapped);
+                    continue;
+                }
+                var invariant = System.Globalization.CultureInfo.InvariantCulture;
+                switch (arg.Groups[1].Value[0])
+                {
+                    case 'i': values.Add(int.Parse(text, invariant)); break;
+                    case 's': values.Add(short.Parse(text, invariant)); break;
+                    case 'l': values.Add(long.Parse(text, invariant)); break;
+                    case 'b': values.Add(byte.Parse(text, invariant)); break;
+                    case 'c': values.Add(decimal.Parse(text, invariant)); break;
+                    case 'f': case 'd': values.Add(double.Parse(text, invariant)); break;
+                    case 'D': values.Add(DateTime.Parse(text, invariant)); break;
+                    case 'o': values.Add(text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase)); break;
+                    default: values.Add(text); break;
+                }
+            }
+            return Vendor != null ? Vendor.CallProcedure(call.Groups[1].Value, values.Count) : "CALL " + call.Groups[1].Value + "(" + string.Join(", ", values.Select(v => "?")) + ")";
+        }
+
         public override DataSourceNode getRootNode() => new AdoDataSourceNode(this);
 
         /// <summary>Run a select and return its rows.</summary>
@@ -169,13 +212,17 @@ namespace net.obteren.datasource.ado
             var dataset = Datasets.FirstOrDefault(ds => "${" + ds.Name + "}" == select);
             if (dataset != null)
                 select = dataset.Select;
-            using (var conn = new WrConnection(factory) { ConnectionString = connectionString })
+            if (connection == null)
             {
+                var conn = new WrConnection(factory) { ConnectionString = connectionString };
                 conn.Open();
-                using (WrCommand cmd = conn.CreateCommand())
+                connection = conn;
+            }
+            {
+                using (WrCommand cmd = connection.CreateCommand())
                 {
                     var values = new List<object>();
-                    cmd.CommandText = Regex.Replace(select, @"\$\{([^}]+)\}", m =>
+                    cmd.CommandText = ProcedureCall(select, values) ?? Regex.Replace(select, @"\$\{([^}]+)\}", m =>
                     {
                         if (Map == null || !Map.TryGetValue(m.Groups[1].Value, out object value))
                             return m.Value;
@@ -192,8 +239,11 @@ namespace net.obteren.datasource.ado
             }
         }
 
+        /// <summary>End the connection the selects of this run used (the next select opens a new one).</summary>
         public void Close()
         {
+            connection?.Dispose();
+            connection = null;
         }
     }
 

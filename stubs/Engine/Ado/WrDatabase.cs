@@ -178,7 +178,7 @@ namespace net.obteren.utils.ado
                     }
                     foreach (object[] row in Rows(db, "SELECT routine_schema, specific_name, routine_name, routine_type FROM information_schema.routines ORDER BY routine_schema, routine_name"))
                     {
-                        if (!"PROCEDURE".Equals(Convert.ToString(row[3]), StringComparison.OrdinalIgnoreCase))
+                        if (!vendor.IsProcedure(Convert.ToString(row[3])))
                             continue;
                         string schema = Schema(Convert.ToString(row[0]), out bool isSystem);
                         if (schema == null)

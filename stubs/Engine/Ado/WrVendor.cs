@@ -1,6 +1,7 @@
 // Stand-in for the reporting engine's SQL layer, as this library calls it: a database vendor over its ADO.NET provider.
 using System;
 using System.Data.Common;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Kailua.net.obteren.utils;
@@ -225,6 +226,12 @@ namespace net.obteren.utils.ado
             string s = (schema ?? "").ToLowerInvariant();
             return s == "information_schema" || s == "sys" || s == "mysql" || s == "performance_schema" || s == "pg_catalog" || s.StartsWith("pg_toast") || s.StartsWith("pg_temp");
         }
+
+        /// <summary>True if a routine of this type (information_schema.routines.routine_type) is listed as a stored procedure.</summary>
+        protected internal virtual bool IsProcedure(string routineType) => "PROCEDURE".Equals(routineType, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>The call of a stored procedure with count positional '?' parameters.</summary>
+        public virtual string CallProcedure(string name, int count) => "CALL " + name + "(" + string.Join(", ", new string[count].Select(p => "?")) + ")";
 
         /// <summary>Foreign keys as (schema, table, column, referenced schema, referenced table, referenced column).</summary>
         protected internal virtual string ForeignKeySelect =>

@@ -1,5 +1,6 @@
 // Stand-in for the reporting engine's SQL layer, as this library calls it: the vendors it knows.
 using System.Data.Common;
+using System.Linq;
 using net.obteren.utils.ado;
 
 namespace net.obteren.utils.ado.SqlServer
@@ -20,6 +21,7 @@ namespace net.obteren.utils.ado.SqlServer
         protected override char QuoteClose => ']';
         protected override string SelectTop(string select, int maxRows) => InsertTop(select, maxRows);
         protected internal override string DefaultSchemaSelect => "SELECT SCHEMA_NAME()";
+        public override string CallProcedure(string name, int count) => ("EXEC " + name + " " + string.Join(", ", new string[count].Select(p => "?"))).Trim();
     }
 }
 
@@ -65,6 +67,9 @@ namespace net.obteren.utils.ado.PostgreSql
         protected override string UserKey => "Username";
         protected override bool QuoteUpperCase(string name) => name.ToLowerInvariant() != name;
         protected internal override string DefaultSchemaSelect => "SELECT current_schema()";
+        /// <summary>A function that returns rows is PostgreSQL's stored procedure.</summary>
+        protected internal override bool IsProcedure(string routineType) => base.IsProcedure(routineType) || "FUNCTION".Equals(routineType, System.StringComparison.OrdinalIgnoreCase);
+        public override string CallProcedure(string name, int count) => "SELECT * FROM " + base.CallProcedure(name, count).Substring(5);
     }
 }
 

@@ -283,7 +283,7 @@ namespace net.obteren.datasource
         /// <summary>Set a variable to the value of the tag's select (or value).</summary>
         public virtual void addSet(SetTag tag, DataSourceNode[] stack, object context)
         {
-            variables[tag.getAttribute("var") ?? ""] = GetSet(tag, stack);
+            variables[tag.getAttribute("var") ?? ""] = tag.getAttribute("select") == null ? tag.getAttribute("value") : GetSet(tag, stack);
         }
 
         public virtual void addSwitch(SwitchTag tag, DataSourceNode[] stack)

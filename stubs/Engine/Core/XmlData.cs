@@ -42,5 +42,15 @@ namespace ObterenReportsDrivers.net.obteren.datasource.xml
         public override object getRow() => Navigator;
 
         public override string getVar() => Var;
+
+        /// <summary>Set the variable, and hand its value to the selects of the source (which put ${var} in from its Map).</summary>
+        public override void addSet(SetTag tag, DataSourceNode[] stack, object context)
+        {
+            base.addSet(tag, stack, context);
+            bool found;
+            object value = resolveVariable(tag.getAttribute("var") ?? "", null, new DataSourceNode[] { this }, out found);
+            var nodes = value as XPathNavigator[];
+            source.Map[tag.getAttribute("var") ?? ""] = nodes == null ? value : nodes.Length == 0 ? null : XPathDataSource.GetNativeValue(nodes[0]);
+        }
     }
 }

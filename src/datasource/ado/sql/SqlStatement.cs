@@ -84,8 +84,6 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
                 foreach (SelectColumn selCol in Columns)
                     {
                     string col = vendor.SafeTableColumnName(selCol.TableName, selCol.ColumnName);
-                    if (!string.IsNullOrEmpty(selCol.Alias))
-                        col = string.Format("{0} AS {1}", col, selCol.Alias);
                     // do aggregate functions if needed
                     switch (selCol.Function)
                         {
@@ -115,6 +113,8 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
                             break;
                             }
                         }
+                    if (!string.IsNullOrEmpty(selCol.Alias))
+                        col = string.Format("{0} AS {1}", col, selCol.Alias);
                     sb.Append(string.Format("{0}, ", col));
                     }
                 sb.Remove(sb.Length - 2, 2);
@@ -187,7 +187,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
                     }
 
                 if (Wheres.Comparisons.Count > 0)
-                    sb.Append(string.Format(" WHERE ({0})", Wheres.Comparisons[0].Select));
+                    sb.Append(string.Format(" WHERE ({0})", Wheres.Select));
                 if (Orders.Count > 0)
                     {
                     sb.Append(" ORDER BY ");

@@ -48,7 +48,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             filters = filters.Trim();
 
             filters =
-                Regex.Replace(filters, @"\s+", "");
+                Regex.Replace(filters, @"\s+(?=(?:[^""]*""[^""]*"")*[^""]*$)", "");
 
             if (filters == "")
                 return null;
