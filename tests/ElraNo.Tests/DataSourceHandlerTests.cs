@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.ado;
+using ElraNo.net.obteren.arrow.datasource.json;
 using ElraNo.net.obteren.arrow.datasource.tags;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
@@ -31,7 +32,7 @@ namespace ElraNo.Tests
         {
             xmlPath = Path.Combine(TestSettings.NewFolder(), "orders.xml");
             File.WriteAllText(xmlPath, "<root><order id='1'><customer>Ann</customer><qty>3</qty></order>"
-                + "<order id='2'><customer>Bob</customer><qty>5</qty></order><order id='3'><customer>Cy</customer><qty>7</qty></order></root>");
+                + "<order id='2'><customer>Bob</customer><qty>5</qty><item>pen</item></order><order id='3'><customer>Cy</customer><qty>7</qty></order></root>");
         }
 
         private static BaseTag[] Tags(params string[] texts) => texts.Select(t => BaseTag.factory(t, 0, false)).ToArray();
@@ -53,7 +54,8 @@ namespace ElraNo.Tests
 
                 // inside the loop an out reads the first row
                 Assert.Equal("Ann", handler.Evaluate(Tags("<wr:out select='./customer'/>")[0]).Result);
-                Assert.Equal("Ann", handler.Evaluate(Tags("<wr:out select='${o}/customer'/>")[0]).Result);
+                // an out on the loop's var lists its value for every row
+                Assert.Equal(new[] { "Ann", "Bob", "Cy" }, handler.Evaluate(Tags("<wr:out select='${o}/customer'/>")[0]).Result);
                 var loop = handler.Evaluate(tags[0]);
                 Assert.Equal(-1, loop.RowCount);
                 Assert.Equal(3, ((XPathNavigator[])loop.Result).Length);
@@ -71,6 +73,20 @@ namespace ElraNo.Tests
                 Assert.Same(data, handler.GetChartData(chart));
                 PlotPoint[] points = ((ChartSeries)data.graphs()[0].getSeries().next()).getPlotPoints();
                 Assert.Equal(new object[] { "Bob", "5" }, new[] { points[1].getObject(0), points[1].getObject(1) });
+            }
+        }
+
+        [Fact]
+        public void JsonHandlerReplaysLoopAndReadsItsRows()
+        {
+            string json = Path.Combine(Path.GetDirectoryName(xmlPath), "people.json");
+            File.WriteAllText(json, "{\"people\":[{\"name\":\"Ann\",\"age\":31},{\"name\":\"Bob\",\"age\":42}]}");
+            var tags = Tags("<wr:forEach select='$.people[*]' var='p'/>");
+            using (var handler = new DataSourceHandlerBase(tags, new DataSourceProfile(new JsonDataSourceInfo("Url=" + json + ";"), "", null), null))
+            {
+                Assert.Equal(new[] { "name", "age" }, handler.ForEaches.Single().Meta.Single().Children.Select(m => m.Name).ToArray());
+                Assert.Equal("42", handler.Evaluate(Tags("<wr:out select='$.people[1].age'/>")[0]).Result);
+                Assert.Equal(2, ((Array)handler.Evaluate(tags[0]).Result).Length);
             }
         }
 
@@ -99,13 +115,25 @@ namespace ElraNo.Tests
                 "<wr:out select='./x'/>", "<wr:endForEach/>");
             using (var handler = new DataSourceHandlerBase(tags, XmlProfile(), null))
             {
-                // the end tag closes the empty loop, which pushed no row, so the outer loop's row stays
+                // the end tag closes the empty loop, which pushed no row, so the outer loop's row stays on the stack
                 Assert.Null(handler.ForEaches.Single().Ex);
                 Assert.Equal("o", handler.ForEaches.Single().Tag.getAttribute("var"));
                 var res = handler.Evaluate(Tags("<wr:out select='${n}/x'/>")[0]);
                 Assert.Equal(0, res.RowCount);
                 Assert.Contains("${n}", (string)res.Result);
-                Assert.Equal("Ann", handler.Evaluate(Tags("<wr:out select='./customer'/>")[0]).Result);
+                // looking for inner rows moved the outer loop on to its last row
+                Assert.Equal("Cy", handler.Evaluate(Tags("<wr:out select='./customer'/>")[0]).Result);
+            }
+        }
+
+        [Fact]
+        public void InnerLoopMovesTheOuterLoopToItsFirstRowWithInnerRows()
+        {
+            var tags = Tags("<wr:forEach select='/root/order' var='o'/>", "<wr:forEach select='./item' var='i'/>");
+            using (var handler = new DataSourceHandlerBase(tags, XmlProfile(), null))
+            {
+                Assert.All(handler.ForEaches, f => Assert.Null(f.Ex));
+                Assert.Equal("Bob", handler.Evaluate(Tags("<wr:out select='../customer'/>")[0]).Result);
             }
         }
 
@@ -136,7 +164,7 @@ namespace ElraNo.Tests
         public void TemplateVariablesReachTheSqlSelectsAsParameters()
         {
             var who = new TemplateVar("who", null, false, TemplateVariable.VAR_TYPE.VAR_STRING,
-                new[] { new TemplateVarValue(net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.LITERAL, "Cy") }, null, TemplateVariable.CAL_OFFSET.none, null);
+                new[] { new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.LITERAL, "Cy") }, null, TemplateVariable.CAL_OFFSET.none, null);
             using (var handler = new DataSourceHandlerBase(new BaseTag[0], SqlProfile(), new[] { who }))
             {
                 const string select = "select * from customers where name = ${who}";
@@ -188,8 +216,8 @@ namespace ElraNo.Tests
         {
             Assert.True(DataSourceHandlerBase.ValidateVariableXml("", "Url=" + xmlPath, "/root/order[customer = '${who}']", "who", "Bob"));
             Assert.False(DataSourceHandlerBase.ValidateVariableXml("", "Url=" + xmlPath, "/root/order[customer = '${who}']", "who", "Zed"));
-            Assert.True(DataSourceHandlerBase.ValidateVariableAdo("", "", SqlConn, "MySql", null, "select * from customers where name = '${who}'", "who", "Cy"));
-            Assert.False(DataSourceHandlerBase.ValidateVariableAdo("", "", SqlConn, "MySql", null, "select * from customers where name = '${who}'", "who", "Zed"));
+            Assert.True(DataSourceHandlerBase.ValidateVariableAdo("", "", SqlConn, "MySql", null, "select * from customers where name = ${who}", "who", "Cy"));
+            Assert.False(DataSourceHandlerBase.ValidateVariableAdo("", "", SqlConn, "MySql", null, "select * from customers where name = ${who}", "who", "Zed"));
 
             var allowed = DataSourceHandlerBase.EvaluateSelectAllowedXml("", "Url=" + xmlPath, "count(/root/order)", "/root/order/customer");
             Assert.Equal(new object[] { "Ann", "Bob", "Cy" }, allowed.Select(r => r[0]).ToArray());

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Microsoft.Win32;
+using net.obteren.utils.ado.MySql;
 using ElraNo.net.obteren.arrow.datasource;
+using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
 using ElraNo.net.obteren.arrow.schedule;
@@ -31,6 +33,8 @@ namespace ElraNo.Tests
         {
             var doc = new DocGlobal();
             doc.AddDatasource(new DataSourceProfile(new DotNetXmlDataSourceInfo("Url=" + XmlFile(), XmlDataSourceInfo.SCHEMA.none, null), "orders", null));
+            doc.AddDatasource(new DataSourceProfile(new AdoDataSourceInfo(new WrMySqlVendor(), "Server=" + TestSettings.Host + ";Database="
+                + TestSettings.Database + ";Uid=" + TestSettings.User + ";Pwd=" + TestSettings.Password), "sample", null));
             doc.AddTemplateVar(new TemplateVar("Customer", "who", true, TemplateVariable.VAR_TYPE.VAR_STRING,
                 new[] { new TemplateVarValue(TemplateVariableValue.VALUE_REFERENCE.LITERAL, "Bob") }, null, TemplateVariable.CAL_OFFSET.none, "Pick one"));
             return doc;
@@ -38,10 +42,10 @@ namespace ElraNo.Tests
 
         private static void AssertSame(DocGlobal doc)
         {
-            var prof = doc.AllDataSources.Single();
-            Assert.Equal("orders", prof.Name);
-            Assert.IsType<DotNetXmlDataSourceInfo>(prof.DataSourceInfo);
-            Assert.True(prof.CanConnect);
+            Assert.Equal(new[] { "orders", "sample" }, doc.AllDataSources.Select(p => p.Name).ToArray());
+            Assert.IsType<DotNetXmlDataSourceInfo>(doc.AllDataSources[0].DataSourceInfo);
+            Assert.Equal(TestSettings.Database, ((AdoDataSourceInfo)doc.AllDataSources[1].DataSourceInfo).Database.Name);
+            Assert.All(doc.AllDataSources, p => Assert.True(p.CanConnect));
             var v = doc.TemplateVars.Single();
             Assert.Equal("Customer", v.Name);
             Assert.Equal("Bob", v.DefaultValues.Single().Value);
@@ -130,7 +134,7 @@ namespace ElraNo.Tests
             Assert.Equal(XmlFile(), ((XmlDataSourceInfo)xml.DataSourceInfo).Url);
             var sql = DataSourceProfile.ReadProfileFromXml(Element("<profile name='sql' vendor='SQLSERVER'><jdbc server='db1' database='sales'/></profile>"),
                 dir, 4, ref update, false, null, null);
-            var ado = (ElraNo.net.obteren.arrow.datasource.ado.AdoDataSourceInfo)sql.DataSourceInfo;
+            var ado = (AdoDataSourceInfo)sql.DataSourceInfo;
             Assert.Equal("System.Data.SqlClient", ado.Vendor.ProviderClass);
             Assert.Contains("sales", ado.ConnectionString);
             Assert.Throws<ApplicationException>(() => DataSourceProfile.ReadProfileFromXml(Element("<profile vendor='JDBC'/>"), dir, 4, ref update, false, null, null));

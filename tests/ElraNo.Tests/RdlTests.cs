@@ -46,9 +46,9 @@ namespace ElraNo.Tests
             "<Textbox Name='Secret'><Visibility><Hidden>true</Hidden></Visibility><Paragraphs><Paragraph><TextRuns><TextRun><Value>x</Value></TextRun></TextRuns></Paragraph></Paragraphs></Textbox>" +
             "</ReportItems></Body></Report>";
 
-        // the shared data source file, as RdlDataSource reads it (RptDataSource with a Name child)
+        // the shared data source file (its name an attribute of RptDataSource)
         private const string Rds = "<?xml version='1.0' encoding='utf-8'?>\n" +
-            "<RptDataSource Name='SharedDs'><Name>SharedDs</Name><ConnectionProperties><Extension>SQL</Extension>" +
+            "<RptDataSource Name='SharedDs'><ConnectionProperties><Extension>SQL</Extension>" +
             "<ConnectString>Data Source=127.0.0.1;Initial Catalog=sales</ConnectString><IntegratedSecurity>true</IntegratedSecurity></ConnectionProperties></RptDataSource>";
 
         private static (string rds, string rdl) WriteReport(string dir)
@@ -143,6 +143,10 @@ namespace ElraNo.Tests
             Assert.Equal(rds, back.RdsFilename);
             Assert.Equal(rdl, back.RdlFilename);
             Assert.Equal("Shared", back.Name);
+            // reloaded from the files: the connection comes from the shared data source file
+            back.ResetConnection();
+            Assert.Contains("sales", back.ConnectionString);
+            Assert.Contains("127.0.0.1", back.ConnectionString);
 
             // the RDL tree of the data source
             var node = Assert.IsType<RdlNode>(back.BuildNodes(null));

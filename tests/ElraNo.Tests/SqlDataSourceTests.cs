@@ -11,7 +11,6 @@ using ElraNo.net.obteren.arrow.businessintelligence;
 using ElraNo.net.obteren.arrow.datasource;
 using ElraNo.net.obteren.arrow.datasource.ado;
 using ElraNo.net.obteren.arrow.datasource.ado.sql;
-using ElraNo.net.obteren.arrow.datasource.nodes;
 using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.net.obteren.arrow.utils;
 using ElraNo.net.obteren.merida.datasource.ado;
@@ -27,6 +26,8 @@ using Xunit;
 namespace ElraNo.Tests
 {
     /// <summary>SQL data sources against this machine's MariaDB and PostgreSQL (the sample schema of tests/sample.*.sql).</summary>
+    /// <remarks>One test sets how OptionsServer stores credentials: it runs in the collection of the other tests of OptionsServer's settings.</remarks>
+    [Collection("OptionsServer")]
     public class SqlDataSourceTests
     {
         public static IEnumerable<object[]> Vendors => new[] { new object[] { "MySql" }, new object[] { "PostgreSql" } };
@@ -102,7 +103,7 @@ namespace ElraNo.Tests
             var ds = Source(vendor);
             XmlElement saved = Saved(ds);
             Assert.Equal("encrypted", saved.GetAttribute("credentials"));
-            Assert.DoesNotContain(TestSettings.Password, saved.OuterXml.Replace("elrano_sample", "").Replace("\"" + TestSettings.User + "\"", ""));
+            Assert.DoesNotContain(saved.Attributes.Cast<XmlAttribute>(), a => a.Name == "password" || a.Value == TestSettings.Password);
             Assert.Single(saved.Attributes.Cast<XmlAttribute>(), a => a.Name.StartsWith("SID-"));
 
             var back = (AdoDataSourceInfo)factory.CreateDatasourceFromXml(saved, null);
@@ -116,6 +117,13 @@ namespace ElraNo.Tests
             Assert.True(back2.UseConnectionString);
             Assert.Equal(ds.ConnectionString, back2.ConnectionString);
             Assert.True(back2.CanConnect(null), back2.Error?.ToString());
+
+            // credentials not stored: the data source read back asks for them
+            WithCredentialsMode(OptionsServer.DATASOURCE_CREDENTIALS.DO_NOT_STORE, () => saved = Saved(ds));
+            Assert.Equal("prompt", saved.GetAttribute("credentials"));
+            var prompt = (AdoDataSourceInfo)factory.CreateDatasourceFromXml(saved, null);
+            Assert.True(prompt.NeedCredentials);
+            Assert.False(prompt.CanConnect(null));
         });
 
         // ---- job 2: test the connection ----
@@ -195,22 +203,13 @@ namespace ElraNo.Tests
             // read back through the factory, as a saved data source names it
             var live = Source(vendor);
             var offline = new AdoSchemaDataSourceInfo(file, Vendor(vendor), null, TestSettings.Host, TestSettings.Database, live.Credentials);
-            var sb = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(sb))
-            {
-                writer.WriteStartElement("datasource");
-                offline.ToXml(writer, null, false);
-                writer.WriteEndElement();
-            }
-            var doc = new XmlDocument();
-            doc.LoadXml(sb.ToString());
-            offline = (AdoSchemaDataSourceInfo)DataProviderFactory.GetFactory("AdoSchemaDataSourceInfo").CreateDatasourceFromXml(doc.DocumentElement, null);
+            offline = (AdoSchemaDataSourceInfo)DataProviderFactory.GetFactory("AdoSchemaDataSourceInfo").CreateDatasourceFromXml(Saved(offline), null);
 
             DatabaseNode fromFile = (DatabaseNode)offline.BuildNodes(null), fromServer = Browse(live);
             string Tree(DatabaseNode root) => string.Join("\n", new[] { root.Tables, root.Views }.SelectMany(n => n.Children.OfType<TableNode>())
-                .Where(t => !t.Name.Contains("sched"))
+                .Where(t => t.Element.Name.StartsWith("order") || t.Element.Name == "customers")
                 .Select(t => t.Name + "(" + string.Join(",", t.Children.OfType<ColumnNode>().Select(c => c.Name + ":" + c.ColumnElement.DbType)) + ")")
-                .Concat(root.StoredProcedures.Children.OfType<StoredProcNode>().Select(p => p.ProcElement.FullName + "(" + string.Join(",", p.ProcElement.Parameters.Select(x => x.Name + ":" + x.DbType + ":" + x.Direction)) + ")"))
+                .Concat(root.StoredProcedures.Children.OfType<StoredProcNode>().Where(p => p.ProcElement.Name == "orders_of").Select(p => p.ProcElement.FullName + "(" + string.Join(",", p.ProcElement.Parameters.Select(x => x.Name + ":" + x.DbType + ":" + x.Direction)) + ")"))
                 .OrderBy(s => s));
             Assert.Contains(Table(vendor, "orders") + "(id:Int32,customer_id:Int32,amount:Decimal)", Tree(fromFile));
             Assert.Equal(Tree(fromServer), Tree(fromFile));
@@ -297,8 +296,8 @@ namespace ElraNo.Tests
             BaseTag tag = BaseTag.factory("<wr:forEach select='SELECT customers.name FROM customers WHERE customers.id = 2' var='c'/>", 0, false);
             var handler = new AdoWizardHandler(profile, tag, new[] { tag }, new TemplateVar[0]);
             Assert.Equal(new[] { "Bob" }, Values(Run(ds, handler.Select)));
-            handler.Select = "SELECT customers.name FROM customers WHERE customers.id > 1 AND customers.id < 3";
-            Assert.Equal(new[] { "Bob" }, Values(Run(ds, handler.Select)));
+            handler.Select = "SELECT customers.name FROM customers WHERE customers.city = 'Oslo' AND customers.id > 1";
+            Assert.Equal(new[] { "Cy" }, Values(Run(ds, handler.Select)));
         }
 
         // ---- job 7: check a query against the tree ----

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Xunit;
+
+// The library keeps its options in static fields (credential saving, tag format, ...): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ElraNo.Tests
 {

@@ -155,7 +155,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                     XmlNode refNode = node.SelectSingleNode("./def:DataSourceReference", namespaceManager);
                     if (refNode != null && !String.IsNullOrEmpty(refNode.InnerText))
                     {
-                        XmlNode rdsNode = rds.SelectSingleNode(String.Format("RptDataSource[Name='{0}']", refNode.InnerText), rdsNsMgr);
+                        XmlNode rdsNode = rds.SelectSingleNode(String.Format("RptDataSource[@Name='{0}']", refNode.InnerText), rdsNsMgr);
                         if (rdsNode != null)
                         {
                             Trap.trap();
@@ -203,7 +203,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                 {
                     for (int i = 0; i < rdsDocs.Length; i++)
                     {
-                        XmlNode rdsNode = rdsDocs[i].SelectSingleNode(String.Format("RptDataSource[Name='{0}']", refNode.InnerText), rdsNsMgr[i]);
+                        XmlNode rdsNode = rdsDocs[i].SelectSingleNode(String.Format("RptDataSource[@Name='{0}']", refNode.InnerText), rdsNsMgr[i]);
                         if (rdsNode == null)
                                 continue;
                         rdsFile = rdsFilename[i];

@@ -218,24 +218,22 @@ namespace net.obteren.datasource.ado
                 conn.Open();
                 connection = conn;
             }
+            using (WrCommand cmd = connection.CreateCommand())
             {
-                using (WrCommand cmd = connection.CreateCommand())
+                var values = new List<object>();
+                cmd.CommandText = ProcedureCall(select, values) ?? Regex.Replace(select, @"\$\{([^}]+)\}", m =>
                 {
-                    var values = new List<object>();
-                    cmd.CommandText = ProcedureCall(select, values) ?? Regex.Replace(select, @"\$\{([^}]+)\}", m =>
-                    {
-                        if (Map == null || !Map.TryGetValue(m.Groups[1].Value, out object value))
-                            return m.Value;
-                        values.Add(value);
-                        return "?";
-                    });
-                    for (int i = 0; i < values.Count; i++)
-                        cmd.Set(i, values[i]);
-                    var table = new DataTable();
-                    using (IDataReader reader = cmd.ExecuteReader())
-                        table.Load(reader);
-                    return table;
-                }
+                    if (Map == null || !Map.TryGetValue(m.Groups[1].Value, out object value))
+                        return m.Value;
+                    values.Add(value);
+                    return "?";
+                });
+                for (int i = 0; i < values.Count; i++)
+                    cmd.Set(i, values[i]);
+                var table = new DataTable();
+                using (IDataReader reader = cmd.ExecuteReader())
+                    table.Load(reader);
+                return table;
             }
         }
 

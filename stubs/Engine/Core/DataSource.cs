@@ -61,6 +61,12 @@ namespace net.obteren.datasource
             throw NotHere();
         }
 
+        /// <summary>What a select has in place of ${var} (its text) whose value is value: the value as text.</summary>
+        public virtual string putVariable(string text, object value)
+        {
+            return Convert.ToString(value);
+        }
+
         protected NotSupportedException NotHere()
         {
             return new NotSupportedException(GetType().Name + " does not evaluate tags in this build.");
@@ -149,10 +155,16 @@ namespace net.obteren.datasource
             List<DataSourceNode> rows = new List<DataSourceNode>();
             foreach (object rowOn in provider.selectRows(tag, tag.getNode(), stack))
                 rows.Add(new DataSourceNode(provider, rowOn, name));
-            if (iteratorOn != null)
+            return keepIterator(new DataSourceIterator(tag, rows));
+        }
+
+        /// <summary>Keep the iterator as this node's (getIterator), closing the one it replaces.</summary>
+        protected DataSourceIterator keepIterator(DataSourceIterator iterator)
+        {
+            if (iteratorOn != null && iteratorOn != iterator)
                 iteratorOn.close();
-            iteratorOn = new DataSourceIterator(tag, rows);
-            return iteratorOn;
+            iteratorOn = iterator;
+            return iterator;
         }
 
         /// <summary>The value of an out tag.</summary>
@@ -333,7 +345,7 @@ namespace net.obteren.datasource
             {
                 bool found;
                 object value = resolveVariable(m.Groups[1].Value, m.Groups[2].Success ? m.Groups[2].Value : null, nodes, out found);
-                return found ? Convert.ToString(value) : m.Value;
+                return found ? provider.putVariable(m.Value, value) : m.Value;
             });
         }
 

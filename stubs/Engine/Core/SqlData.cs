@@ -11,10 +11,19 @@ namespace net.obteren.datasource.ado
     /// <summary>The data, values and columns of a select, for the nodes of a SQL data source.</summary>
     public partial class AdoDataSource
     {
-        /// <summary>The rows of the select, with each ${var} of the stack put in.</summary>
+        /// <summary>The rows of the select, with each ${var} of the stack passed as a parameter.</summary>
         public override object selectData(BaseTag tag, string select, DataSourceNode[] stack)
         {
             return Execute(new DataSourceNode(this).AdjustSelect(select, stack));
+        }
+
+        /// <summary>A ${var} of the stack stays in the select, its value goes to the Map, so that the select passes it as a parameter.</summary>
+        public override string putVariable(string text, object value)
+        {
+            if (Map == null)
+                Map = new Dictionary<string, object>();
+            Map[text.Substring(2, text.Length - 3)] = value is java.lang.Number ? ((java.lang.Number)value).longValue() : value;
+            return text;
         }
 
         /// <summary>A column of the node's row, else the first value of the select (an integer as a java.lang.Number).</summary>

@@ -314,7 +314,7 @@ namespace ObterenReportsDrivers.net.obteren.datasource.xml
         public override object GetSet(SetTag tagOn, IList<DataSourceNode> stack) => Eval(tagOn, stack);
 
         public override DataSourceIterator iterator(BaseTag tagOn, DataSourceNode[] stack) =>
-            new DataSourceIterator(tagOn, Nodes(tagOn, stack).Select(nav => (DataSourceNode)new XPathDataSourceNode(source, nav, tagOn)).ToList());
+            keepIterator(new DataSourceIterator(tagOn, Nodes(tagOn, stack).Select(nav => (DataSourceNode)new XPathDataSourceNode(source, nav, tagOn)).ToList()));
 
         public override object getOut(OutTag tagOn, DataSourceNode[] stack, java.util.Locale locale, object context) => Value(Eval(tagOn, stack));
 

@@ -456,8 +456,6 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
             {
             if (compOp == null)// compOp will always be set (to "is null" or "is not null" for 1-element operators)
                 return;
-            if (compVar != null && compVar.StartsWith("'") && compVar.EndsWith("'") && compVar != "'%'")
-                compVar = compVar.Substring(1, compVar.Length - 2);
 
             SelectWhere swhere = stackWheres.Peek();
             swhere.Comparisons.Add(new SelectComparison(SelectBase.StripNameBrackets(compCol), compOp, compVar));
