@@ -154,6 +154,7 @@ namespace ElraNo.Tests
             DatabaseNode root = Browse(ds);
 
             Assert.Equal("rich", root.Datasets.Children.Single().Text);
+            Assert.Equal(new[] { "10", "11" }, Values(Run(ds, root.Datasets.Children.Single().Select)).OrderBy(s => s));
             TableNode orders = Node(root.Tables, Table(vendor, "orders"));
             Assert.Equal("orders", orders.Text);
             Assert.Equal(new[] { "id:Int32", "customer_id:Int32", "amount:Decimal" },
