@@ -59,7 +59,7 @@ namespace ObterenReportsDrivers.net.obteren.datasource.ado
                     foreach (XElement field in fields.Elements().Where(e => e.Name.LocalName == "Field"))
                     {
                         Type type = Type.GetType(Value(field, "TypeName") ?? "System.String") ?? typeof(string);
-                        dataset.Fields.Add(new AdoDatasetField(dataset, Value(field, "DataField") ?? (string) field.Attribute("Name"), ToDbType(type), null));
+                        dataset.Fields.Add(new AdoDatasetField(dataset, Value(field, "DataField") ?? (string) field.Attribute("Name"), global::net.obteren.utils.ado.WrColumn.SystemTypeToDbType(type), null));
                     }
                 list.Add(dataset);
             }
@@ -71,23 +71,6 @@ namespace ObterenReportsDrivers.net.obteren.datasource.ado
             return parent?.Elements().FirstOrDefault(e => e.Name.LocalName == localName)?.Value;
         }
 
-        private static DbType ToDbType(Type type)
-        {
-            switch (Type.GetTypeCode(type))
-            {
-                case TypeCode.Boolean: return DbType.Boolean;
-                case TypeCode.Byte: return DbType.Byte;
-                case TypeCode.Int16: return DbType.Int16;
-                case TypeCode.Int32: return DbType.Int32;
-                case TypeCode.Int64: return DbType.Int64;
-                case TypeCode.Single: return DbType.Single;
-                case TypeCode.Double: return DbType.Double;
-                case TypeCode.Decimal: return DbType.Decimal;
-                case TypeCode.DateTime: return DbType.DateTime;
-                case TypeCode.String: return DbType.String;
-            }
-            return DbType.Object;
-        }
     }
 
     /// <summary>A field (column) of an AdoDataset.</summary>

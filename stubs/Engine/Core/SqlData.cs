@@ -47,7 +47,7 @@ namespace net.obteren.datasource.ado
             DataTable table = (DataTable)selectData(tag, select, stack);
             return table.Columns.Cast<DataColumn>().Select(col => new MetaDataElement(col.ColumnName, col.ColumnName,
                 string.IsNullOrEmpty(var) ? col.ColumnName : "${" + var + "." + col.ColumnName + "}", null,
-                DbTypeOf(col.DataType), MetaDataElement.NODE_TYPE.COLUMN)).ToList();
+                global::net.obteren.utils.ado.WrColumn.SystemTypeToDbType(col.DataType), MetaDataElement.NODE_TYPE.COLUMN)).ToList();
         }
 
         private static object Plain(object value)
@@ -59,23 +59,6 @@ namespace net.obteren.datasource.ado
             return value;
         }
 
-        private static DbType DbTypeOf(Type type)
-        {
-            switch (Type.GetTypeCode(type))
-            {
-                case TypeCode.Boolean: return DbType.Boolean;
-                case TypeCode.Byte: return DbType.Byte;
-                case TypeCode.Int16: return DbType.Int16;
-                case TypeCode.Int32: return DbType.Int32;
-                case TypeCode.Int64: return DbType.Int64;
-                case TypeCode.Single: return DbType.Single;
-                case TypeCode.Double: return DbType.Double;
-                case TypeCode.Decimal: return DbType.Decimal;
-                case TypeCode.DateTime: return DbType.DateTime;
-                case TypeCode.String: return DbType.String;
-            }
-            return DbType.Object;
-        }
     }
 }
 
