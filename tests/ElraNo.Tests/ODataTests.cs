@@ -152,6 +152,37 @@ namespace ElraNo.Tests
             Assert.IsType<WebException>(info.Error.InnerException);
         }
 
+        // ---- credentials kept encrypted: written once, read back ----
+
+        [Fact]
+        public void KeptWithEncryptedCredentials()
+        {
+            System.Reflection.FieldInfo field = typeof(ElraNo.net.obteren.arrow.utils.OptionsServer).GetField("datasourceCredentials", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object earlier = field.GetValue(null);
+            field.SetValue(null, ElraNo.net.obteren.arrow.utils.OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED);
+            try
+            {
+                var info = new ODataSourceInfo("Url=http://127.0.0.1/;Version=4;Username=ann;Password=secret;");
+                var sb = new StringBuilder();
+                using (XmlWriter w = XmlWriter.Create(sb))
+                {
+                    w.WriteStartElement("datasource");
+                    info.ToXml(w, null, false);
+                    w.WriteEndElement();
+                }
+                Assert.DoesNotContain("secret", sb.ToString());
+                var doc = new XmlDocument();
+                doc.LoadXml(sb.ToString());
+                var back = (ODataSourceInfo)new ODataProviderFactory().CreateDatasourceFromXml(doc.DocumentElement, null);
+                Assert.Equal("ann", back.Credentials.Username);
+                Assert.Equal("secret", back.Credentials.Password);
+            }
+            finally
+            {
+                field.SetValue(null, earlier);
+            }
+        }
+
         // ---- the selects the designer builds ----
 
         [Fact]
