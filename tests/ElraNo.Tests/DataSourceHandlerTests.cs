@@ -82,11 +82,18 @@ namespace ElraNo.Tests
             string json = Path.Combine(Path.GetDirectoryName(xmlPath), "people.json");
             File.WriteAllText(json, "{\"people\":[{\"name\":\"Ann\",\"age\":31},{\"name\":\"Bob\",\"age\":42}]}");
             var tags = Tags("<wr:forEach select='$.people[*]' var='p'/>");
-            using (var handler = new DataSourceHandlerBase(tags, new DataSourceProfile(new JsonDataSourceInfo("Url=" + json + ";"), "", null), null))
+            // a template variable's value reaches the selects
+            var who = new TemplateVar { Name = "who", ActiveValue = "Bob" };
+            using (var handler = new DataSourceHandlerBase(tags, new DataSourceProfile(new JsonDataSourceInfo("Url=" + json + ";"), "", null), new[] { who }))
             {
                 Assert.Equal(new[] { "name", "age" }, handler.ForEaches.Single().Meta.Single().Children.Select(m => m.Name).ToArray());
                 Assert.Equal("42", handler.Evaluate(Tags("<wr:out select='$.people[1].age'/>")[0]).Result);
+                Assert.Equal("42", handler.Evaluate(Tags("<wr:out select=\"$.people[?(@.name == '${who}')].age\"/>")[0]).Result);
                 Assert.Equal(2, ((Array)handler.Evaluate(tags[0]).Result).Length);
+                Assert.Equal(2, handler.EvaluateCount("$.people[*]"));
+                Assert.Equal(new object[] { "Ann", "Bob" }, handler.EvaluateSelectAll("$.people[*].name", null).Select(r => r.Single()).ToArray());
+                Assert.True(handler.EvaluateRowExists("$.people[?(@.age > 40)]"));
+                Assert.False(handler.EvaluateRowExists("$.people[?(@.age > 50)]"));
             }
         }
 

@@ -76,10 +76,12 @@ namespace ElraNo.Tests
         public void RunReport_EachOutputType_PutsTheDataInPlaceOfTheTags()
         {
             string dir = TestSettings.NewFolder();
-            string template = MakeDocx(Path.Combine(dir, "t.docx"), new[] { "People:", "<wr:forEach select='/root/person' var='p'>", "<wr:out select='name'/>", "<wr:endForEach>" });
+            string template = MakeDocx(Path.Combine(dir, "t.docx"), new[] { "People:", "<wr:forEach select='/root/person' var='p'>", "<wr:out select='name'/>",
+                "<wr:switch select='name' var='n'>", "<wr:case value='Bob'>", "is Bob", "<wr:case>", "not Bob", "<wr:endSwitch>", "<wr:endForEach>" });
             DocGlobal doc = Doc(XmlProfile(dir, "", People));
 
-            Assert.Equal("People:||Alice||Bob|", DocxText(Run(new CreateReport.RunReportParams(Report.REPORT_TYPE.DOCX), doc, template)));
+            // a switch gives the case whose value is the switch's, else the case with no value
+            Assert.Equal("People:||Alice|||not Bob|||Bob|||is Bob||", DocxText(Run(new CreateReport.RunReportParams(Report.REPORT_TYPE.DOCX), doc, template)));
             foreach (var type in new[] { Report.REPORT_TYPE.TEXT, Report.REPORT_TYPE.HTML_WORD_DIV, Report.REPORT_TYPE.RTF, Report.REPORT_TYPE.PDF })
             {
                 string text = Encoding.UTF8.GetString(Run(new CreateReport.RunReportParams(type), doc, template));

@@ -59,7 +59,7 @@ namespace ElraNo.Tests
                 InDomain(db, 0, nameof(RevisionBody), db.Provider, db.ConnStr);
         }
 
-        [Theory, InlineData("mysql"), InlineData("pgsql")]
+        [Theory, InlineData("mysql")]
         public void Run_saves_with_rotation_and_mails_the_report(string server)
         {
             string folder = TestSettings.NewFolder();

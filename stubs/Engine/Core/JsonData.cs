@@ -2,6 +2,9 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using Newtonsoft.Json.Linq;
 using net.obteren.tags;
 using ObterenInterfaces.net.obteren.datasource;
@@ -32,6 +35,19 @@ namespace net.obteren.datasource.json
                 foreach (var group in props.GroupBy(p => p.Name))
                     meta.Children.Add(Describe(group.Key, select + "." + group.Key, group.Select(p => p.Value).ToList(), depth + 1));
             return meta;
+        }
+
+        /// <summary>A token as an XML element named after its property (else row): an object's properties (an array's items, as item)
+        /// are its children, a value its text.</summary>
+        public static XPathNavigator Navigator(JToken token)
+        {
+            return Element((token.Parent as JProperty)?.Name ?? "row", token).CreateNavigator();
+        }
+
+        private static XElement Element(string name, JToken token)
+        {
+            return new XElement(XmlConvert.EncodeLocalName(name), token is JObject ? ((JObject)token).Properties().Select(p => Element(p.Name, p.Value))
+                : token is JArray ? token.Children().Select(t => Element("item", t)) : (object)(token as JValue)?.Value);
         }
 
         private static DbType TypeOf(List<JToken> tokens)

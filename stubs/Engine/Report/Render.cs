@@ -55,6 +55,7 @@ namespace net.obteren.api.csharp
             public string Text;
             public BaseTag Tag;
             public int Match = -1, Else = -1;
+            public List<int> Cases = new List<int>();
         }
 
         /// <summary>Each part split into text and tags, with each block tag matched to its else and end.</summary>
@@ -78,6 +79,8 @@ namespace net.obteren.api.csharp
                     token.Match = open.Peek();
                     if (type == 1)
                         tokens[open.Peek()].Else = tokens.Count;
+                    else
+                        tokens[open.Peek()].Cases.Add(tokens.Count);
                 }
                 else if (blockEnds.ContainsValue(type) && open.Count > 0 && blockEnds[tokens[open.Peek()].Tag.getXmlType()] == type)
                 {
@@ -171,6 +174,19 @@ namespace net.obteren.api.csharp
                         break;
                     case 21:
                         node.addSwitch((SwitchTag)tag, nodes);
+                        if (token.Match < 0)
+                            break;
+                        // the text up to the first case, then the case whose value is the switch's (else the one with no value) up to the next case
+                        bool found;
+                        string value = Text(DataSourceNode.resolveVariable(tag.getAttribute("var") ?? "switch", null, nodes, out found), false);
+                        int pick = token.Cases.FindIndex(c => tokens[c].Tag.getAttribute("value") == value);
+                        if (pick < 0)
+                            pick = token.Cases.FindIndex(c => !tokens[c].Tag.containsAttribute("value"));
+                        Render(tokens, i + 1, token.Cases.Count > 0 ? token.Cases[0] : end, stack, name, isDefault, xml, sb);
+                        if (pick >= 0)
+                            Render(tokens, token.Cases[pick] + 1, pick + 1 < token.Cases.Count ? token.Cases[pick + 1] : end, stack, name, isDefault, xml, sb);
+                        node.endSwitch((EndSwitchTag)tokens[end].Tag, nodes);
+                        i = end;
                         break;
                     case 22:
                         node.endSwitch((EndSwitchTag)tag, nodes);

@@ -33,6 +33,9 @@ namespace net.obteren.datasource.json
         public string Username { get; private set; }
         public string Password { get; private set; }
 
+        /// <summary>Values of the template variables, put in for ${name}.</summary>
+        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
+
         /// <summary>when true, a select that fails to evaluate gives no data rather than an error.</summary>
         public bool IgnoreEvaluateExceptions { get; set; }
 
@@ -87,14 +90,16 @@ namespace net.obteren.datasource.json
             }
         }
 
+        /// <summary>The tokens of the select as XML nodes (XPathNavigator[]), the form the readers of a select's data take.</summary>
         public override object selectData(BaseTag tag, string select, DataSourceNode[] stack)
         {
-            return selectRows(tag, select, stack).Cast<JToken>().ToArray();
+            return selectRows(tag, select, stack).Cast<JToken>().Select(Navigator).ToArray();
         }
 
         private string JsonPath(string select, DataSourceNode[] stack, out int limit)
         {
-            string path = getRootNode().AdjustSelect(select, stack).Trim();
+            string path = Regex.Replace(getRootNode().AdjustSelect(select, stack), @"\$\{([^}]+)\}",
+                m => Map != null && Map.ContainsKey(m.Groups[1].Value) ? Convert.ToString(Map[m.Groups[1].Value], System.Globalization.CultureInfo.InvariantCulture) : m.Value).Trim();
             Match match = Regex.Match(path, @"\.limit\((\d+)\)$");
             limit = match.Success ? int.Parse(match.Groups[1].Value) : -1;
             return match.Success ? path.Substring(0, match.Index) : path;
@@ -139,7 +144,7 @@ namespace ObterenReportsAPI.net.obteren.api.csharp
             get { return provider; }
         }
 
-        public IDictionary<string, object> Map { get; set; }
+        public IDictionary<string, object> Map { get => provider.Map; set => provider.Map = value; }
 
         public void Close()
         {

@@ -72,7 +72,7 @@ namespace ObterenReportsAPI.net.obteren.api.csharp
             }
         }
 
-        public IDictionary<string, object> Map { get; set; }
+        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
 
         public void Close()
         {
