@@ -142,8 +142,6 @@ namespace net.obteren.datasource.ado
             this.connectionString = connectionString;
         }
 
-        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
-
         public ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[] Datasets { get; set; } = new ObterenReportsDrivers.net.obteren.datasource.ado.AdoDataset[0];
 
         /// <summary>The vendor, which writes the call of a stored procedure; null calls it with CALL.</summary>

@@ -18,6 +18,9 @@ namespace net.obteren.datasource
     {
         private DataSourceNode rootNode;
 
+        /// <summary>Values of the template variables, put in for ${name}.</summary>
+        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
+
         /// <summary>The root node of the data.</summary>
         public virtual DataSourceNode getRootNode()
         {

@@ -33,9 +33,6 @@ namespace net.obteren.datasource.json
         public string Username { get; private set; }
         public string Password { get; private set; }
 
-        /// <summary>Values of the template variables, put in for ${name}.</summary>
-        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
-
         /// <summary>when true, a select that fails to evaluate gives no data rather than an error.</summary>
         public bool IgnoreEvaluateExceptions { get; set; }
 

@@ -72,7 +72,7 @@ namespace ObterenReportsAPI.net.obteren.api.csharp
             }
         }
 
-        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
+        public IDictionary<string, object> Map { get => provider.Map; set => provider.Map = value; }
 
         public void Close()
         {

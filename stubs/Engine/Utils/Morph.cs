@@ -5,7 +5,7 @@ using System.IO;
 namespace net.obteren.morph
 {
     /// <summary>A read-only .NET Stream over a Java InputStream.</summary>
-    public partial class DotNetInputStream : Stream
+    public partial class DotNetInputStream : ReadOnlyStream
     {
         private readonly java.io.InputStream input;
 
@@ -20,6 +20,17 @@ namespace net.obteren.morph
             return n < 0 ? 0 : n;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                input.close();
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>A stream that can only be read forward: everything but Read is not supported.</summary>
+    public abstract class ReadOnlyStream : Stream
+    {
         public override bool CanRead => true;
         public override bool CanSeek => false;
         public override bool CanWrite => false;
@@ -29,12 +40,5 @@ namespace net.obteren.morph
         public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
         public override void SetLength(long value) => throw new NotSupportedException();
         public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-                input.close();
-            base.Dispose(disposing);
-        }
     }
 }

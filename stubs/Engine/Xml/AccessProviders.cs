@@ -193,7 +193,7 @@ namespace ObterenReportsDrivers.net.obteren.AccessProviders
         }
 
         /// <summary>The response's stream; closing it closes the response.</summary>
-        private sealed class ResponseStream : Stream
+        private sealed class ResponseStream : global::net.obteren.morph.ReadOnlyStream
         {
             private readonly WebResponse response;
             private readonly Stream inner;
@@ -205,15 +205,6 @@ namespace ObterenReportsDrivers.net.obteren.AccessProviders
             }
 
             public override int Read(byte[] buffer, int offset, int count) => inner.Read(buffer, offset, count);
-            public override bool CanRead => true;
-            public override bool CanSeek => false;
-            public override bool CanWrite => false;
-            public override long Length => throw new NotSupportedException();
-            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override void Flush() { }
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-            public override void SetLength(long value) => throw new NotSupportedException();
-            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
 
             protected override void Dispose(bool disposing)
             {

@@ -89,9 +89,6 @@ namespace ObterenReportsDrivers.net.obteren.datasource.xml
 
         public XPathDataset[] Datasets { get; set; }
 
-        /// <summary>Values of the template variables, put in for ${name}.</summary>
-        public IDictionary<string, object> Map { get; set; } = new Dictionary<string, object>();
-
         /// <summary>The document (read on first use), validated against the schema when one is given.</summary>
         public XPathNavigator Document
         {
