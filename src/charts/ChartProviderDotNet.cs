@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using net.obteren.chart;
 
 namespace ElraNo.net.obteren.arrow.charts
@@ -30,7 +31,9 @@ namespace ElraNo.net.obteren.arrow.charts
         {
             get
             {
-                var list = ChartTypeCmd.AllGraphs;
+                // a copy: AllGraphs hands out the list it keeps, and its sub-commands keep their own headers
+                var list = ChartTypeCmd.AllGraphs.Select(g => new ChartTypeCmd(g.Command, g.Title, g.Tooltip, g.Glyph, g.Toolbar, g.GreyToolbar, g.SubHeaders.Select(h =>
+                    { var copy = new ChartTypeSubHeader(h.Title, new ChartTypeSubCmd[0]); copy.SubCmds.AddRange(h.SubCmds); return copy; }).ToList())).ToList();
                 ChartTypeCmd.RemoveSubCommand(list, "column:standard");
                 ChartTypeCmd.RemoveSubCommand(list, "column:3d-clustered");
                 ChartTypeCmd.RemoveSubCommand(list, "column:3d-stacked");

@@ -580,7 +580,7 @@ namespace ElraNo.net.obteren.arrow.tools
         {
             for (int i = nestStack.Count - 1; i >= 0; i--)
             if (nestStack[i].Tag.GetType() == typ)
-                return nestStack[i].Tag.getDatasource();
+                return nestStack[i].Tag.getDatasource() ?? "";
 
             return null;
         }

@@ -99,7 +99,7 @@ namespace ElraNo.net.obteren.arrow.utils
 					bool mark = change.Parent is RunProperties || change.Parent is ParagraphMarkRunProperties || change.Parent is TableRowProperties;
 					if (!mark && (change.LocalName == "ins" || change.LocalName == "moveTo"))
 						foreach (OpenXmlElement child in change.ChildElements.ToList())
-							change.InsertBeforeSelf(child.CloneNode(true));
+							change.InsertBeforeSelf(change.RemoveChild(child));
 					if (change.LocalName == "del" && change.Parent is TableRowProperties)
 						change.Parent.Parent.Remove();
 					else
@@ -138,7 +138,7 @@ namespace ElraNo.net.obteren.arrow.utils
 			{
 				// used: those the runs, styles and numbering name, and the theme's
 				var fonts = new HashSet<string>(all.SelectMany(r => r.Descendants<RunFonts>())
-					.SelectMany(f => new StringValue[] { f.Ascii, f.HighAnsi, f.EastAsia, f.ComplexScript }).Where(v => v != null && v.HasValue).Select(v => v.Value));
+					.SelectMany(f => new StringValue[] { f.Ascii, f.HighAnsi, f.EastAsia, f.ComplexScript }).Concat(all.SelectMany(r => r.Descendants<SymbolChar>()).Select(s => s.Font)).Where(v => v != null && v.HasValue).Select(v => v.Value));
 				if (main.ThemePart != null)
 					fonts.UnionWith(main.ThemePart.Theme.Descendants().SelectMany(e => e.GetAttributes()).Where(a => a.LocalName == "typeface").Select(a => a.Value));
 				foreach (Font font in main.FontTablePart.Fonts.Elements<Font>().Where(f => f.Name == null || !fonts.Contains(f.Name.Value)).ToList())
@@ -586,6 +586,7 @@ namespace ElraNo.net.obteren.arrow.utils
 						break;
 
 					case OptionsServer.TAG_FORMAT.FIELDS:
+					case OptionsServer.TAG_FORMAT.FIELD_2007:
 						var tag1 = BaseTag.factory(val, 0, true);
 						SimpleField field = MakeTagField(tag1);
 						para.Append(field);
@@ -692,7 +693,7 @@ namespace ElraNo.net.obteren.arrow.utils
 			textTag = textTag.Substring(pos + 4).Trim().Trim('"').Trim();
 			if (!textTag.StartsWith("<wr:") && !textTag.StartsWith("</wr:") || !textTag.EndsWith(">"))
 				return null;		// not a tag
-			return textTag;
+			return textTag.Replace(@"\""", "\"").Replace(@"\\", @"\");
 		}
 
 

@@ -60,6 +60,30 @@ namespace ElraNo.Tests
         }
 
         [Fact]
+        public void DocxConvertTags_BlockControlBecomesField2007()
+        {
+            var tagTable = new Dictionary<string, string> { { "id1", Out } };
+            var block = new SdtBlock(new SdtProperties(new Tag { Val = "id1" }), new SdtContentBlock(new Paragraph(new Run(new Text("[name]")))));
+            using (CombinedDocument src = new CombinedDocument(CombinedDocument.FILE_TYPE.DOCX))
+            {
+                src.Docx.AddMainDocumentPart().Document = new Document(new Body(block));
+                DocxUtils.UpdateWrTags(src.Docx, tagTable);
+                src.Flush();
+                using (CombinedDocument fields = DocxUtils.ConvertTags(src, OptionsServer.TAG_FORMAT.FIELD_2007))
+                    Assert.Contains(Out, fields.Docx.MainDocumentPart.Document.Body.Elements<Paragraph>().Single().Elements<SimpleField>().Single().Instruction.Value);
+            }
+        }
+
+        [Fact]
+        public void DocxConvertTags_FieldWithQuotesInItsSelectBecomesTheSameTag()
+        {
+            BaseTag tag = BaseTag.factory("<wr:out select='[customer=\"Ines Varga\"]/a\\b'/>", 0, false);
+            using (CombinedDocument src = Docx(DocxUtils.MakeTagField(tag)))
+            using (CombinedDocument text = DocxUtils.ConvertTags(src, OptionsServer.TAG_FORMAT.TEXT))
+                Assert.Equal(tag.toText(), BodyText(text));
+        }
+
+        [Fact]
         public void TagTable_RoundTripsAndAddTagTableRenamesTheIds()
         {
             var table = new Dictionary<string, string> { { "a", Out }, { "b", "<wr:endForEach/>" } };
@@ -236,6 +260,14 @@ namespace ElraNo.Tests
             Assert.Empty(provider.GetChartLayouts("no such chart", ""));
             Assert.Equal(4, provider.GetChartStyles("pie", "standard").Length);
             Assert.NotNull(provider.GetSupportedChartProps("Pie", "3D"));
+        }
+
+        [Fact]
+        public void ChartPickers_AllGraphsKeepsWhatThePickerLeavesOut()
+        {
+            ChartTypeCmd[] commands = ChartProviderFactory.ChartProvider.ChartCommands;
+            Assert.DoesNotContain(commands.SelectMany(c => c.SubHeaders).SelectMany(h => h.SubCmds), s => s.Command == "column:3d-clustered");
+            Assert.Equal("column", ChartTypeCmd.GetSubCmdFromAllGraphs("column:3d-clustered").Parent.Parent.Command);
         }
 
         // ---- job 8: the small helpers ----

@@ -302,5 +302,28 @@ namespace ElraNo.Tests
                 Assert.Equal(new[] { "Calibri" }, main.FontTablePart.Fonts.Elements<Font>().Select(f => f.Name.Value));
             }
         }
+
+        [Fact]
+        public void DocxCleanUp_NestedChangesAndSymbolFonts()
+        {
+            using (var doc = WordprocessingDocument.Create(new MemoryStream(), DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = doc.AddMainDocumentPart();
+                main.Document = new Document(new Body(new Paragraph(new Run(new WText("A")),
+                    new InsertedRun(new Run(new RunProperties(new Bold(), new RunPropertiesChange(new PreviousRunProperties()) { Id = "2", Author = "a" }), new WText("B")),
+                        new DeletedRun(new Run(new DeletedText("C"))) { Id = "3", Author = "a" }) { Id = "1", Author = "a" },
+                    new Run(new WText("D")), new Run(new SymbolChar { Font = "Wingdings", Char = "F0FC" }))));
+                main.AddNewPart<FontTablePart>().Fonts = new Fonts(new Font { Name = "Wingdings" }, new Font { Name = "Symbol" });
+
+                // the changes nested in an accepted insertion are accepted too
+                DocxUtils.CleanUp(doc, DocxUtils.CleanOptions.CHANGES);
+                Assert.Equal("ABD", main.Document.Body.InnerText);
+                Assert.Empty(main.Document.Descendants().Where(e => e is RunPropertiesChange || e is DeletedRun));
+
+                // a font only a symbol names is used
+                DocxUtils.CleanUp(doc, DocxUtils.CleanOptions.FONTS);
+                Assert.Equal(new[] { "Wingdings" }, main.FontTablePart.Fonts.Elements<Font>().Select(f => f.Name.Value));
+            }
+        }
     }
 }

@@ -227,6 +227,15 @@ namespace ElraNo.Tests
         }
 
         [Fact]
+        public void Validator_CaseInASwitchOnTheDefaultSource_NoMessage()
+        {
+            string dir = TestSettings.NewFolder();
+            DocGlobal doc = Doc(XmlProfile(dir, "", People));
+            Same("", string.Join(";", Validate(doc, new TemplateVar[0],
+                "<wr:switch select='/root/person/name' var='n'>", "<wr:case value='Bob'>", "<wr:case>", "<wr:endSwitch>")));
+        }
+
+        [Fact]
         public void Validator_Faults_EachRaisesAnError()
         {
             string dir = TestSettings.NewFolder();
