@@ -119,6 +119,8 @@ namespace ElraNo.Tests
             Assert.Contains("mapVariables.put(\"City\", \"Say \\\"hi\\\" \\\\o/\");", code);
             Assert.Contains("mapVariables.put(\"When\", new Date());", code);
             Assert.Contains("Sales.close();", code);
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(code, @"new (\w+DataSource)\("))
+                Assert.Contains("." + m.Groups[1].Value + ";", code); // each source class written is imported
         }
 
         [Fact]
@@ -129,7 +131,8 @@ namespace ElraNo.Tests
             string engine = Lang("VB.NET").EngineCodeGenerator().GenerateCode(doc);
 
             Assert.Contains("dataSources.Add(\"Sql\",New AdoDataSource(\"MySql.Data.MySqlClient\",\"" + SqlConn + "\"))", rest);
-            Assert.Contains("File.open(\"C:\\data\\orders.xml\")", rest);
+            Assert.Contains("dataSources.Add(\"Xml2\",New SaxonDataSource(File.OpenRead(\"C:\\data\\orders.xml\")))", rest);
+            Assert.Contains("' JSON is not supported", rest);
             Assert.Contains("Using Xml = New XmlDataSourceImpl(\"Url=C:\\data\\orders.xml;\", DirectCast(Nothing, String))", engine);
             Assert.Contains("mapVariables.Add(\"City\", \"Say \"\"hi\"\" \\o/\")", engine);
             Assert.Contains("End Using", engine);
@@ -145,6 +148,20 @@ namespace ElraNo.Tests
             Assert.Contains("ODataDataSource(\n\"OData\",\n\"http://127.0.0.1:9/odata\",\n\"3\",\n\"ann\",\n\"secret\",\n)", code);
             Assert.Contains("# Sales Force is not support by the Python Rest Client", code);
             Assert.Contains("report.process([SqlDataSource, ", code);
+            Assert.Contains("xml_fileXml:\n    xml_dataXml = xml_fileXml.read()\nXmlDataSource = XmlDataSource(", code);
+            Assert.Contains("report.process([SqlDataSource, XmlDataSource, Xml2DataSource, JsonDataSource, ODataDataSource, ])", code);
+            string file = Path.Combine(TestSettings.NewFolder(), "MyReport.py");
+            File.WriteAllText(file, code);
+            try
+            {
+                using (var python = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3", "-m py_compile \"" + file + "\"") { UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    string errors = python.StandardError.ReadToEnd();
+                    python.WaitForExit();
+                    Assert.True(python.ExitCode == 0, errors);
+                }
+            }
+            catch (System.ComponentModel.Win32Exception) { } // no python3 on this machine
         }
 
         [Fact]
@@ -164,6 +181,7 @@ namespace ElraNo.Tests
 
             Assert.Contains("dataSources[\"Sql\"] = AdoDataSource.new(\"MySql.Data.MySqlClient\",\"" + SqlConn + "\")", code);
             Assert.Contains("dataSources[\"Xml\"] = XmlDataSource.new(File.open('C:\\data\\orders.xml', 'rb'))", code);
+            Assert.Contains("# JSON is not supported", code);
         }
 
         [Fact]
@@ -173,7 +191,7 @@ namespace ElraNo.Tests
 
             Assert.Contains("report.Datasources[\"Json\"] = new json.JsonDataSource(\"C:\\\\data\\\\orders.json\");", code);
             Assert.Contains("report.Datasources[\"Sql\"].Variables = [", code);
-            Assert.Contains("new Variable.TemplateVariable[(\"City\", \"Say \\\"hi\\\" \\\\o/\")],", code);
+            Assert.Contains("new Variable.TemplateVariable(\"City\", \"Say \\\"hi\\\" \\\\o/\"),", code);
         }
 
         [Fact]

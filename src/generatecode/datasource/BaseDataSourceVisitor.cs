@@ -84,8 +84,11 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
        * @param info the info to report it's not supported.
        */
       protected virtual void MakeDatasourceUnsupportedMessage(IDataSourceInfo info) {
-         ev.InitalizeCode += String.Format("\n// {0} is not supported", info.VendorName);
+         ev.InitalizeCode += String.Format("\n{1} {0} is not supported", info.VendorName, CommentMark);
       }
+
+      /// <summary>How a line comment begins in the language written.</summary>
+      protected virtual string CommentMark => "//";
 
       /// <summary>
       /// Make a "foo", which is an item in a list, and a new line.

@@ -22,7 +22,6 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.python
             foreach (var datasource in profiles)
             {
                 datasourceName = GetName(datasource);
-                code.ListItemsCode += datasourceName + "DataSource, ";
                 datasource.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
             return code;
@@ -36,30 +35,33 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.python
             adoDatasourceInititialization += Environment.NewLine + MakeStringLiteral(dataSource.ConnectionString);
             adoDatasourceInititialization += Environment.NewLine + ")";
             code.InitalizeCode += adoDatasourceInititialization;
+            code.ListItemsCode += datasourceName + "DataSource, ";
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
         {
             string xPath10Datasource = "\nwith open(" + MakeStringLiteral(dataSource.Url) + ", 'rb') as xml_file" + datasourceName +
-                ":\nxml_data" + datasourceName + " = xml_file" + datasourceName + ".read()";
-            xPath10Datasource += "\nXmlDataSource(\"" + datasourceName + "\", xml_data" + datasourceName + ")";
+                ":\n    xml_data" + datasourceName + " = xml_file" + datasourceName + ".read()";
+            xPath10Datasource += "\n" + datasourceName + "DataSource = XmlDataSource(\"" + datasourceName + "\", xml_data" + datasourceName + ")";
 
             code.InitalizeCode += xPath10Datasource;
+            code.ListItemsCode += datasourceName + "DataSource, ";
         }
 
         public override void VisitJsonDataSource(JsonDataSourceInfo dataSource)
         {
-            string jsonDatasource = Environment.NewLine + "JsonDataSource(";
+            string jsonDatasource = Environment.NewLine + datasourceName + "DataSource = JsonDataSource(";
             jsonDatasource += Environment.NewLine + MakeStringLiteral(datasourceName) +",";
             jsonDatasource += Environment.NewLine + MakeStringLiteral(dataSource.Url) + ",";
             jsonDatasource += MakeCredentialsBlock(dataSource.Credentials);
             jsonDatasource += Environment.NewLine + ")";
             code.InitalizeCode += jsonDatasource;
+            code.ListItemsCode += datasourceName + "DataSource, ";
         }
 
         public override void VisitODataDataSource(ODataSourceInfo dataSource)
         {
-            string oDataDatasource = "\nODataDataSource(";
+            string oDataDatasource = "\n" + datasourceName + "DataSource = ODataDataSource(";
             oDataDatasource += Environment.NewLine + MakeStringLiteral(datasourceName) + ",";
             oDataDatasource += Environment.NewLine + MakeStringLiteral(dataSource.Url) + ",";
             if(!string.IsNullOrEmpty(dataSource.Version.ToString()))
@@ -68,6 +70,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.python
             oDataDatasource += Environment.NewLine + ")";
 
             code.InitalizeCode += oDataDatasource;
+            code.ListItemsCode += datasourceName + "DataSource, ";
         }
 
         public override void VisitSalesForceDataSource(SFDataSourceInfo dataSource)
@@ -83,10 +86,11 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.python
         public override void VisitSaxonDataSource(SaxonDataSourceInfo saxonDataSourceInfo)
         {
             string saxonDatasource = "\nwith open(" + MakeStringLiteral(saxonDataSourceInfo.Url) + ", 'rb') as xml_file" + datasourceName +
-                ":\nxml_data" + datasourceName + " = xml_file" + datasourceName + ".read()";
-            saxonDatasource += "\nSaxonDataSource(\"" + datasourceName + "\", xml_data" + datasourceName + ")";
+                ":\n    xml_data" + datasourceName + " = xml_file" + datasourceName + ".read()";
+            saxonDatasource += "\n" + datasourceName + "DataSource = SaxonDataSource(\"" + datasourceName + "\", xml_data" + datasourceName + ")";
             
             code.InitalizeCode += saxonDatasource;
+            code.ListItemsCode += datasourceName + "DataSource, ";
         }
 
         private string MakeCredentialsBlock(Kailua.net.obteren.utils.WrCredentials credentials)

@@ -49,6 +49,8 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
             this.ev.InitalizeCode += arrayIndexDatasource;
         }
 
+        protected override string CommentMark => "#";
+
         private string MakeArrayIndexDatasource()
         {
             string str = Environment.NewLine +"dataSources[" + MakeStringLiteral(datasourceName) + "] ";

@@ -70,7 +70,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.typescript
             else
                 value = FillerVariableDefaultValue(variable, value);
 
-            string line = string.Format("new Variable.TemplateVariable[(\"{0}\", {1})]", variable.Name, value);
+            string line = string.Format("new Variable.TemplateVariable(\"{0}\", {1})", variable.Name, value);
             return line;
         }
 

@@ -33,7 +33,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
         {
-            String datasource = string.Format("XmlDataSource.new(File.open({0})", MakeStringLiteral(dataSource.Url));
+            String datasource = string.Format("New XmlDataSource(File.OpenRead({0}))", MakeStringLiteral(dataSource.Url));
 
             string addDataSourceToMap = GenerateAddDatasourceToMap(datasource);
 
@@ -42,12 +42,14 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 
         public override void VisitSaxonDataSource(SaxonDataSourceInfo saxonDataSourceInfo)
         {
-            String datasource = string.Format("SaxonDataSource.new(File.open({0})", MakeStringLiteral(saxonDataSourceInfo.Url));
+            String datasource = string.Format("New SaxonDataSource(File.OpenRead({0}))", MakeStringLiteral(saxonDataSourceInfo.Url));
 
             string addDataSourceToMap = GenerateAddDatasourceToMap(datasource);
 
             ev.InitalizeCode += addDataSourceToMap;
         }
+
+        protected override string CommentMark => "'";
 
         protected override string MakeStringLiteral(string literal)
         {
