@@ -141,6 +141,36 @@ namespace ElraNo.Tests
             }
         }
 
+        // ---- a property of a complex type: opened, and a filter on one of its properties ----
+
+        [Fact]
+        public void ODataV3_ComplexPropertyOpenedAndFiltered() => ComplexProperty(3);
+
+        [Fact]
+        public void ODataV4_ComplexPropertyOpenedAndFiltered() => ComplexProperty(4);
+
+        private static void ComplexProperty(int version)
+        {
+            using (var service = new Service(version))
+            {
+                var info = new ODataSourceInfo("Url=" + service.Url + ";Version=" + version + ";");
+                var service0 = (ODataServiceNode)info.BuildNodes(null);
+                var address = (ODataPropertyNodeBase)Child(Child(service0.Children.Single(), "Customers"), "Address");
+                BaseNode opened = address.InstantiateComplexType(address);
+                Assert.Equal(new[] { "City", "Zip" }, opened.Children.Select(c => c.Text));
+                foreach (BaseNode child in opened.Children)
+                    Assert.Same(opened, child.Parent);
+
+                string query = "Customers?$filter=Address/City eq 'Oslo'";
+                ODataStatement stmt = version == 4
+                    ? ODataParserV4.Parse((Microsoft.OData.Edm.IEdmModel)service0.Model, query, info)
+                    : ODataParserV123.Parse((Microsoft.Data.Edm.IEdmModel)service0.Model, query, info);
+                var city = (ODataStatement.Operation)stmt.Filter.Operations.Single();
+                Assert.Equal("Customers/Address/City", city.Property.SelectProperty);
+                Assert.Equal("Oslo", city.Value);
+            }
+        }
+
         // ---- a service that isn't there ----
 
         [Fact]
@@ -194,6 +224,14 @@ namespace ElraNo.Tests
             Assert.Equal("Customers?$top=2", info.SelectTopN("Customers?$top=2", 5));
             var var = new ElraNo.net.obteren.arrow.schedule.TemplateVar { Name = "Id", Dataset = new ObterenInterfaces.net.obteren.datasource.DatasetBase { Select = "Customers" } };
             Assert.Equal("Customers/$count", info.SelectCount(var));
+        }
+
+        [Fact]
+        public void SelectItem_FiltersOnTheSelectedProperty()
+        {
+            var info = new ODataSourceInfo("Url=http://127.0.0.1/;");
+            var var = new ElraNo.net.obteren.arrow.schedule.TemplateVar { Name = "Id", Dataset = new ObterenInterfaces.net.obteren.datasource.DatasetBase { Select = "Customers?$select=ID&$top=5" } };
+            Assert.Equal("Customers?$filter=(ID eq ${Id})", info.SelectItem(var));
         }
     }
 }

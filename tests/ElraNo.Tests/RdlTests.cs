@@ -124,6 +124,21 @@ namespace ElraNo.Tests
         }
 
         [Fact]
+        public void RdlFile_DataSetsOfEachSourceAndANumberParameter()
+        {
+            var (rds, rdl) = WriteReport(TestSettings.NewFolder());
+            File.WriteAllText(rdl, Rdl.Replace("</ReportParameters>", "<ReportParameter Name='Rate'><DataType>Float</DataType></ReportParameter></ReportParameters>"));
+            using (var file = new RdlFile(new[] { rds }, rdl))
+            {
+                Assert.Equal(TemplateVariable.VAR_TYPE.VAR_NUMBER, file.GetParameter("Rate").Variable.VarType);
+                var sales = ((RdlDataSourceInfo)file.GetDatasource("Inline").Datasource).Datasets.Single();
+                Assert.Equal("Sales", sales.Name);
+                Assert.Equal("select 1", sales.Select);
+                Assert.Empty(((RdlDataSourceInfo)file.GetDatasource("Shared").Datasource).Datasets);
+            }
+        }
+
+        [Fact]
         public void RdlDataSourceInfo_KeepsItsSharedDataSourceFile()
         {
             var (rds, rdl) = WriteReport(TestSettings.NewFolder());

@@ -133,6 +133,20 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
         public override int ImageIndex { get { return IsComplexType ? 77 : 78; } }
         public override string TypeName { get { Trap.trap(); return Property.Name; } }
 
+        public override BaseNode InstantiateComplexType(BaseNode placeholderNode)
+        {
+            var ret = new ODataPropertyNode123(parent, ew, StructuralProperty);
+            var complexType = Property.Type.Definition as IEdmComplexType;
+            if (null == complexType)
+            {
+                Trap.trap();
+                return ret;
+            }
+            foreach (var eprop in complexType.DeclaredStructuralProperties())
+                ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop));
+            return ret;
+        }
+
         public override void ToXml(XmlWriter xmlWriter)
         {
             Trap.trap();

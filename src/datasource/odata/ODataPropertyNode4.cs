@@ -187,6 +187,31 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
             }
         }
 
+        public override BaseNode InstantiateComplexType(BaseNode placeholderNode)
+        {
+            var ret = new ODataPropertyNode4(parent, ew, StructuralProperty);
+            var complexType = Property.Type.Definition as IEdmComplexType;
+            if (null == complexType)
+            {
+                Trap.trap();
+                return ret;
+            }
+            foreach (var eprop in complexType.DeclaredProperties)
+            {
+                switch (eprop.PropertyKind)
+                {
+                    case EdmPropertyKind.Structural:
+                        ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop as IEdmStructuralProperty));
+                        break;
+                    case EdmPropertyKind.Navigation:
+                        ret.children.Add(new ODataNavigationNode4(ret, ew, eprop as IEdmNavigationProperty));
+                        break;
+                }
+            }
+
+            return ret;
+        }
+
         public override void ToXml(System.Xml.XmlWriter xmlWriter)
         {
             Trap.trap();

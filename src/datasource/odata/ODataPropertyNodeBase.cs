@@ -10,7 +10,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
     {
         public abstract string TypeName { get; }
 
-        public virtual BaseNode InstantiateComplexType(BaseNode placeholderNode) { return ComplexType; }
+        public abstract BaseNode InstantiateComplexType(BaseNode placeholderNode);
 
         protected readonly List<ODataPropertyNodeBase> children = new List<ODataPropertyNodeBase>();
 

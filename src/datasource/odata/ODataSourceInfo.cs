@@ -512,7 +512,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 
 			//strip off stuff before we get to the first variable
 			if (filter.Contains("$"))
-				filter = filter.Substring(filter.IndexOf("="), filter.IndexOf("=") - filter.IndexOf("$"));
+				filter = filter.Substring(filter.IndexOf("=") + 1, filter.IndexOf("$") - filter.IndexOf("=") - 2);
 			else {
 				filter = filter.Substring(filter.IndexOf("=") + 1);
 			}

@@ -274,7 +274,10 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
             if (nodes == null)
                 return new AdoDataset[0];
 
-            return new AdoDataset[0];
+            List<AdoDataset> list = new List<AdoDataset>();
+            foreach (XmlNode node in nodes)
+                list.Add(new AdoDataset(node.Attributes["Name"].Value, node.SelectSingleNode("./def:Query/def:CommandText", namespaceManager).InnerText));
+            return list;
         }
 
         /// <summary>

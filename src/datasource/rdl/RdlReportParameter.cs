@@ -57,7 +57,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         type = TemplateVariable.VAR_TYPE.VAR_NUMBER;
                         break;
                     case "float":
-                        type = TemplateVariable.VAR_TYPE.VAR_PERCENT;
+                        type = TemplateVariable.VAR_TYPE.VAR_NUMBER;
                         break;
                     case "string":
                         type = TemplateVariable.VAR_TYPE.VAR_STRING;

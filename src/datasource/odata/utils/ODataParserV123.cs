@@ -268,9 +268,9 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
             foreach (ODataBaseNode node in root.Children)
             {
                 ODataBaseNode node2;
-                if ((node is ODataNavigationNode123) && (node.Children.Count() == 0) && !(node.Parent is ODataNavigationNode123))
+                if (node.IsComplexType && (node.Children.Count() == 0) && !(node.Parent is ODataNavigationNode123))
                 {
-                    node2 = (node as ODataNavigationNode123).InstantiateComplexType(node) as ODataBaseNode;
+                    node2 = (node as ODataPropertyNodeBase).InstantiateComplexType(node) as ODataBaseNode;
                 }
                 else
                 {

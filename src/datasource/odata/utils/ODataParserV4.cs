@@ -268,9 +268,9 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
             foreach (ODataBaseNode node in root.Children)
             {
                 ODataBaseNode node2;
-                if ((node is ODataNavigationNode4) && (node.Children.Count() == 0) && !(node.Parent is ODataNavigationNode4))
+                if (node.IsComplexType && (node.Children.Count() == 0) && !(node.Parent is ODataNavigationNode4))
                 {
-                    node2 = (node as ODataNavigationNode4).InstantiateComplexType(node) as ODataBaseNode;
+                    node2 = (node as ODataPropertyNodeBase).InstantiateComplexType(node) as ODataBaseNode;
                 }
                 else
                 {
