@@ -141,6 +141,15 @@ namespace ElraNo.Tests
         }
 
         [Fact]
+        public void CanConnect_XsiModeFindsTheSchemaBesideTheDocument()
+        {
+            string xml = XmlPath(Orders, " xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:noNamespaceSchemaLocation='orders.xsd'");
+            Write("orders.xsd", Xsd);
+            var info = new DotNetXmlDataSourceInfo(xml, SCHEMA.xsi, null);
+            Assert.True(info.CanConnect(null), info.Error?.Message);
+        }
+
+        [Fact]
         public void BuildNodes_FromSchemaWithDocumentationAndTypes()
         {
             var info = new DotNetXmlDataSourceInfo(XmlPath(), SCHEMA.url, XsdPath);

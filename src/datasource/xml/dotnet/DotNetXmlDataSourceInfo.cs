@@ -207,7 +207,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml.dotnet
 
 				var provider = FullAccessProviderFactory.GetAccessProvider(ConnectionString);
                 LoadStream loadStream = provider.readImport(ConnectionString, null);
-                using (XmlReader reader = XmlReader.Create(new global::net.obteren.morph.DotNetInputStream(loadStream.getStream()), xmlSettings))
+                using (XmlReader reader = XmlReader.Create(new global::net.obteren.morph.DotNetInputStream(loadStream.getStream()), xmlSettings, Url))
 				{
 					while (reader.Read())
 					{ }
