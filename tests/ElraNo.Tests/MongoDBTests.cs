@@ -162,5 +162,24 @@ namespace ElraNo.Tests
                 Assert.Throws<NotImplementedException>(() => MongoDBParser.Parse(root, "db.customers.mapReduce(function(){}, function(){})"));
             }
         }
+
+        [Fact]
+        public void ParseFindsFieldsInTheQueriedCollectionAndDownDottedNames()
+        {
+            using (var server = new Server())
+            {
+                var root = (MongoDBBaseNode)new MongoDBSourceInfo(server.Url()).BuildNodes(null);
+                // customers has an _id too, and comes first
+                MongoDBStatement st = MongoDBParser.Parse(root, "db.products.find({$query: {_id: \"B-7\"}}, {_id: 1, title: 1}).sort({_id: 1})");
+                Assert.Same(st.Collection, st.Selects[0].AncestorCollection);
+                Assert.Same(st.Collection, st.OrderBys[0].node.AncestorCollection);
+                Assert.Same(st.Collection, ((MongoDBStatement.Operation)st.Filter.Operations[0]).Property.AncestorCollection);
+
+                st = MongoDBParser.Parse(root, "db.customers.find({$query: {\"address.zip\": \"0154\"}}, {\"address.geo.lat\": 1}).sort({\"address.zip\": 1})");
+                Assert.Equal("address.geo.lat", st.Selects.Single().SelectProperty);
+                Assert.Equal("address.zip", st.OrderBys.Single().node.SelectProperty);
+                Assert.Equal("address.zip", ((MongoDBStatement.Operation)st.Filter.Operations[0]).Property.SelectProperty);
+            }
+        }
     }
 }

@@ -23,13 +23,13 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 getCollection(model, query);
             
             List<MongoDBPropertyNode> includedFields = 
-                getIncludedFields(model, query);
+                getIncludedFields(collection, query);
             
             List<orderbyNodePair> orderBys = 
-                getOrderBys(model, query);
+                getOrderBys(collection, query);
             
             MongoDBStatement.Comparison filter = 
-                getFilters(model, query);
+                getFilters(collection, query);
 
             return new MongoDBStatement(collection, includedFields, orderBys, filter);
         }
@@ -245,8 +245,9 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             {
                 if (node.Text == nodeText)
                     return node;
-                else
+                if (!nodeText.StartsWith(node.Text + "."))
                     return null;
+                nodeText = nodeText.Substring(node.Text.Length + 1);
             }
 
             foreach (MongoDBBaseNode child in node.Children)
