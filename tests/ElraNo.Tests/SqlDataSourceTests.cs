@@ -339,6 +339,22 @@ namespace ElraNo.Tests
                 SelectResultsUtilities.GetSelectedFromList(profiles, all, var, "2")).Select(p => p.Text));
         }
 
+        [Theory, MemberData(nameof(Vendors))]
+        public void PickList_SearchOnTheServer_MatchesAnyFieldOfTheDataset(string vendor)
+        {
+            var ds = Source(vendor);
+            var profiles = new DataSourceProfileCollection { new DataSourceProfile(ds, "sales", TestSettings.NewFolder()) };
+            Browse(ds);
+            var custs = new AdoDataset("custs", "SELECT customers.id, customers.name FROM customers");
+            foreach (string column in new[] { "id", "name" })
+                custs.Fields.Add(new AdoDatasetField(custs, column, DbType.String, null) { Metadata = new ObterenInterfaces.net.obteren.datasource.MetaDataElement(
+                    column, "customers." + column, null, null, DbType.String, ObterenInterfaces.net.obteren.datasource.MetaDataElement.NODE_TYPE.COLUMN) });
+            var var = new TemplateVar { Name = "cust", Datasource = "sales", Dataset = custs };
+
+            // not all values are held: the search is a condition on each field, the id a number
+            Assert.Equal(new[] { "3; Cy" }, SelectResultsUtilities.GetSelectedFromList(profiles, new List<TemplateVar> { var }, var, "3").Select(p => p.Text));
+        }
+
         [Fact]
         public void GetDateRange_RelativeDaysWeeksMonthsQuartersYears()
         {

@@ -184,6 +184,22 @@ namespace net.obteren.datasource.ado
             return Vendor != null ? Vendor.CallProcedure(call.Groups[1].Value, values.Count) : "CALL " + call.Groups[1].Value + "(" + string.Join(", ", values.Select(v => "?")) + ")";
         }
 
+        /// <summary>The SQL of each FilterCondition operation (by its number), {0} the column; a LIKE compares the column as text.</summary>
+        private static readonly string[] conditionSql = { "{0} = ?", "{0} = ?", "{0} <> ?", "{0} > ?", "{0} >= ?", "{0} < ?", "{0} <= ?",
+            "CONCAT({0}, '') LIKE ?", "CONCAT({0}, '') NOT LIKE ?", "CONCAT({0}, '') LIKE ?", "CONCAT({0}, '') NOT LIKE ?",
+            "CONCAT({0}, '') LIKE ?", "CONCAT({0}, '') NOT LIKE ?", "CONCAT({0}, '') LIKE ?", "CONCAT({0}, '') NOT LIKE ?" };
+
+        /// <summary>The pattern of each LIKE operation's value (by its number), {0} the value.</summary>
+        private static readonly string[] likeValue = { "", "", "", "", "", "", "", "{0}%", "{0}%", "%{0}", "%{0}", "%{0}%", "%{0}%", "{0}", "{0}" };
+
+        /// <summary>A filter's condition as SQL, its value added to values.</summary>
+        private static string Condition(FilterCondition.Condition condition, List<object> values)
+        {
+            int op = (int)condition.Operation;
+            values.Add(likeValue[op] == "" ? condition.Value : string.Format(likeValue[op], condition.Value));
+            return string.Format(conditionSql[op], condition.FieldName);
+        }
+
         public override DataSourceNode getRootNode() => new AdoDataSourceNode(this);
 
         /// <summary>Run a select and return its rows.</summary>
@@ -202,12 +218,15 @@ namespace net.obteren.datasource.ado
             using (WrCommand cmd = connection.CreateCommand())
             {
                 var values = new List<object>();
-                cmd.CommandText = ProcedureCall(select, values) ?? Regex.Replace(select, @"\$\{([^}]+)\}", m =>
+                cmd.CommandText = ProcedureCall(select, values) ?? Regex.Replace(select, @"([\w.""`]+\s*=\s*)?\$\{([^}]+)\}", m =>
                 {
-                    if (Map == null || !Map.TryGetValue(m.Groups[1].Value, out object value))
+                    if (Map == null || !Map.TryGetValue(m.Groups[2].Value, out object value))
                         return m.Value;
+                    // a filter's conditions take the place of the whole "column = ${var}"
+                    if (value is FilterCondition filter && m.Groups[1].Success)
+                        return "(" + string.Join(filter.IsAnd ? " AND " : " OR ", filter.Conditions.Select(c => Condition(c, values))) + ")";
                     values.Add(value);
-                    return "?";
+                    return m.Groups[1].Value + "?";
                 });
                 for (int i = 0; i < values.Count; i++)
                     cmd.Set(i, values[i]);
