@@ -907,7 +907,7 @@ namespace ElraNo.net.obteren.arrow.datasource
         {
             foreach (DataSourceProfile allProfile in allProfiles)
             {
-                if ((string.IsNullOrEmpty(allProfile.Name) && string.IsNullOrEmpty(dsName)) || dsName.Equals(allProfile.Name))
+                if ((string.IsNullOrEmpty(allProfile.Name) && string.IsNullOrEmpty(dsName)) || string.Equals(dsName, allProfile.Name))
                     return (IDataSourceProviderMetaData)allProfile.DataSourceInfo.EngineDataSource.Datasource;
             }
             return (IDataSourceProviderMetaData)datasource.Datasource;

@@ -193,7 +193,10 @@ namespace ElraNo.net.obteren.arrow.schedule
                                     AlternateView av = new AlternateView(new MemoryStream(messageHtml), "text/html");
                                     mm.AlternateViews.Add(av);
                                     foreach(Attachment at in attachements)
+                                    {
+                                        at.ContentStream.Position = 0;
                                         mm.Attachments.Add(at);
+                                    }
                                     
                                     sc.Send(mm);
                                     sentTo.Append(email).Append(';');
@@ -377,7 +380,10 @@ namespace ElraNo.net.obteren.arrow.schedule
                             AlternateView av = new AlternateView(new MemoryStream(messageHtml), "text/html");
                             mm.AlternateViews.Add(av);
                             foreach (Attachment at in attachements)
+                            {
+                                at.ContentStream.Position = 0;
                                 mm.Attachments.Add(at);
+                            }
 
                             sc.Send(mm);
                             sentTo.Append(email).Append(';');
@@ -556,7 +562,10 @@ namespace ElraNo.net.obteren.arrow.schedule
                             AlternateView av = new AlternateView(new MemoryStream(messageHtml), "text/html");
                             mm.AlternateViews.Add(av);
                             foreach (Attachment at in attachements)
+                            {
+                                at.ContentStream.Position = 0;
                                 mm.Attachments.Add(at);
+                            }
 
                             sc.Send(mm);
                             sentTo.Append(email).Append(';');

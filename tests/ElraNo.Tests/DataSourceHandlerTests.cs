@@ -77,6 +77,34 @@ namespace ElraNo.Tests
         }
 
         [Fact]
+        public void TagsWithNoDatasourceUseTheUnnamedProfileWhenANamedOneComesFirst()
+        {
+            var main = XmlProfile();
+            var profiles = new DataSourceProfileCollection { new DataSourceProfile(new DotNetXmlDataSourceInfo("Url=" + xmlPath, XmlDataSourceInfo.SCHEMA.none, null), "sub", null), main };
+            using (var handler = new DataSourceHandlerBase(Tags("<wr:forEach select='/root/order' var='o'/>"), main, null, profiles))
+            {
+                Assert.Null(handler.ForEaches.Single().Ex);
+                Assert.Equal("Ann", handler.Evaluate(Tags("<wr:out select='./customer'/>")[0]).Result);
+            }
+        }
+
+        [Fact]
+        public void CaseIsTrueWhenItsValueIsTheOpenSwitchsValue()
+        {
+            string json = Path.Combine(Path.GetDirectoryName(xmlPath), "people.json");
+            File.WriteAllText(json, "{\"people\":[{\"name\":\"Ann\"},{\"name\":\"Bob\"}]}");
+            var xml = Tags("<wr:forEach select='/root/order' var='o'/>", "<wr:switch select='${o}/customer'/>");
+            var js = Tags("<wr:forEach select='$.people[*]' var='p'/>", "<wr:switch select='${p.name}'/>");
+            foreach (var handler in new[] { new DataSourceHandlerBase(xml, XmlProfile(), null),
+                new DataSourceHandlerBase(js, new DataSourceProfile(new JsonDataSourceInfo("Url=" + json + ";"), "", null), null) })
+                using (handler)
+                {
+                    Assert.Equal(true, handler.Evaluate(Tags("<wr:case value='Ann'/>")[0]).Result);
+                    Assert.Equal(false, handler.Evaluate(Tags("<wr:case value='Bob'/>")[0]).Result);
+                }
+        }
+
+        [Fact]
         public void JsonHandlerReplaysLoopAndReadsItsRows()
         {
             string json = Path.Combine(Path.GetDirectoryName(xmlPath), "people.json");

@@ -73,7 +73,10 @@ namespace ElraNo.Tests
                 Assert.All(smtp.Messages, m => Assert.Contains("Subject: Sales by region", m));
                 Assert.All(smtp.Messages, m => Assert.Contains("Sales.txt", m));
                 string report = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "out", "Sales_3.txt")));
-                Assert.Equal(2, smtp.Messages.Count(m => m.Replace("\n", "").Contains(report)));
+                // both addresses of a run get the whole report; the last run's is the one it saved
+                string[] attached = smtp.Messages.Select(m => m.Substring(m.IndexOf("filename=Sales.txt")).Split('-')[0].Replace("\n", "")).ToArray();
+                Assert.Equal(new[] { attached[0], attached[2], attached[4] }, new[] { attached[1], attached[3], attached[5] });
+                Assert.Contains(report, attached[5]);
             }
         }
 

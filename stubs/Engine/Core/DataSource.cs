@@ -284,7 +284,8 @@ namespace net.obteren.datasource
 
         public virtual bool isCase(CaseTag tag, DataSourceNode[] stack, object context)
         {
-            return IsTrue(evaluate(tag, tag.getNode(), stack));
+            bool found;
+            return Convert.ToString(resolveVariable(tag.getAttribute("var") ?? "switch", null, stack, out found), System.Globalization.CultureInfo.InvariantCulture) == tag.getAttribute("value");
         }
 
         /// <summary>Run a query tag; its var then names the rows. False if it gives no row.</summary>
