@@ -333,7 +333,7 @@ namespace ElraNo.Tests
                 // the changes nested in an accepted insertion are accepted too
                 DocxUtils.CleanUp(doc, DocxUtils.CleanOptions.CHANGES);
                 Assert.Equal("ABD", main.Document.Body.InnerText);
-                Assert.Empty(main.Document.Descendants().Where(e => e is RunPropertiesChange || e is DeletedRun));
+                Assert.DoesNotContain(main.Document.Descendants(), e => e is RunPropertiesChange || e is DeletedRun);
 
                 // a font only a symbol names is used
                 DocxUtils.CleanUp(doc, DocxUtils.CleanOptions.FONTS);
