@@ -317,9 +317,6 @@ namespace ObterenReportsDrivers.net.obteren.datasource.xml
 
         public override bool isIf(IfTag tagOn, DataSourceNode[] stack, object context) => Truth(Eval(tagOn, stack));
 
-        public override bool isCase(CaseTag tagOn, DataSourceNode[] stack, object context) =>
-            Convert.ToString(resolveVariable(tagOn.getAttribute("var") ?? "switch", null, stack, out _), CultureInfo.InvariantCulture) == tagOn.getAttribute("value");
-
         private static object Value(object ret)
         {
             if (ret is XPathNavigator[] nodes)
