@@ -93,7 +93,7 @@ namespace ElraNo.Tests
         {
             string json = Path.Combine(Path.GetDirectoryName(xmlPath), "people.json");
             File.WriteAllText(json, "{\"people\":[{\"name\":\"Ann\"},{\"name\":\"Bob\"}]}");
-            var xml = Tags("<wr:forEach select='/root/order' var='o'/>", "<wr:switch select='${o}/customer'/>");
+            var xml = Tags("<wr:forEach select='/root/order' var='o'/>", "<wr:switch select='${o}/customer' var='sw'/>");
             var js = Tags("<wr:forEach select='$.people[*]' var='p'/>", "<wr:switch select='${p.name}'/>");
             foreach (var handler in new[] { new DataSourceHandlerBase(xml, XmlProfile(), null),
                 new DataSourceHandlerBase(js, new DataSourceProfile(new JsonDataSourceInfo("Url=" + json + ";"), "", null), null) })

@@ -85,6 +85,8 @@ namespace net.obteren.datasource
         private readonly object row;
         private readonly string var;
         private readonly Dictionary<string, object> variables = new Dictionary<string, object>();
+        /// <summary>The values of the switches open on this node, innermost last.</summary>
+        private readonly List<object> switches = new List<object>();
         private DataSourceIterator iteratorOn;
 
         public DataSourceNode(DataSourceProvider provider) : this(provider, null, null)
@@ -284,8 +286,9 @@ namespace net.obteren.datasource
 
         public virtual bool isCase(CaseTag tag, DataSourceNode[] stack, object context)
         {
-            bool found;
-            return Convert.ToString(resolveVariable(tag.getAttribute("var") ?? "switch", null, stack, out found), System.Globalization.CultureInfo.InvariantCulture) == tag.getAttribute("value");
+            // the innermost open switch, whatever its var is named
+            DataSourceNode open = (stack ?? new DataSourceNode[0]).LastOrDefault(node => node != null && node.switches.Count > 0);
+            return open != null && Convert.ToString(open.switches[open.switches.Count - 1], System.Globalization.CultureInfo.InvariantCulture) == tag.getAttribute("value");
         }
 
         /// <summary>Run a query tag; its var then names the rows. False if it gives no row.</summary>
@@ -305,11 +308,14 @@ namespace net.obteren.datasource
         public virtual void addSwitch(SwitchTag tag, DataSourceNode[] stack)
         {
             variables[tag.getAttribute("var") ?? "switch"] = evaluate(tag, tag.getNode(), stack);
+            switches.Add(variables[tag.getAttribute("var") ?? "switch"]);
         }
 
         public virtual void endSwitch(EndSwitchTag tag, DataSourceNode[] stack)
         {
             variables.Remove(tag.getAttribute("var") ?? "switch");
+            if (switches.Count > 0)
+                switches.RemoveAt(switches.Count - 1);
         }
 
         /// <summary>Release what the node holds (the iterator over its children).</summary>
