@@ -307,8 +307,9 @@ namespace net.obteren.datasource
 
         public virtual void addSwitch(SwitchTag tag, DataSourceNode[] stack)
         {
-            variables[tag.getAttribute("var") ?? "switch"] = evaluate(tag, tag.getNode(), stack);
-            switches.Add(variables[tag.getAttribute("var") ?? "switch"]);
+            object value = evaluate(tag, tag.getNode(), stack);
+            variables[tag.getAttribute("var") ?? "switch"] = value;
+            switches.Add(value);
         }
 
         public virtual void endSwitch(EndSwitchTag tag, DataSourceNode[] stack)
