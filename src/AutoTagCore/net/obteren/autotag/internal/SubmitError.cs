@@ -139,8 +139,9 @@ namespace AutoTagCore.net.obteren.autotag.@internal
                 // to subscribers and logged at info level only.
                 if (NativeMethods.CanLikelyAccessWebSite(new Uri(framework.AppArrowEvent.TestLocation), 10000) == false)
                 {
-                    if (SubmitStatus != null)
-                        SubmitStatus(string.Format("Cannot access website {0}. Please check your internet connection.",
+                    PostStatus submitStatus = SubmitStatus;
+                    if (submitStatus != null)
+                        submitStatus(string.Format("Cannot access website {0}. Please check your internet connection.",
                             framework.AppArrowEvent.TestLocation), null);
                     if (log.IsInfoEnabled)
                         log.Info(string.Format("CanLikelyAccessWebSite({0}) returned false", framework.AppArrowEvent.TestLocation));
