@@ -139,6 +139,7 @@ namespace ElraNo.net.obteren.arrow.charts
             }
             catch (Exception)
             {
+                chartStyles = null;
                 return new ChartOperation[0];
             }
         }
