@@ -150,7 +150,7 @@ namespace ElraNo.net.obteren.arrow.charts
                 syncSubHeaders.Add(new ChartTypeSubHeader("2-D Pie", syncSubCmds));
                 syncSubCmds = new List<ChartTypeSubCmd>();
                 syncSubCmds.Add(MakeSubCmd("pie:3d-standard", "3-D Pie", "Display the contribution of each value to the total", "pie.detail_2.png", "Wedge title", ChartSelect.DATA.CATEGORY, "Wedge value", ChartSelect.DATA.NUMBER, true, false, false, ChartTypeSubCmd.Orient.pie));
-                syncSubCmds.Add(MakeSubCmd("pie:3d-exploded", "3-D Exploded Pie", "Display the contribution of each value to a total while emphasizing individual values", "pie.detail_5.png", "Wedge title", ChartSelect.DATA.CATEGORY, "Wedge value", ChartSelect.DATA.NUMBER, false, false, false, ChartTypeSubCmd.Orient.pie));
+                syncSubCmds.Add(MakeSubCmd("pie:3d-exploded", "3-D Exploded Pie", "Display the contribution of each value to a total while emphasizing individual values", "pie.detail_5.png", "Wedge title", ChartSelect.DATA.CATEGORY, "Wedge value", ChartSelect.DATA.NUMBER, true, false, false, ChartTypeSubCmd.Orient.pie));
                 syncSubHeaders.Add(new ChartTypeSubHeader("3-D Pie", syncSubCmds));
 
                 typeCommands.Add(MakeCmd("pie", "Pie", "Select a pie chart style", "pie", syncSubHeaders));
@@ -506,7 +506,8 @@ namespace ElraNo.net.obteren.arrow.charts
                 if (s == null)
                     return null;
 
-                return new Bitmap(s);
+                using (Bitmap b = new Bitmap(s))
+                    return new Bitmap(b);
             }
         }
     }
