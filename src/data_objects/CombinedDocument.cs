@@ -26,6 +26,7 @@ namespace ElraNo.net.obteren.arrow.data_objects
         {
             this.stream = stream;
             this.package = package;
+            fileType = package is PresentationDocument ? FILE_TYPE.PPTX : package is SpreadsheetDocument ? FILE_TYPE.XLSX : FILE_TYPE.DOCX;
             Trap.trap();
         }
 
@@ -72,7 +73,9 @@ namespace ElraNo.net.obteren.arrow.data_objects
         public CombinedDocument(FILE_TYPE type, byte[] file, bool isEditable)
         {
             fileType = type;
-            stream = new MemoryStream(file);
+            stream = new MemoryStream();
+            stream.Write(file, 0, file.Length);
+            stream.Position = 0;
             ctor(isEditable);
         }
 
