@@ -15,7 +15,7 @@ namespace ElraNo.net.obteren.arrow.data_objects
         private string tagType;
         private TagAttributes attrs;
         private Dictionary<string, string> props;
-        static Regex regexGraph = new Regex(@"[.*-]*graph([0-9]*)[-.*]*", RegexOptions.IgnoreCase);
+        static Regex regexGraph = new Regex(@"[.*-]*graph([0-9]+)[-.*]*", RegexOptions.IgnoreCase);
 
         public TagInfo(string tagType, TagAttributes attrs)
         {
@@ -26,7 +26,7 @@ namespace ElraNo.net.obteren.arrow.data_objects
 
         public TagInfo(BaseTag tag)
         {
-            this.tagType = tag.GetType().Name;
+            this.tagType = DataSourceTags.EnumToType(tag.getXmlType());
             attrs = DataSourceTags.getTagAttr(DataSourceTags.tagAttrs, tag.getXmlType());
             props = new Dictionary<string, string>();
             var it = tag.getAttributes().entrySet().iterator();
