@@ -139,7 +139,7 @@ namespace ElraNo.net.obteren.arrow.datasource {
             {
                 get
                 {
-                    return (decimal)Value;
+                    return Convert.ToDecimal(Value);
                 }
             }
 
