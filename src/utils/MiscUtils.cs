@@ -66,7 +66,7 @@ namespace ElraNo.net.obteren.arrow.utils
 				string[] parts = Encoding.UTF8.GetString(plain).Split('\0');
 				if (parts.Length != 3)
 					return null;
-				return new WrCredentials(parts[0].Length == 0 ? null : parts[0], parts[1], parts[2]);
+				return new WrCredentials(parts[0].Length == 0 ? null : parts[0], parts[1].Length == 0 ? null : parts[1], parts[2]);
 			}
 			catch (Exception)
 			{

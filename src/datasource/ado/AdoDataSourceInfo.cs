@@ -312,7 +312,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				}
 				catch (Exception ex)
 				{
-					throw new DataConnectionException(string.Format("Connection to: {0} failed", ConnectionString), ex);
+					throw new DataConnectionException(string.Format("Connection to: {0} failed", StringUtils.removeConnectionStringProperty(ConnectionString, "Password")), ex);
 				}
 			}
 		}
@@ -863,10 +863,10 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				if (wrServer.Name.Length > 2)
 				{
 					if ((wrServer.Name[1] == ':') && (wrServer.Name.IndexOf('.') != -1) && !String.IsNullOrEmpty(rootdirectory) &&
-						(FileUtils.FilenameType.WINDOWS_UNC == FileUtils.GetFilesystemType(wrServer.Name)))
+						(FileUtils.FilenameType.WINDOWS_UNC != FileUtils.GetFilesystemType(wrServer.Name)))
 					{
 						String relative = FileUtils.RelativePath(rootdirectory, wrServer.Name);
-						if (!Path.IsPathRooted(relative) && File.Exists(relative))
+						if (!Path.IsPathRooted(relative) && File.Exists(FileUtils.CombineFullPath(rootdirectory, relative)))
 							xmlWriter.WriteAttributeString("server-file", relative);
 					}
 				}
@@ -876,7 +876,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				WriteCredentials(xmlWriter, credentials, otherCredentials, saveOtherCred);
 			}
 			else
-				xmlWriter.WriteAttributeString("connection-string", ConnectionString);
+				xmlWriter.WriteAttributeString("connection-string", WriteCredentials(xmlWriter, ConnectionString, otherCredentials, true, saveOtherCred));
 
 			if (0 == Datasets.Length)
 				return;
@@ -948,7 +948,12 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 					cd.wrVendor.OdbcProvider = provider;
 			}
 			else if (node.HasAttribute("connection-string"))
-				cd = new AdoDataSourceInfo(vendor, node.GetAttribute("connection-string"));
+			{
+				var otherConnCredentials = new List<String>();
+				cd = new AdoDataSourceInfo(vendor, ReadCredentials(node.GetAttribute("connection-string"), node, otherConnCredentials));
+				if (otherConnCredentials.Count > 0)
+					cd.OtherCredentials = otherConnCredentials.ToArray();
+			}
 			else
 			{
 				var provider = (node.HasAttribute("provider")) ? node.GetAttribute("provider") : null;
