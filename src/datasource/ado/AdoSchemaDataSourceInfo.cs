@@ -111,9 +111,10 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
             if (doc != null)
                 return;
 
-            doc = new XmlDocument();
-            doc.XmlResolver = null;
-            doc.Load(schemaFilename);
+            XmlDocument loaded = new XmlDocument();
+            loaded.XmlResolver = null;
+            loaded.Load(schemaFilename);
+            doc = loaded;
 
             XmlNode node = doc.SelectSingleNode("/obteren-sql-schema/database/ado-connection/@class");
             if (node != null)
@@ -358,6 +359,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         /// <returns>array of columns.</returns>
         public override WrColumn[] GetColumns(WrBaseTable table)
         {
+            LoadSchema();
             string select = String.IsNullOrEmpty(table.Schema)
                 ? "[@name = '{1}']"
                 : "[@schema = '{0}' and @name = '{1}']";
