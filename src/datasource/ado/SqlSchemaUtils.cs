@@ -27,11 +27,12 @@ namespace ElraNo.net.obteren.arrow.datasource.ado {
     public static void GenerateSchemaFile(string schemaFilename, WrDatabase.LoadStatus ShowBuildStatus, WrVendor vendor, string providerName, string serverName, string databaseName, string username, string password, string connectionString) {
       int tempMax = BaseNode.MaxNodes;
       BaseNode.MaxNodes = int.MaxValue;
+      XmlTextWriter writer = null;
       try {
         string path = Path.GetFullPath(schemaFilename);
         if (ShowBuildStatus != null)
           ShowBuildStatus(WrDatabase.TYPE.WriteLine, string.Format("Creating SQL schema file {0}", path));
-        XmlTextWriter writer = new XmlTextWriter(path, Encoding.UTF8) { Formatting = Formatting.Indented };
+        writer = new XmlTextWriter(path, Encoding.UTF8) { Formatting = Formatting.Indented };
         writer.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
         writer.WriteStartElement("obteren-sql-schema");
         writer.WriteAttributeString("version", "7.1");
@@ -70,7 +71,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado {
         dataSourceInfo.loadStatus += ShowBuildStatus;
         dataSourceInfo.BuildNodes(null);
         DatabaseNode node = new DatabaseNode(dataSourceInfo, null);
-        bool trailsInTables = ((BaseNode)node.Children.ElementAt(0)).Children.Cast<TableNode>().Any(tabl => tabl.TrailColl.Count > 0);
+        bool trailsInTables = ((BaseNode)node.Children.ElementAt(0)).Children.OfType<TableNode>().Any(tabl => tabl.TrailColl.Count > 0);
 
         //write out tables
         if (ShowBuildStatus != null)
@@ -213,6 +214,8 @@ namespace ElraNo.net.obteren.arrow.datasource.ado {
         throw;
       }
       finally {
+        if (writer != null)
+          writer.Close();
         BaseNode.MaxNodes = tempMax;
       }
     }
