@@ -30,7 +30,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
 		/// <summary>
 		/// Gets the full name (including table, datasource, and database)
 		/// </summary>
-        public string FullName { get { return this.table + "." + this.column; } }
+        public string FullName { get { return string.IsNullOrEmpty(this.table) ? this.column : this.table + "." + this.column; } }
 
         /// <summary>
         /// Optional alias for the column - null if not specified.
