@@ -156,7 +156,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
             {
             int section = 0;
             select = select.Trim();
-            if (!select.ToLower().StartsWith("select "))
+            if (!(select.ToLower().StartsWith("select") && select.Length > 6 && char.IsWhiteSpace(select[6])))
                 {
                 // bad select statement - create an empty one
                 return new SqlStatement(database);
@@ -327,9 +327,9 @@ namespace ElraNo.net.obteren.arrow.datasource.ado.sql
                                         sel.Tables.Add(tableLast);
                                     break;
                                 case 1:
-                                    tableOn = curr;
-                                    if (!sel.Tables.Contains(curr))
-                                        sel.Tables.Add(curr);
+                                    tableOn = SelectBase.StripNameBrackets(curr);
+                                    if (!sel.Tables.Contains(tableOn))
+                                        sel.Tables.Add(tableOn);
                                     break;
                                 case 2:
                                     tableLastCol = curr;
