@@ -105,7 +105,9 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                 cmd = cmd.Trim();
                 int opIndex = cmd.IndexOfAny(new[] {'=', '!', '<', '>'});
-                int opLast = cmd.LastIndexOfAny(new[] { '=', '!', '<', '>' }) + 1;
+                int opLast = opIndex + 1;
+                while (opLast < cmd.Length && "=!<>".IndexOf(cmd[opLast]) >= 0)
+                    opLast++;
                 if (opIndex == -1 || opLast == 0)
                 {
                     Trap.trap();
