@@ -49,10 +49,19 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         }
 
         /// <summary>
-        /// Only the base constructor runs here, so text and description are not copied by this
-        /// class.
+        /// Copies the label and description when the source is an array node, and takes over the
+        /// source's children.
         /// </summary>
-        public JsonArrayNode(JsonBaseNode toCopy): base(toCopy) { }
+        public JsonArrayNode(JsonBaseNode toCopy): base(toCopy)
+        {
+            JsonArrayNode source = toCopy as JsonArrayNode;
+            if (source != null)
+            {
+                this.text = source.text;
+                this.description = source.description;
+            }
+            this.children = toCopy.Children != null ? new List<BaseNode>(toCopy.Children) : new List<BaseNode>();
+        }
 
         private void buildChildren(JToken obj)
         {                       
@@ -123,7 +132,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         /// For text "items" this yields ".items[*]", a path relative to the parent rather than a
         /// full one.
         /// </summary>
-        virtual public String SelectProperty { get { return "." + text + "[*]";}}
+        override public String SelectProperty { get { return "." + text + "[*]";}}
         virtual public String SelectBase { get { return this.Select; } }
         override public String Text { get { return text; } }
         override public String Description { get { return description; } }
