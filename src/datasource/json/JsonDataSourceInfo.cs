@@ -78,6 +78,8 @@ namespace ElraNo.net.obteren.arrow.datasource.json
         {
             ConnectionString = src.ConnectionString;
             JsonEncoding = src.JsonEncoding;
+            OtherCredentials = src.OtherCredentials == null ? null : (string[])src.OtherCredentials.Clone();
+            UdtGuid = src.UdtGuid;
             root = null;
         }
 
@@ -574,6 +576,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             connectionString = AdoDataSourceInfo.ReadCredentials(connectionString, node, otherCreds);
             JsonDataSourceInfo json = new JsonDataSourceInfo(connectionString);
             json.EditInfo(connectionString);
+            json.OtherCredentials = otherCreds.Count > 0 ? otherCreds.ToArray() : null;
             return json;
         }
 
