@@ -51,7 +51,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             else
                 Kailua.net.obteren.utils.Trap.trap();
 
-            buildChildren(token as JObject);
+            buildChildren(token is JProperty ? ((JProperty)token).Value as JObject : token as JObject);
             
         }
         public JsonObjectNode(JsonBaseNode toCopy)
