@@ -34,6 +34,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
         {
             db = toCopy.db;
             property = toCopy.property;
+            text = toCopy.text;
             imgIndex = toCopy.ImageIndex;
             arrayIndex = 0;
             buildChildren();
