@@ -113,6 +113,8 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
         public MongoDBSourceInfo(MongoDBSourceInfo source)
         {
             CSH = source.CSH;
+            OtherCredentials = source.OtherCredentials;
+            UdtGuid = source.UdtGuid;
         }
         #endregion init
 
@@ -288,6 +290,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
 
 
                 var list = mongodatabase.GetCollectionNames();
+                Error = null;
             }
             catch (Exception e)
             {
@@ -348,7 +351,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
             if (!String.IsNullOrEmpty(UdtGuid))
                 xmlWriter.WriteAttributeString("guid", UdtGuid);
 
-            AdoDataSourceInfo.WriteCredentials(xmlWriter, CSH.Credentials, OtherCredentials, true);
+            AdoDataSourceInfo.WriteCredentials(xmlWriter, CSH.Credentials, OtherCredentials, saveOtherCred);
         }
 
         internal static IDataSourceInfo FromXml(XmlElement node, String rootdirectory)
