@@ -126,7 +126,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 for (int i = 0; i < Credentials.Password.Length; i++)
                     starredPW += "*";
             }
-            fullStarred = "mongodb://" + Credentials.FullName + ":" + starredPW + "@" + connStr.Substring("mongodb://".Length);
+            fullStarred = String.IsNullOrEmpty(Credentials.Username) ? connStr : "mongodb://" + Credentials.FullName + ":" + starredPW + "@" + connStr.Substring("mongodb://".Length);
         }
 
         private void pullOutCreds(ref string cs)
@@ -138,7 +138,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             }
             int portIndex = cs.IndexOf(':', "mongodb://".Length);
             int credIndex = cs.IndexOf('@'); // Yes there can be more than one but we only support one cred
-            if (credIndex > portIndex)
+            if (portIndex != -1 && credIndex > portIndex)
             {
                 string name = cs.Substring("mongodb://".Length, portIndex - "mongodb://".Length);
                 string pw = cs.Substring(portIndex + 1, credIndex - (portIndex + 1));
@@ -164,13 +164,13 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 hostPortEnd = cs.IndexOf("/", "mongodb://".Length); // For server and database
 
             if (hostPortEnd == -1)
-                return "";
+                hostPortEnd = cs.Length;
 
             string hostPort = cs.Substring(hostPortStart, hostPortEnd - hostPortStart);
             int portBegin = hostPort.IndexOf(":");
             if (portBegin == -1)
             {
-                return hostPort;
+                return hostPort.StartsWith("@") ? hostPort.Substring(1) : hostPort;
             }
             else
             {
@@ -195,7 +195,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 hostPortEnd = cs.IndexOf("/", "mongodb://".Length); // For server and database
 
             if (hostPortEnd == -1)
-                return "";
+                hostPortEnd = cs.Length;
 
             string hostPort = cs.Substring(hostPortStart, hostPortEnd - hostPortStart);
             int portBegin = hostPort.IndexOf(":");
@@ -215,6 +215,8 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 return "";
 
             int dbNameStart = cs.LastIndexOf("/");
+            if (dbNameStart < "mongodb://".Length)
+                return "";
             int dbNameEnd = cs.LastIndexOf("?");
             string dbName;
             if (dbNameEnd > dbNameStart)
