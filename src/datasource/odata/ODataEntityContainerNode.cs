@@ -118,7 +118,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
             get
             {
                 var parent = ((ODataBaseNode)Parent).SelectBase;
-                return (parent.Length > 0 ? "/" : "") + EntitySet.Name;
+                return (parent.Length > 0 ? parent + "/" : "") + EntitySet.Name;
             }
         }
 
