@@ -13,7 +13,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 		{
 			text = entitySet.Name;
 			EntitySet = entitySet;
-			foreach (var p in entitySet.EntityType().DeclaredProperties)
+			foreach (var p in entitySet.EntityType().Properties())
 				switch (p.PropertyKind)
 				{
 					case EdmPropertyKind.Structural:
