@@ -222,6 +222,9 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils {
                         String opFound = String.Empty;
                         foreach(String op in OPS) {
                             if(nextO.StartsWith(op)) {
+                                // word operators count only when they stand alone, not inside a name or literal.
+                                if(Char.IsLetter(op[0]) && ((offset > 0 && (Char.IsLetterOrDigit(select[offset - 1]) || select[offset - 1] == '\'')) || (offset + op.Length < select.Length && Char.IsLetterOrDigit(select[offset + op.Length]))))
+                                    continue;
                                 opFound = op;
                                 break;
                             }
