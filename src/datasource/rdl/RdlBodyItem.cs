@@ -42,6 +42,8 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         RdlBodyTextbox tb = new RdlBodyTextbox(rdlFile, node, manager);
                         if (tb.OpenXmlDoc.Docx.MainDocumentPart.Document.Body.HasChildren)
                             litems.Add(tb);
+                        else
+                            tb.Dispose();
                         break;
                 }
             }
@@ -130,7 +132,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         if (sn != null && !string.IsNullOrEmpty(sn.InnerText))
                         {
                             string wgt = sn.InnerText.ToLower();
-                            rProp.Bold = new DocOpen.Bold();
+                            rProp.Bold = new DocOpen.Bold() { Val = false };
                             switch (wgt)
                             {
                                 case "extrabold":  // Docx does not have extrabold
@@ -160,7 +162,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                             Trap.trap(clr.StartsWith("#") && clr != "#000000");
                             System.Drawing.Color color = clr.StartsWith("#") ? System.Drawing.Color.FromArgb(int.Parse(clr.Substring(1), NumberStyles.HexNumber)) : System.Drawing.Color.FromName(sn.InnerText);
                             rProp.Color = new DocOpen.Color();
-                            rProp.Color.Val = Convert.ToString(color.ToArgb() & 0xffffff, 16);
+                            rProp.Color.Val = (color.ToArgb() & 0xffffff).ToString("x6");
                         }
 
                         onerun.Append(rProp);
