@@ -68,7 +68,7 @@ namespace ElraNo.Tests
             using (var file = new RdlFile(new[] { rds }, rdl))
             {
                 // bounds in twips: margins of 1in, 0.5in, 1in and 36pt on a letter page
-                Assert.Equal(new System.Drawing.Rectangle(1440, 720, 12240 - 1440, 15840 - 720), file.Bounds);
+                Assert.Equal(new System.Drawing.Rectangle(1440, 720, 12240 - 1440 - 1440, 15840 - 720 - 720), file.Bounds);
 
                 // parameters as template variables
                 Assert.Equal(new[] { "Region", "Since", "Count" }, file.Parameters.Select(p => p.Name));

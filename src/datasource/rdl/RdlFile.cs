@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 using Kailua.net.obteren.utils;
@@ -50,10 +51,10 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                 bounds.Y = ToTwips(node.InnerText);
             node = doc.SelectSingleNode("def:Report/def:RightMargin", namespaceManager);
             if (node != null)
-                bounds.Width = 12240 - ToTwips(node.InnerText);
+                bounds.Width = 12240 - ToTwips(node.InnerText) - bounds.X;
             node = doc.SelectSingleNode("def:Report/def:BottomMargin", namespaceManager);
             if (node != null)
-                bounds.Height = 15840 - ToTwips(node.InnerText);
+                bounds.Height = 15840 - ToTwips(node.InnerText) - bounds.Y;
 
             parameters = RdlReportParameter.Factory(namespaceManager, doc);
 
@@ -135,13 +136,13 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
             if (text.EndsWith("in"))
             {
                 float size;
-                if (float.TryParse(text.Substring(0, text.Length - 2), out size))
+                if (float.TryParse(text.Substring(0, text.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out size))
                     return (int)(size * 1440f);
             }
             if (text.EndsWith("pt"))
             {
                 float size;
-                if (float.TryParse(text.Substring(0, text.Length - 2), out size))
+                if (float.TryParse(text.Substring(0, text.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out size))
                     return (int)(size * 20f);
             }
 
