@@ -105,7 +105,7 @@ namespace ElraNo.net.obteren.arrow.datasource.rdl
                         if (setNameVar == null || valueVar == null)
                             continue;
                         var setName = setNameVar.InnerText;
-                        var valExpression = "${" + setName + "} where " + valueVar.InnerText + " = ${EmployeeID}";
+                        var valExpression = "${" + setName + "." + valueVar.InnerText + "}";
                         var labelVar = dataSetRef.SelectSingleNode("./def:LabelField", manager);
                         if (labelVar == null)
                             validValList.Add(new TemplateVarValue(global::net.obteren.api.csharp.TemplateVariableValue.VALUE_REFERENCE.EXPRESSION, valExpression));
