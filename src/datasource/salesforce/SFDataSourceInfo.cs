@@ -224,7 +224,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
             return true;
         }
 
-        public string FullName { get { if (lr == null) CanConnect(null); return lr.sessionId; } }
+        public string FullName { get { if (lr == null) CanConnect(null); return lr?.sessionId; } }
 
         public string UdtGuid { get; private set; } = null;
 
@@ -262,6 +262,9 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
             WrCredentials credentials = AdoDataSourceInfo.ReadCredentials(node, lOtherCred);
             SFDataSourceInfo SFsource = new SFDataSourceInfo(new SforceService(), credentials);
             SFsource.OtherCredentials = lOtherCred.ToArray();
+            Kailua.net.obteren.utils.FileUtils.CONNECT_MODE mode;
+            if (node.HasAttribute("protocol") && Enum.TryParse(node.GetAttribute("protocol"), out mode))
+                SFsource.Protocol = mode;
 
             if (node.HasAttribute("guid"))
                 SFsource.UdtGuid = node.GetAttribute("guid");
