@@ -44,7 +44,7 @@ internal class FnABS : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -62,6 +62,9 @@ internal class FnABS : XPathFuncBase
             string currentBuild;
             while (tempFullOp.IndexOf(",") != -1) {
                 tempIndex = tempFullOp.IndexOf(",");
+                if (currentIndex == Args.Length - 1) {
+                    tempIndex = tempFullOp.Length - 1;
+                }
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
 
