@@ -46,7 +46,7 @@ internal class FnAdjustDateTimetoTimezone : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -63,7 +63,7 @@ internal class FnAdjustDateTimetoTimezone : XPathFuncBase
             tempFullOp = tempFullOp.Trim() + ",";
             int currentIndex = 0, tempIndex;
             string currentBuild;
-            while (tempFullOp.IndexOf(",") != -1) {
+            while (currentIndex < Args.Length && tempFullOp.IndexOf(",") != -1) {
                 tempIndex = tempFullOp.IndexOf(",");
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
