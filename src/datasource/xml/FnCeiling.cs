@@ -45,7 +45,7 @@ internal class FnCeiling : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
