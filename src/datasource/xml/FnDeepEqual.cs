@@ -59,7 +59,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			int i = 0;
 			string cond = "";
 			
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -85,7 +85,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			int count = 0;
 			
 			//Loop while comma's are still in string
-			while(op.IndexOf(',') != -1)
+			while(count < Args.Length && op.IndexOf(',') != -1)
 			{
 				//find value
 				loc = op.IndexOf(',');
