@@ -15,9 +15,9 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		public string Func = "Ends-With";
 		public string[] Args = new string[4];
 		/// <summary>
-		/// Labels follow argument order: Suffix for slot 0 and String for slot 1.
+		/// Labels follow argument order: String for slot 0 and Suffix for slot 1.
 		/// </summary>
-		public string[] ArgsList = new String[]{"Suffix", "String", "", "" };
+		public string[] ArgsList = new String[]{"String", "Suffix", "", "" };
 		/// <summary>
 		/// "Ends-With" is 9 characters long.
 		/// </summary>
