@@ -59,8 +59,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			int i = 0;
 			string cond = "";
 			
-			// Stops at the first null, which follows the last stored value.
-			while (Args[i] != null)
+			// Stops at the first null, which follows the last stored value, or at the end of Args.
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
