@@ -56,7 +56,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			int i = 0;
 			string cond = "";
 			
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -90,6 +90,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//clear spaces
 				val = val.Trim();
 				//add value to Args[]
+				if (count == Args.Length)
+					Array.Resize(ref Args, count + 1);
 				Args[count] = val;
 				//remove added value from op
 				op = op.Substring(loc+1);
