@@ -48,7 +48,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		{
 			int i = 0;
 			string result = "";
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				result = result + " " + Args[i] + ",";
 				i++;
