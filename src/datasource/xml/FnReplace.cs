@@ -50,7 +50,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			
 			int i = 0;
 			String Cond = "";
-			while(Args[i] != null)
+			while(i < Args.Length && Args[i] != null)
 				{
 				Cond = Cond + " " + Args[i] + ",";
 				
