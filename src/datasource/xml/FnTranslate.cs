@@ -39,7 +39,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         {
             int i = 0;
             string res = "";
-            while(Args[i] != null)
+            while(i < Args.Length && Args[i] != null)
             {
                 res = res + " " + Args[i] + ",";
                 i++;
