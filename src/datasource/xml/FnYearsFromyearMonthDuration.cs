@@ -69,13 +69,13 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		{
 			int i = 0;
 			string cond = "";
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
 			}
 
-			cond = Func + "(" + cond.substring(0, cond.Length - 1).Trim() + ")";
+			cond = Func + "(" + cond.substring(0, Math.Max(cond.Length - 1, 0)).Trim() + ")";
 			return cond;
 		}
 
@@ -87,7 +87,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			string fo = fullOp;
 			fo = fo.Trim() + ",";
 			int arg = 0;
-			while (fo.IndexOf(',') != -1)
+			while (fo.IndexOf(',') != -1 && arg < Args.Length)
 			{
 				int idx = fo.IndexOf(',');
 				string sub = fo.Substring(0, idx);
