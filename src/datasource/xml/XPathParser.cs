@@ -218,7 +218,9 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 					return;
 				}
 				int idx = cmd.IndexOfAny(new[] {'=', '!', '<', '>'});
-				int idxOp = cmd.LastIndexOfAny(new[] { '=', '!', '<', '>' }) + 1;
+				int idxOp = idx + 1;
+				while ((idxOp < cmd.Length) && ("=!<>".IndexOf(cmd[idxOp]) >= 0))
+					idxOp++;
 				if ((idx == -1) || (idxOp == 0))
 				{
 					Kailua.net.obteren.utils.Trap.trap();
