@@ -125,7 +125,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				int prev = ind - 1;
 				while ((prev > 0) && (nodes[prev] == null))
 					prev--;
-				nodes[prev] = null;
+				if (prev >= 0)
+					nodes[prev] = null;
 			}
 
 			StringBuilder buf = new StringBuilder();
