@@ -182,6 +182,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 
                     ConnectionString = StringUtils.updateConnectionStringProperty(ConnectionString,
                         "WindowsIdentity", "true");
+                    ConnectionString = StringUtils.removeConnectionStringProperty(ConnectionString, "Username");
+                    ConnectionString = StringUtils.removeConnectionStringProperty(ConnectionString, "Password");
                 }
                 else
                 {
