@@ -42,7 +42,7 @@ public class XmlDatasetNode : DomNode, IDatasetNode
         {
             // Falls back to base.Text when the dataset has no name; calling Text here would loop,
             // since Text is overridden to return Name.
-            return !string.IsNullOrEmpty(dataset.Name) ? dataset.Name : base.Text;
+            return dataset != null && !string.IsNullOrEmpty(dataset.Name) ? dataset.Name : base.Text;
         }
     }
 
