@@ -156,6 +156,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml.saxon
             {
                 if (datasource != null)
                     datasource.Close();
+                datasource = null;
             }
         }
 
