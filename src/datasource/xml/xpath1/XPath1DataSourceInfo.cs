@@ -225,7 +225,10 @@ namespace ElraNo.net.obteren.arrow.datasource.xml.xpath1
                     if (AdvancedConnectionUrl.MODE.DATASTREAM == advUrl.Mode)
                         stream = advUrl.DataStream;
                     else
+                    {
                         stream = FileUtils.GetStream(advUrl.Url, advUrl.HeaderProperties);
+                        settings.CloseInput = true;
+                    }
 
                     using (XmlReader reader = XmlReader.Create(stream, settings))
                     {
