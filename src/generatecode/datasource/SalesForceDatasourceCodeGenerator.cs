@@ -13,8 +13,8 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
          String propassword = string.IsNullOrEmpty (info.Credentials.Password) ? "YOUR PASSWORD" : info.Credentials.Password;
          String prousername = string.IsNullOrEmpty (info.Credentials.Username) ? "YOUR USERNAME HERE" : info.Credentials.Username;
          String[] code = {
-            String.Format("using (SFDataSourceImpl {0} = new SFDataSourceImpl(@\"{1}\", @\"{2}\",\"{3}\", true)) {{\n", name, prousername,
-                                                                                                                            propassword, info.Credentials.SecurityToken) +
+            String.Format("using (SFDataSourceImpl {0} = new SFDataSourceImpl(@\"{1}\", @\"{2}\",\"{3}\", true)) {{\n", name, prousername.Replace("\"", "\"\""),
+                                                                                                                            propassword.Replace("\"", "\"\""), info.Credentials.SecurityToken) +
                              String.Format ("{0}.Map = mapVariables;\n", name) +
                              String.Format ("dataSources.Add(\"{0}\", {1});\n", profile.Name, name),
                              "}" };
@@ -26,8 +26,8 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
          String propassword = string.IsNullOrEmpty (info.Credentials.Password) ? "YOUR PASSWORD" : info.Credentials.Password;
          String prousername = string.IsNullOrEmpty (info.Credentials.Username) ? "YOUR USERNAME HERE" : info.Credentials.Username;
          String[] code = {
-                             String.Format("Using {0} = new SFDataSourceImpl(\"{1}\", \"{2}\", \"{3}\", True)\n", name, prousername,
-                                                                                                                            propassword, info.Credentials.SecurityToken) +
+                             String.Format("Using {0} = new SFDataSourceImpl(\"{1}\", \"{2}\", \"{3}\", True)\n", name, prousername.Replace("\"", "\"\""),
+                                                                                                                            propassword.Replace("\"", "\"\""), info.Credentials.SecurityToken) +
                              String.Format ("{0}.Map = mapVariables\n", name) +
                              String.Format ("dataSources.Add(\"{0}\", {1})\n", profile.Name, name),
                              "End Using" };
