@@ -36,7 +36,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
         {
             string arrayIndexDatasource = MakeArrayIndexDatasource();
-            arrayIndexDatasource += "= XmlDataSource.new(File.open('" + dataSource.Url + "', 'rb'))";
+            arrayIndexDatasource += "= XmlDataSource.new(File.open('" + dataSource.Url.Replace("'", "\\'") + "', 'rb'))";
 
             this.ev.InitalizeCode += arrayIndexDatasource;
         }
@@ -44,7 +44,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
         public override void VisitSaxonDataSource(ElraNo.net.obteren.arrow.datasource.xml.saxon.SaxonDataSourceInfo saxonDataSourceInfo)
         {
             string arrayIndexDatasource = MakeArrayIndexDatasource();
-            arrayIndexDatasource += "= SaxonDataSource.new(File.open('" + saxonDataSourceInfo.Url + "', 'rb'))";
+            arrayIndexDatasource += "= SaxonDataSource.new(File.open('" + saxonDataSourceInfo.Url.Replace("'", "\\'") + "', 'rb'))";
 
             this.ev.InitalizeCode += arrayIndexDatasource;
         }
