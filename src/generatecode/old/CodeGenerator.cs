@@ -37,9 +37,9 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
             ElraNo.net.obteren.arrow.datasource.ado.AdoDataSourceInfo info = Info as ElraNo.net.obteren.arrow.datasource.ado.AdoDataSourceInfo;
             string src = MakeComment("Datasource connection code for  " + name);
 
-            // Throws NotImplementedException when the factory class matches no entry in the JDBC
-            // table, so an unsupported provider produces no Java code.
-            JdbcData JData = JdbcData.GetDriverName(Info.FactoryClass);
+            // Outside the RESTful form this throws NotImplementedException when the factory class
+            // matches no entry in the JDBC table, so an unsupported provider produces no Java code.
+            JdbcData JData = IsRestFul ? null : JdbcData.GetDriverName(Info.FactoryClass);
             // Only the HARDCODED credential option copies the real password into the snippet; any
             // other setting writes a placeholder for the user to replace.
             string pwd = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"" + Info.Credentials.Password + "\"" : "\"YOUR PASSWORD HERE\"";
@@ -48,7 +48,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
             string database = info.Database.Name;
             // The server and database names are dropped into the %SERVER% and %DATABASE% slots of
             // the chosen URL template.
-            string jdbcUrl = JData.jdbcUrl.Replace("%SERVER%", server).Replace("%DATABASE%", database);
+            string jdbcUrl = IsRestFul ? null : JData.jdbcUrl.Replace("%SERVER%", server).Replace("%DATABASE%", database);
             // The RESTful form keeps the .NET factory class and connection string, so the JDBC
             // driver and URL worked out above go unused there.
             if (IsRestFul)
@@ -74,7 +74,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
             {
                 // The URL is pasted as a literal file path, so the snippet only works where that
                 // path can be read.
-                src += "FileStream " + name + "Xml = File.OpenRead(\"" + XPathInfo.Url + "\");";
+                src += "FileStream " + name + "Xml = File.OpenRead(\"" + XPathInfo.Url.Replace("\\", "\\\\") + "\");";
                 if (IsRestFul)
                     src += "var " + name + "Data = new XmlDataSource(" + name + "Xml);";
                 else
@@ -194,7 +194,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
         {
             ElraNo.net.obteren.arrow.datasource.odata.ODataSourceInfo info = Info as ElraNo.net.obteren.arrow.datasource.odata.ODataSourceInfo;
             string src = MakeComment("Datasource connection code for  " + name);
-            src += "DataSourceProvider " + name + "Data = new OData4jDataSource(\"" + info.Url.Replace(";", "%SC%") + ")";
+            src += "DataSourceProvider " + name + "Data = new OData4jDataSource(\"" + info.Url.Replace(";", "%SC%") + "\");";
             return src;
         }
     }
@@ -224,14 +224,14 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
         public override string CSharpGenerate(string name)
         {
             var info = Info;
-            // Here the test is the other way round from the ADO generator: HARDCODED writes
-            // placeholders and any other option writes the stored values.
-            string pwd = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"YOUR PASSWORD HERE\"" : info.Credentials.Password;
-            string uid = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"YOUR USERNAME HERE\"" : info.Credentials.Username;
+            // As in the ADO generator: HARDCODED writes the stored values and any other option
+            // writes placeholders.
+            string pwd = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"" + info.Credentials.Password + "\"" : "\"YOUR PASSWORD HERE\"";
+            string uid = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"" + info.Credentials.Username + "\"" : "\"YOUR USERNAME HERE\"";
             string src = MakeComment("Datasource connection code for  " + name);
-            // The username and password get their own quotes here, so the placeholder strings,
-            // which already carry quotes, end up quoted twice.
-            src += "IReportDataSource " + name + "Data = new SFDataSourceImpl(\""+uid+"\", \""+pwd+"\", \""+info.Credentials.SecurityToken+"\", true);";
+            // The username and password strings already carry their quotes, so only the token
+            // is quoted here.
+            src += "IReportDataSource " + name + "Data = new SFDataSourceImpl(" + uid + ", " + pwd + ", \"" + info.Credentials.SecurityToken + "\", true);";
             return src;
         }
 
@@ -239,9 +239,9 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
         {
             ElraNo.net.obteren.arrow.datasource.salesforce.SFDataSourceInfo info = Info as ElraNo.net.obteren.arrow.datasource.salesforce.SFDataSourceInfo;
             string src = MakeComment("Datasource connection code for  " + name);
-            string pwd = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"YOUR PASSWORD HERE\"" : Info.Credentials.Password;
-            string uid = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"YOUR USERNAME HERE\"" : Info.Credentials.Username;
-            src += "DataSourceProvider " + name + "Data = new salesforceDataSource(" + uid + ", " + pwd + ", " + info.securityToken + ", true);";
+            string pwd = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"" + Info.Credentials.Password + "\"" : "\"YOUR PASSWORD HERE\"";
+            string uid = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? "\"" + Info.Credentials.Username + "\"" : "\"YOUR USERNAME HERE\"";
+            src += "DataSourceProvider " + name + "Data = new salesforceDataSource(" + uid + ", " + pwd + ", \"" + info.securityToken + "\", true);";
             return src;
         }
     }
