@@ -111,11 +111,13 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                 if (children == null)
                 {
                     children = new List<BaseNode>();
-                    if (Datasets.Children.Any())
+                    if (Datasets != null && Datasets.Children.Any())
                         children.Add(Datasets);
-                    children.Add(Tables);
-                    children.Add(Views);
-                    if (StoredProcedures.Children.Any())
+                    if (Tables != null)
+                        children.Add(Tables);
+                    if (Views != null)
+                        children.Add(Views);
+                    if (StoredProcedures != null && StoredProcedures.Children.Any())
                         children.Add(StoredProcedures);
                 }
                 return children;
