@@ -137,7 +137,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     foreach (TableJoinTrail trail in table.TrailColl)
                     {
                         string[][] trailList = trail.Trail;
-                        if (trailList.Length >= count)
+                        if ((trailList != null) && (trailList.Length >= count))
                         {
                             TableNode otherTable = FindTable(tables, trailList[trailList.Length - 1][2]);
                             if (otherTable == null)
@@ -146,7 +146,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                             foreach (TableJoinTrail newTrail in otherTable.TrailColl)
                             {
                                 string[][] newList = newTrail.Trail;
-                                if (newList.Length != 1)
+                                if ((newList == null) || (newList.Length != 1))
                                     // we only append out 1 step tables; no use searching (count + 1) steps
                                     continue;
 
