@@ -405,7 +405,16 @@ namespace ElraNo.net.obteren.arrow.schedule
             }
             ScheduleRunItem ret = new ScheduleRunItem(item, result, sentTo.Length == 0 ? null : sentTo.ToString());
             if (procRequest != null)
-                ret.ReportStream = procRequest.GetReport();
+            {
+                try
+                {
+                    ret.ReportStream = procRequest.GetReport();
+                }
+                finally
+                {
+                    procRequest.Dispose();
+                }
+            }
             return ret;
         }
 
@@ -587,7 +596,16 @@ namespace ElraNo.net.obteren.arrow.schedule
             }
             ScheduleRunItem ret = new ScheduleRunItem(item, result, sentTo.Length == 0 ? null : sentTo.ToString());
             if (procRequest != null)
-                ret.ReportStream = procRequest.GetReport();
+            {
+                try
+                {
+                    ret.ReportStream = procRequest.GetReport();
+                }
+                finally
+                {
+                    procRequest.Dispose();
+                }
+            }
             return ret;
         }
 
