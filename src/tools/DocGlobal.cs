@@ -123,8 +123,9 @@ namespace ElraNo.net.obteren.arrow.tools
             get { return rdlFiles; }
             set
             {
+                FileUtils.ConnectInfo[] items = value.ToArray();
                 rdlFiles.Clear();
-                rdlFiles.AddRange(value);
+                rdlFiles.AddRange(items);
             }
         }
 
