@@ -87,13 +87,17 @@ namespace ElraNo.net.obteren.arrow.tools
                 // load the handlers from the profiles
                 foreach (DataSourceProfile dsp in this.profiles)
                 {
+                    DataSourceHandlerBase handler = null;
                     try
                     {
                         dsp.DataSourceInfo.ResetConnection();
-                        dataSourceVars.Add(dsp.Name ?? "", new DataSourceVars(dsp, new DataSourceHandlerBase(new BaseTag[0], dsp, docVars)));
+                        handler = new DataSourceHandlerBase(new BaseTag[0], dsp, docVars);
+                        dataSourceVars.Add(dsp.Name ?? "", new DataSourceVars(dsp, handler));
                     }
                     catch (Exception e)
                     {
+                        if (handler != null)
+                            handler.Close();
                         #region trace
                         if (log.IsDebugEnabled)
                         {
@@ -247,7 +251,7 @@ namespace ElraNo.net.obteren.arrow.tools
                                 string n = pos.Tag.getNode();
                                 string v = "${" + pos.Tag.getAttribute("var") + "}";
                                 string v2 = "${" + pos.Tag.getAttribute("var") + ".";
-                                if (n.IndexOf(v) != -1 || n.IndexOf(v2) != -1)
+                                if (n != null && (n.IndexOf(v) != -1 || n.IndexOf(v2) != -1))
                                 {
                                     errorMessage(pos, string.Format(GlobalStrings.ValidationHandler_SelfReferVar, pos.Tag.getAttribute("var"), Array.IndexOf(stack, pos)), ERROR_LEVEL.ERROR);
                                 }
@@ -424,7 +428,11 @@ namespace ElraNo.net.obteren.arrow.tools
                 }
             }
             if (selSkip)
+            {
+                if (pos.Tag.getXmlType() == TAG_IF)
+                    ifStack.Push(true);
                 return true;
+            }
 
             bool proceedChecks = true;
             // try to evaluate the tag (which will only work right if it does not use a variable we created, which wasn't created yet.
@@ -530,6 +538,9 @@ namespace ElraNo.net.obteren.arrow.tools
                     log.Debug(string.Format("evaluate tag ({0}) throws {1}", pos.Tag.safeToText(), errorMsgBuilder.ToString()), e2);
                 }
                 #endregion // trace
+
+                if (pos.Tag.getXmlType() == TAG_IF)
+                    ifStack.Push(true);
 
                 ERROR_LEVEL elevel = (e2 is DataSourceException && ((DataSourceException)e2).getSubType() == SUBTYPE_CONNECTION ? ERROR_LEVEL.WARNING : ERROR_LEVEL.ERROR);
                 if (errorMessage != null)
