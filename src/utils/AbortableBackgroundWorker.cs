@@ -30,10 +30,10 @@ namespace ElraNo.net.obteren.arrow.utils
     public void Abort()
     {
       // Abort does nothing when no work is running.
-      if (workerThread != null)
+      Thread thread = Interlocked.Exchange(ref workerThread, null);
+      if (thread != null)
       {
-        workerThread.Abort();
-        workerThread = null;
+        thread.Abort();
       }
     }
 
