@@ -16,7 +16,13 @@ namespace ElraNo.net.obteren.arrow.utils
 		{
 			var data = Info as AdoDataSourceInfo;
 			string retval = BaseCodeGenerator.MakeComment("Datasource connection code for  " + name);
-			retval += "string " + name + "StrConn = \"" + data.ConnectionString.Replace(";", "%SC%") + "\";";
+			var connString = data.ConnectionString;
+			if (OptionsServer.DatasourceCredentials != GenerateTypes.CredentialsType.FULL_CREDENTIALS
+				&& Info.Credentials != null && !string.IsNullOrEmpty(Info.Credentials.Password))
+			{
+				connString = connString.Replace(Info.Credentials.Password, "YOUR PASSWORD HERE");
+			}
+			retval += "string " + name + "StrConn = \"" + connString.Replace(";", "%SC%") + "\";";
 			if (IsRestFul)
 			{
 				retval += "var " + name + "Data = new AdoDataSource(\"" + Info.FactoryClass + "\", " + name + "StrConn);";
