@@ -57,7 +57,8 @@ namespace ElraNo.net.obteren.arrow.utils
 					stPart = mainPart.StyleDefinitionsPart;
 
 				if (stPart != null)
-					newStyles.Save(new StreamWriter(stPart.GetStream(FileMode.Create, FileAccess.Write))); 
+					using (var writer = new StreamWriter(stPart.GetStream(FileMode.Create, FileAccess.Write)))
+						newStyles.Save(writer);
 
 			}
 		}
@@ -103,7 +104,8 @@ namespace ElraNo.net.obteren.arrow.utils
 			XDocument doc = null;
 			if (stylesPart != null)
 			{
-				using (var reader = XmlReader.Create(stylesPart.GetStream(FileMode.Open, FileAccess.Read)))
+				using (var partStream = stylesPart.GetStream(FileMode.Open, FileAccess.Read))
+				using (var reader = XmlReader.Create(partStream))
 				{
 					doc = XDocument.Load(reader);
 				}
