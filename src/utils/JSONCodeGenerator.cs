@@ -12,7 +12,7 @@ namespace ElraNo.net.obteren.arrow.utils
 		{
 			var data = Info as JsonDataSourceInfo;
 			string retval = BaseCodeGenerator.MakeComment("Datasource code for " + name);
-			string location = data.FileLocation;
+			string location = data.FileLocation.Replace("\\", "\\\\").Replace("\"", "\\\"");
 			retval += "IReportDataSource " + name + "Data = new JsonDataSourceImpl(\"" + location + "\", USERNAME, PASSWORD);";
 			return retval;
 		}
