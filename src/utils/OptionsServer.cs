@@ -666,6 +666,10 @@ namespace ElraNo.net.obteren.arrow.utils
                 pos1 = posText1 + 1;
                 pos2 = posText2 + 1;
             }
+            if (pos1 < ver1.Length && ver1.Substring(pos1).Split('.').Any(s => int.Parse(s) != 0))
+                return 1;
+            if (pos2 < ver2.Length && ver2.Substring(pos2).Split('.').Any(s => int.Parse(s) != 0))
+                return -1;
             return 0;
         }
 
