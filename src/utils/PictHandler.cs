@@ -258,7 +258,8 @@ namespace ElraNo.net.obteren.arrow.utils
         /// </summary>
         public static BaseTag CreatePict(Drawing drawing)
         {
-            string desc = drawing.Descendants<DocProperties>().First().Description.Value;
+            DocProperties docProps = drawing.Descendants<DocProperties>().First();
+            string desc = docProps.Description == null ? null : docProps.Description.Value;
             if (string.IsNullOrEmpty(desc))
                 return null;
             desc = desc.Trim();
@@ -876,6 +877,7 @@ namespace ElraNo.net.obteren.arrow.utils
                 docProperties1.Description = tag.toText();
 
                 int width, height;
+                Stream imageStream = null;
 
                 // if there's no image supplied (we shouldn't ever be called this way, but just in case)...
                 if (picture != null)
@@ -890,7 +892,8 @@ namespace ElraNo.net.obteren.arrow.utils
                 else
                 {
                     // get the image that exists
-                    picture = System.Drawing.Image.FromStream(cd.Docx.MainDocumentPart.ImageParts.First().GetStream());
+                    imageStream = cd.Docx.MainDocumentPart.ImageParts.First().GetStream();
+                    picture = System.Drawing.Image.FromStream(imageStream);
                 }
 
                 // Sizes here are computed in twips and converted to EMUs below, whereas CreatePict
@@ -924,6 +927,12 @@ namespace ElraNo.net.obteren.arrow.utils
                         break;
                     default:
                         throw new ApplicationException("Unknown bitmap size setting: " + size);
+                }
+
+                if (imageStream != null)
+                {
+                    picture.Dispose();
+                    imageStream.Dispose();
                 }
 
                 // update the Drawing
