@@ -31,9 +31,9 @@ namespace ElraNo.net.obteren.arrow.utils
 		{
 			string retval = "";
 			var data = Info as XmlDataSourceInfo;
-			BaseCodeGenerator.MakeComment("Open an inputfilestream for our data file");
+			retval += BaseCodeGenerator.MakeComment("Open an inputfilestream for our data file");
 			retval += "FileInputStream " + name + "Xml = new FileInputStream(\"" + data.Url + "\");";
-			BaseCodeGenerator.MakeComment("Open a data object to connect to our xml file");
+			retval += BaseCodeGenerator.MakeComment("Open a data object to connect to our xml file");
 			if (IsRestFul)
 			{
 				retval += "XmlDataSource " + name + "Data = new XmlDataSource(" + name + "Xml);";
