@@ -28,8 +28,10 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode {
             code += GenerateClassStart("MyReport", templateLocation);
             foreach(var datasource in doc.DocData.AllDataSources) {
                 code += GenerateDatasource(datasource);
-                if (GetName(datasource) != datasource.Name)
-                    MakeComment("Don't name any datasources ''");
+                if (GetName(datasource) != datasource.Name) {
+                    code += MakeComment("Don't name any datasources ''");
+                    defaultNum++;
+                }
             }
             if(doc.DocData.TemplateVars.Length > 0)
             {
@@ -53,7 +55,10 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode {
             {
                 code += GenerateDatasource(datasource);
                 if (GetName(datasource) != datasource.Name)
-                    MakeComment("Don't name any datasources ''");
+                {
+                    code += MakeComment("Don't name any datasources ''");
+                    defaultNum++;
+                }
             }
             code += "}";
             if (doc.DocData.TemplateVars.Length > 0)
