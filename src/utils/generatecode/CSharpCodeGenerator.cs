@@ -76,7 +76,8 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
                 mystr += GenerateVariable(var);
             }
             mystr += MakeComment("This is the hashmap where we pass in report Parameters/variables");
-            mystr += GetName(doc.DocData.AllDataSources.First()) + "Data.Map = map;";
+            if (doc.DocData.AllDataSources.Any())
+                mystr += GetName(doc.DocData.AllDataSources.First()) + "Data.Map = map;";
             return mystr;
         }
 
@@ -89,7 +90,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
                     value = "true";
                     break;
                 case TemplateVariable.VAR_TYPE.DATE:
-                    value = "DateTime.Now()";
+                    value = "DateTime.Now";
                     break;
                 case TemplateVariable.VAR_TYPE.NUMBER:
                     value = "1.1";
