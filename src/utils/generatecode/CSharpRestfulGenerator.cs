@@ -95,19 +95,18 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
             string value = "";
             switch (var.VarType)
             {
-                case TemplateVariable.VAR_TYPE.BOOLEAN:
+                case TemplateVariable.VAR_TYPE.VAR_BOOL:
                     value = "true";
                     break;
-                case TemplateVariable.VAR_TYPE.DATE:
+                case TemplateVariable.VAR_TYPE.VAR_DATE:
                     value = "DateTime.Now()";
                     break;
-                case TemplateVariable.VAR_TYPE.NUMBER:
+                case TemplateVariable.VAR_TYPE.VAR_DOUBLE:
                     value = "1.1";
                     break;
-                case TemplateVariable.VAR_TYPE.INT:
+                case TemplateVariable.VAR_TYPE.VAR_INT:
                     value = "2";
                     break;
-                case TemplateVariable.VAR_TYPE.TEXT:
                 default:
                     value = "testText";
                     break;
