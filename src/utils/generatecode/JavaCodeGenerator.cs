@@ -25,7 +25,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
 				"{public static void main(String[] args) throws Exception {" +
 				"ProcessReport.init();" +
 				"File fileReport = new File(\"MyReport.pdf\");" +
-				"FileInputStream template = new FileInputStream(\"" + templateLocation + "\");" +
+				"FileInputStream template = new FileInputStream(\"" + templateLocation.Replace("\\", "\\\\") + "\");" +
 				"FileOutputStream reportStream = new FileOutputStream(fileReport);" +
 				"ProcessReportAPI myReport = new ProcessPdf(template, reportStream);" +
 				MakeComment("Preparation...") +
