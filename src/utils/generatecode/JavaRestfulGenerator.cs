@@ -23,7 +23,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
 			String retval = "public class " + className +
 				"{public static void main(String[] args) throws Exception {" +
 				"File fileReport = new File(\"MyReport.pdf\");" +
-				"FileInputStream template = new FileInputStream(\"" + templateLocation + "\");" +
+				"FileInputStream template = new FileInputStream(\"" + templateLocation.Replace("\\", "\\\\") + "\");" +
 				"FileOutputStream reportStream = new FileOutputStream(fileReport);" +
 				MakeComment("Set connection string props") +
 				MakeStringVar("URL_PATH", "http://localhost:8080") +
