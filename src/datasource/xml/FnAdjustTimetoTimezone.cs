@@ -46,7 +46,7 @@ internal class FnAdjustTimetoTimezone : XPathFuncBase
             String tempOutputPackage = "";
             // Stops at the first null slot, so Args holding $t and then null produce
             // Adjust-Time-to-Timezone($t).
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -67,7 +67,8 @@ internal class FnAdjustTimetoTimezone : XPathFuncBase
 
                 // Pieces are stored in order from slot 0, one for each comma in the trimmed text
                 // plus one for the appended comma.
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

@@ -45,7 +45,7 @@ internal class FnAvg : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -71,7 +71,8 @@ internal class FnAvg : XPathFuncBase
                 // next comma), and the loop continues while a comma remains.
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

@@ -44,7 +44,7 @@ internal class FnBaseuri : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -68,7 +68,8 @@ internal class FnBaseuri : XPathFuncBase
                 // it, so it stays Node for later parses.
                 if (currentBuild != "") ArgsList[0] = "Node";
 
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

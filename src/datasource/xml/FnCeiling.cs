@@ -66,7 +66,8 @@ internal class FnCeiling : XPathFuncBase
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
                 // Pieces go into Args from slot 0 in the order they appear.
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

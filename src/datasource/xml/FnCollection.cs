@@ -45,7 +45,7 @@ internal class FnCollection : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -66,7 +66,8 @@ internal class FnCollection : XPathFuncBase
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 // Trimming here drops the spaces that followed the previous comma.
                 currentBuild = currentBuild.Trim();
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

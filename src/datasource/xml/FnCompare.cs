@@ -45,7 +45,7 @@ internal class FnCompare : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -66,7 +66,8 @@ internal class FnCompare : XPathFuncBase
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
                 // Slot i of Args lines up with label i of ArgsList.
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);
                 currentIndex++;
             }

@@ -45,7 +45,7 @@ internal class FnContains : XPathFuncBase
         public string GetCond() {
             int i = 0;
             String tempOutputPackage = "";
-            while (Args[i] != null) {
+            while (i < Args.Length && Args[i] != null) {
                 tempOutputPackage = tempOutputPackage + " " + Args[i] + ",";
                 i++;
             }
@@ -65,7 +65,8 @@ internal class FnContains : XPathFuncBase
                 tempIndex = tempFullOp.IndexOf(",");
                 currentBuild = tempFullOp.Substring(0, tempIndex);
                 currentBuild = currentBuild.Trim();
-                Args[currentIndex] = currentBuild;
+                if (currentIndex < Args.Length)
+                    Args[currentIndex] = currentBuild;
                 // Each pass drops the piece and its comma, so the loop ends once the appended
                 // final comma is consumed.
                 tempFullOp = tempFullOp.Substring(tempIndex + 1);

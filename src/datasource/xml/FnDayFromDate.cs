@@ -58,7 +58,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			
 			// A null entry ends the list, so the values must sit in consecutive slots starting at
 			// 0, which is how ParseFullOp stores them.
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -91,7 +91,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//clear spaces
 				val = val.Trim();
 				//add value to Args[]
-				Args[count] = val;
+				if (count < Args.Length)
+					Args[count] = val;
 				//remove added value from op
 				op = op.Substring(loc+1);
 				

@@ -56,7 +56,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			int i = 0;
 			string cond = "";
 			
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -91,7 +91,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//clear spaces
 				val = val.Trim();
 				//add value to Args[]
-				Args[count] = val;
+				if (count < Args.Length)
+					Args[count] = val;
 				//remove added value from op
 				op = op.Substring(loc+1);
 				

@@ -94,7 +94,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//clear spaces
 				val = val.Trim();
 				//add value to Args[]
-				Args[count] = val;
+				if (count < Args.Length)
+					Args[count] = val;
 				//remove added value from op
 				op = op.Substring(loc+1);
 				

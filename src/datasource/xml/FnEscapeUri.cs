@@ -57,7 +57,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 			string cond = "";
 			
 			// Each value is added as a space, the value and a comma.
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -93,7 +93,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				//clear spaces
 				val = val.Trim();
 				//add value to Args[]
-				Args[count] = val;
+				if (count < Args.Length)
+					Args[count] = val;
 				//remove added value from op
 				op = op.Substring(loc+1);
 				

@@ -73,7 +73,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
-                Args[argsCount] = subs;
+                if (argsCount < Args.Length)
+                    Args[argsCount] = subs;
 
                 des = des.Substring(pos + 1);
                 argsCount++;

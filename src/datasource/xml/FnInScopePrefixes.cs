@@ -53,7 +53,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		{
 			int i = 0;
 			string result = "";
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				result = result + " " + Args[i] + ",";
 				i++;
@@ -78,7 +78,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 pos = des.IndexOf(',');
                 subs = des.Substring(0, pos);
                 subs = subs.Trim();
-                Args[argsCount] = subs;
+                if (argsCount < Args.Length)
+                    Args[argsCount] = subs;
 
                 des = des.Substring(pos + 1);
 

@@ -76,7 +76,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				pos = FullOp.IndexOf(',');
 				Value = FullOp.Substring(0, pos);
 				Value = Value.Trim();
-				Args[argsCnt] = Value;
+				if (argsCnt < Args.Length)
+					Args[argsCnt] = Value;
 				FullOp = FullOp.Substring(pos + 1);
 				argsCnt = argsCnt + 1;
 

@@ -39,7 +39,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         {
             int i = 0;
             string res = "";
-            while(Args[i] != null)
+            while(i < Args.Length && Args[i] != null)
             {
                 res = res + " " + Args[i] + ",";
                 i++;
@@ -65,7 +65,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				}
 				temp = q.Substring(0, pos);
 				temp = temp.Trim();
-				Args[i] = temp;
+				if (i < Args.Length)
+					Args[i] = temp;
 				q = q.Substring(pos + 1);
 				 if(i == 2)	ArgsList[i] = "Length";
 				i++;

@@ -39,7 +39,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         {
             int i = 0;
             string res = "";
-            while(Args[i] != null)
+            while(i < Args.Length && Args[i] != null)
             {
                 res = res + " " + Args[i] + ",";
                 i++;
@@ -61,7 +61,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				pos = q.IndexOf(',');
 				temp = q.Substring(0, pos);
 				temp = temp.Trim();
-				Args[i] = temp;
+				if (i < Args.Length)
+					Args[i] = temp;
 				q = q.Substring(pos + 1);
 				if(i == 2)	ArgsList[i] = "Collation";
 				i++;

@@ -69,7 +69,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		{
 			int i = 0;
 			string cond = "";
-			while (Args[i] != null)
+			while (i < Args.Length && Args[i] != null)
 			{
 				cond = cond + " " + Args[i] + ",";
 				i++;
@@ -93,7 +93,8 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 				string sub = fo.Substring(0, idx);
 				sub = sub.Trim();
 
-				Args[arg] = sub;
+				if (arg < Args.Length)
+					Args[arg] = sub;
 				
 				fo = fo.Substring(idx + 1);
 				arg++;
