@@ -539,7 +539,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             if (rootdirectory != null)
                 url = FileUtils.RelativePath(rootdirectory, url);
             string body = StringUtils.updateConnectionStringProperty(ConnectionString, "Url", url);
-            body = AdoDataSourceInfo.WriteCredentials(xmlWriter, body, OtherCredentials, true, true);
+            body = AdoDataSourceInfo.WriteCredentials(xmlWriter, body, OtherCredentials, true, saveOtherCred);
             xmlWriter.WriteAttributeString("connection-string", body);
             if (!string.IsNullOrEmpty(UdtGuid))
                 xmlWriter.WriteAttributeString("guid", UdtGuid);

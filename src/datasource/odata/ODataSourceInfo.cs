@@ -545,11 +545,11 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 		/// <param name="rootdirectory">the directory the ULT file is in - used to is known to save datasources in the same directory as the ULT or below it.</param>
 		/// <param name="saveOtherCred">true to save OtherCredentials</param>
 		public void ToXml(XmlWriter xmlWriter, string rootdirectory, bool saveOtherCred) {
-			string newUrl = AdoDataSourceInfo.WriteCredentials(xmlWriter, ConnectionString, OtherCredentials, false, true);
+			string newUrl = AdoDataSourceInfo.WriteCredentials(xmlWriter, ConnectionString, OtherCredentials, false, saveOtherCred);
 			xmlWriter.WriteAttributeString("connection-string", newUrl);
 			if (!string.IsNullOrEmpty(UdtGuid))
 				xmlWriter.WriteAttributeString("guid", UdtGuid);
-			AdoDataSourceInfo.WriteCredentials(xmlWriter, Credentials, OtherCredentials, true);
+			AdoDataSourceInfo.WriteCredentials(xmlWriter, Credentials, OtherCredentials, saveOtherCred);
 		}
 
 		/// <summary>

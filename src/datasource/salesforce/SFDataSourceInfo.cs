@@ -215,6 +215,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
                 // Set the session header for subsequent calls
                 binding.SessionHeaderValue = new SessionHeader();
                 binding.SessionHeaderValue.sessionId = lr.sessionId;
+                Error = null;
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
@@ -253,7 +254,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
                 xmlWriter.WriteAttributeString("protocol", protocol.ToString());
             if (!string.IsNullOrEmpty(UdtGuid))
                 xmlWriter.WriteAttributeString("guid", UdtGuid);
-            AdoDataSourceInfo.WriteCredentials(xmlWriter, Credentials, OtherCredentials, true);
+            AdoDataSourceInfo.WriteCredentials(xmlWriter, Credentials, OtherCredentials, saveOtherCred);
         }
 
         static internal IDataSourceInfo FromXml(XmlElement node, string rootdirectory)

@@ -106,6 +106,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             SchemaConnectionString = src.SchemaConnectionString;
             datasets = new List<XPathDataset>(src.datasets);
             udtGuid = src.udtGuid;
+            OtherCredentials = src.OtherCredentials == null ? null : (string[])src.OtherCredentials.Clone();
         }
 
         /// <summary>
@@ -496,7 +497,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             if (null != rootdirectory)
                 url = FileUtils.RelativePath(rootdirectory, url);
             string cs = StringUtils.updateConnectionStringProperty(ConnectionString, "Url", url);
-            cs = AdoDataSourceInfo.WriteCredentials(xmlWriter, cs, OtherCredentials, true, true);
+            cs = AdoDataSourceInfo.WriteCredentials(xmlWriter, cs, OtherCredentials, true, saveOtherCred);
 
             xmlWriter.WriteAttributeString("connection-string", cs);
 
@@ -508,7 +509,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 if (null != rootdirectory)
                     url = FileUtils.RelativePath(rootdirectory, url);
                 string ss = StringUtils.updateConnectionStringProperty(SchemaConnectionString, "Url", url);
-                ss = AdoDataSourceInfo.WriteCredentials(xmlWriter, ss, OtherCredentials, false, true);
+                ss = AdoDataSourceInfo.WriteCredentials(xmlWriter, ss, OtherCredentials, false, saveOtherCred);
 
                 xmlWriter.WriteAttributeString("schema-connection-string", ss);
             }
@@ -625,6 +626,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 schemaConnectionString = AdoDataSourceInfo.ReadCredentials(schemaConnectionString, node, otherCreds);
 
             XmlDataSourceInfo ds = ctor(connectionString, schema, schemaConnectionString);
+            ds.OtherCredentials = otherCreds.ToArray();
             if (node.HasAttribute("guid"))
                 ds.udtGuid = node.GetAttribute("guid");
 

@@ -284,8 +284,9 @@ namespace AutoTagCore.net.obteren.autotag.@internal
                 // Aborting releases the connection held by a request that failed mid-exchange.
                 if (httpWebRequest != null)
                     httpWebRequest.Abort();
-                if (SubmitStatus != null)
-                    SubmitStatus(ex2.Message, null);
+                PostStatus submitStatus = SubmitStatus;
+                if (submitStatus != null)
+                    submitStatus(ex2.Message, null);
             }
         }
 
