@@ -12,7 +12,7 @@ namespace ElraNo.net.obteren.arrow.utils
 		{
 			string retval = "";
 			var data = Info as XmlDataSourceInfo;
-			retval += "FileStream " + name + "Xml = File.OpenRead(\"" + data.Url + "\");";
+			retval += "FileStream " + name + "Xml = File.OpenRead(\"" + data.Url.Replace("\\", "\\\\") + "\");";
 			if (IsRestFul)
 			{
 				retval += "var " + name + "Data = new XmlDataSource(" + name + "Xml);";
@@ -32,7 +32,7 @@ namespace ElraNo.net.obteren.arrow.utils
 			string retval = "";
 			var data = Info as XmlDataSourceInfo;
 			retval += BaseCodeGenerator.MakeComment("Open an inputfilestream for our data file");
-			retval += "FileInputStream " + name + "Xml = new FileInputStream(\"" + data.Url + "\");";
+			retval += "FileInputStream " + name + "Xml = new FileInputStream(\"" + data.Url.Replace("\\", "\\\\") + "\");";
 			retval += BaseCodeGenerator.MakeComment("Open a data object to connect to our xml file");
 			if (IsRestFul)
 			{

@@ -20,7 +20,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
             var mystr = "namespace " + className + "{" + "class " + className + "{" + "static void Main(string[] args){" +
                 MakeComment("Initialize the engine") +
                 "Report.Init();" +
-                "FileStream template = File.OpenRead(\"" + templateLocation + "\");" +
+                "FileStream template = File.OpenRead(\"" + templateLocation.Replace("\\", "\\\\") + "\");" +
                 "FileStream output = File.Create(\"MyReport.pdf\");" +
                 "Report myReport = new ReportPdf(template, output);" +
                 MakeComment("run the report process") +

@@ -21,7 +21,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
             var mystr = "namespace " + className + "{" + "class " + className + "{" + "static void Main(string[] args){" +
                         MakeComment("Set connection string props") +
                         MakeStringVar("URL_PATH", "http://localhost:8080") +
-                        MakeStringVar("templateFilePath", templateLocation) +
+                        MakeStringVar("templateFilePath", templateLocation.Replace("\\", "\\\\")) +
                         "Uri uri = new Uri(URL_PATH);" +
                         MakeStringVar("outputFilePath", "MyReport") + "\n";
             return mystr;
@@ -99,7 +99,7 @@ namespace ElraNo.net.obteren.arrow.utils.generatecode
                     value = "true";
                     break;
                 case TemplateVariable.VAR_TYPE.VAR_DATE:
-                    value = "DateTime.Now()";
+                    value = "DateTime.Now";
                     break;
                 case TemplateVariable.VAR_TYPE.VAR_DOUBLE:
                     value = "1.1";
