@@ -442,7 +442,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
             System.Collections.Generic.IEnumerable<IEdmProperty> props;
             var et = Property.Type.Definition as IEdmEntityType;
             if (null != et)
-                props=et.DeclaredProperties;
+                props=et.Properties();
             else
             {
                 var ct = Property.Type.Definition as IEdmCollectionType;
@@ -451,7 +451,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                     Trap.trap();
                     return node;
                 }
-                props = ((IEdmEntityType)((ct).ElementType.Definition)).DeclaredProperties;
+                props = ((IEdmEntityType)((ct).ElementType.Definition)).Properties();
             }
             foreach (var p in props)
             {

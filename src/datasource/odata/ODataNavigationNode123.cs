@@ -102,7 +102,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
             IEnumerable<IEdmProperty> props;
             var entityType = Property.Type.Definition as IEdmEntityType;
             if (null != entityType)
-                props = entityType.DeclaredProperties;
+                props = entityType.Properties();
             else
             {
                 var collType = Property.Type.Definition as IEdmCollectionType;
@@ -111,7 +111,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                     Trap.trap();
                     return ret;
                 }
-                props = ((IEdmEntityType) collType.ElementType.Definition).DeclaredProperties;
+                props = ((IEdmEntityType) collType.ElementType.Definition).Properties();
             }
            foreach (var eprop in props)
             {
