@@ -161,7 +161,8 @@ namespace ElraNo.net.obteren.arrow.charts
 			using (var f = typeof(ChartOperation).Assembly.GetManifestResourceStream(filename))
 			{
 				if (f == null) return null;
-				return new Bitmap(f);
+				using (Bitmap b = new Bitmap(f))
+					return new Bitmap(b);
 			}
 		}
 	}
