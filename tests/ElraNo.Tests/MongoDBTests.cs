@@ -58,6 +58,8 @@ namespace ElraNo.Tests
             Assert.Equal("db.local", info.Host);
             Assert.Equal("27018", info.CSH.Port);
             Assert.Equal("shop", info.Database);
+            var noDatabase = new MongoDBSourceInfo("mongodb://db.local:27018");
+            Assert.Equal(new[] { "db.local", "27018", "" }, new[] { noDatabase.Host, noDatabase.CSH.Port, noDatabase.Database });
 
             var sb = new StringBuilder();
             using (XmlWriter w = XmlWriter.Create(sb))

@@ -113,7 +113,9 @@ namespace ElraNo.Tests
 
             // a data source given by its connection string keeps it
             var byString = new AdoDataSourceInfo(Vendor(vendor), ds.ConnectionString);
-            var back2 = (AdoDataSourceInfo)factory.CreateDatasourceFromXml(Saved(byString), null);
+            XmlElement savedByString = Saved(byString);
+            Assert.DoesNotContain("Password=", savedByString.GetAttribute("connection-string"));
+            var back2 = (AdoDataSourceInfo)factory.CreateDatasourceFromXml(savedByString, null);
             Assert.True(back2.UseConnectionString);
             Assert.Equal(ds.ConnectionString, back2.ConnectionString);
             Assert.True(back2.CanConnect(null), back2.Error?.ToString());
@@ -229,6 +231,8 @@ namespace ElraNo.Tests
             Assert.Equal(new[] { "11" }, Values(Run(ds, both.SqlSelect)));
             SqlStatement either = SqlStatement.Parse(root, "SELECT orders.id FROM orders WHERE orders.customer_id = 2 OR orders.amount > 6 ORDER BY orders.id DESC");
             Assert.Equal(new[] { "12", "11" }, Values(Run(ds, either.SqlSelect)));
+            SqlStatement multiLine = SqlStatement.Parse(root, "SELECT\r\n\torders.id\r\nFROM orders\r\nWHERE orders.customer_id = 2");
+            Assert.Equal(new[] { "12" }, Values(Run(ds, multiLine.SqlSelect)));
 
             SqlStatement sum = SqlStatement.Parse(root, "SELECT SUM(orders.amount) AS total FROM orders");
             DataTable total = Run(ds, sum.SqlSelect);

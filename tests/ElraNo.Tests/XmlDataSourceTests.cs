@@ -310,6 +310,8 @@ namespace ElraNo.Tests
                 Assert.True(fn != null, name);
                 Assert.Equal(name.ToLowerInvariant(), fn.GetFunc().ToLowerInvariant());
                 Assert.Equal(4, fn.GetOffset());
+                fn.ParseFullOp("1, 2, 3, 4, 5");
+                Assert.StartsWith(fn.GetFunc() + "(", fn.GetCond());
             }
             Assert.Null(XPathFuncFactory.RetrieveFunc("no-such-function", 3));
             Assert.Null(XPathFuncFactory.RetrieveFunc(null, 3));
