@@ -69,7 +69,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
             : base(parent, null, (WrDbElement)null)
         {
             Trap.trap(tag != null);
-            ew = parent.Datasource;
+            dataSourceInfo = parent.Datasource;
             this.elementType = elementType;
             tag = null;
 
@@ -86,7 +86,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         public BaseTablesNode(DatabaseNode parent, ref int numNodes, WrDatabase.LoadStatus loadStatus)
             : base(parent, null, (WrDbElement)null)
         {
-            ew = parent.Datasource;
+            dataSourceInfo = parent.Datasource;
             elementType = TYPE.DATASET;
             SetTypes(elementType);
 
@@ -104,7 +104,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     continue;
 
                 Trap.trap();
-                dbElements.Add(new ErrorNode(this, ew, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
+                dbElements.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
                 break;
             }
         }
@@ -120,7 +120,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
             : base(parent, null, (WrDbElement)null)
         {
             Trap.trap(tag != null);
-            ew = parent.Datasource;
+            dataSourceInfo = parent.Datasource;
             this.elementType = elementType;
             tag = null;
 
@@ -165,7 +165,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     if (numNodes <= MaxNodes)
                         continue;
 
-                    dbElements.Add(new ErrorNode(this, ew, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
+                    dbElements.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
                     break;
                 }
                 return;
@@ -180,7 +180,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                 if (numNodes <= MaxNodes)
                     continue;
 
-                dbElements.Add(new ErrorNode(this, ew, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
+                dbElements.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(GlobalStrings.BaseNode_exceededMaxNodes)));
                 break;
             }
 
@@ -263,7 +263,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
         /// </summary>
         public string SelectName
         {
-            get { return ((AdoDataSourceInfo)ew).Vendor.SafeTableName(element.FullName); }
+            get { return ((AdoDataSourceInfo)dataSourceInfo).Vendor.SafeTableName(element.FullName); }
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 
         public String SelectName
         {
-            get { return ((AdoDataSourceInfo) ew).Vendor.SafeColumnName(Name); }
+            get { return ((AdoDataSourceInfo) dataSourceInfo).Vendor.SafeColumnName(Name); }
         }
 
         public String SelectFullName
@@ -57,8 +57,8 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
             {
                 WrTable table = ((TableNode) parent).Element as WrTable;
                 if (table == null)
-                    return ((AdoDataSourceInfo) ew).Vendor.SafeTableColumnName(parent.Text, Name);
-                return ((AdoDataSourceInfo) ew).Vendor.SafeTableColumnName((table).FullName, Name);
+                    return ((AdoDataSourceInfo) dataSourceInfo).Vendor.SafeTableColumnName(parent.Text, Name);
+                return ((AdoDataSourceInfo) dataSourceInfo).Vendor.SafeTableColumnName((table).FullName, Name);
             }
         }
 
@@ -75,7 +75,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                 else
                 {
                     String parentOn = ((TableNode) parent).TableElement.FullName;
-                    WrVendor vendor = (((AdoDataSourceInfo) ew).Vendor);
+                    WrVendor vendor = (((AdoDataSourceInfo) dataSourceInfo).Vendor);
                     return string.Format("select {0} from {1}", vendor.SafeTableColumnName(parentOn, element.FullName), vendor.SafeTableName(parentOn));
                 }
             }

@@ -26,7 +26,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 
         protected DatabaseNode(IDataSourceInfo datasource, XmlElement elem) : base(null, datasource, null)
         {
-            ew = datasource;
+            dataSourceInfo = datasource;
             parent = null;
             int id = 0;
 
@@ -74,7 +74,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 
         public AdoDataSourceInfo AdoDataSource
         {
-            get { return ew as AdoDataSourceInfo; }
+            get { return dataSourceInfo as AdoDataSourceInfo; }
         }
 
         public override String Select

@@ -55,7 +55,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     return null;
                 }
                 StringBuilder sel = new StringBuilder("exec ");
-                WrVendor vendor = (((AdoDataSourceInfo)ew).Vendor);
+                WrVendor vendor = (((AdoDataSourceInfo)dataSourceInfo).Vendor);
                 sel.Append(vendor.SafeTableName(element.FullName)).Append(' ');
                 foreach (WrProcParam param in ((WrStoredProcedure)element).Parameters)
                 {
@@ -135,7 +135,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
                     return metaData != null ? metaData.Name : null;
                 }
                 StringBuilder procName = new StringBuilder(element.FullName + " (");
-                WrVendor vendor = (((AdoDataSourceInfo)ew).Vendor);
+                WrVendor vendor = (((AdoDataSourceInfo)dataSourceInfo).Vendor);
                 foreach (WrProcParam param in ((WrStoredProcedure)element).Parameters.Where(
                   paramOn =>
               (paramOn.Direction == ParameterDirection.Input) || (paramOn.Direction == ParameterDirection.InputOutput) ||

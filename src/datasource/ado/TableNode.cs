@@ -93,7 +93,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 		/// <param name="table">our element</param>
 		public TableNode(BaseTablesNode parent, WrBaseTable table) : base(parent, null, table)
         {
-            this.ew = parent == null ? null : parent.Datasource;
+            this.dataSourceInfo = parent == null ? null : parent.Datasource;
             trailColl = new TableJoinTrailCollection();
 			columns = new List<ColumnNode>();
         }
@@ -165,10 +165,10 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				else
 				{
 					foreach (var node in columns)
-						sb.Append(((AdoDataSourceInfo) ew).Vendor.SafeTableColumnName(element.FullName, node.Text)).Append(", ");
+						sb.Append(((AdoDataSourceInfo) dataSourceInfo).Vendor.SafeTableColumnName(element.FullName, node.Text)).Append(", ");
 					sb.Remove(sb.Length - 2, 2);
 				}
-				sb.Append(" from ").Append(((AdoDataSourceInfo) ew).Vendor.SafeTableName(element.FullName));
+				sb.Append(" from ").Append(((AdoDataSourceInfo) dataSourceInfo).Vendor.SafeTableName(element.FullName));
 				return sb.ToString();
 			}
 		}
@@ -208,7 +208,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 		{
 			get
 			{
-				var ado = (AdoDataSourceInfo) ew;
+				var ado = (AdoDataSourceInfo) dataSourceInfo;
 				if (string.IsNullOrEmpty(element.Schema))
 					return ado.Vendor.SafeColumnName(element.Name);
 				return ado.Vendor.SafeTableName(element.Schema) + "." + ado.Vendor.SafeTableName(element.Name);
@@ -224,7 +224,7 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 			{
 				if (element == null)
 					return metaData != null ? metaData.Name : null;
-				var defaultSchema = ew != null ? ((AdoDataSourceInfo) ew).Database.DefaultSchema : null;
+				var defaultSchema = dataSourceInfo != null ? ((AdoDataSourceInfo) dataSourceInfo).Database.DefaultSchema : null;
 				if (string.IsNullOrEmpty(defaultSchema))
 					return element.FullName;
 				return element.Schema == defaultSchema ? element.Name : element.FullName;

@@ -70,7 +70,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 // Scalar elements directly in the array are skipped, so an array of plain values
                 // gets no children and reports SINGLE_VALUE.
                 if (child.Type == JTokenType.Array)
-                    children.Add(new JsonArrayNode(this, ew, child));
+                    children.Add(new JsonArrayNode(this, dataSourceInfo, child));
                 else if (child.Type == JTokenType.Object || child.Type == JTokenType.Property)
                     this.buildChildrenSecondLevel(child);
                 else
@@ -84,7 +84,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                 JsonBaseNode childNode = null;
                 if (child.Type == JTokenType.Array)
-                    children.Add(new JsonArrayNode(this, ew, child));
+                    children.Add(new JsonArrayNode(this, dataSourceInfo, child));
                 else if (child.Type == JTokenType.Object)
                     this.buildChildrenSecondLevel(child);
                 else if (child.Type == JTokenType.Comment)
@@ -96,16 +96,16 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                     JToken childOfProperty = child.First;
 
                     if (childOfProperty != null && childOfProperty.Type == JTokenType.Object)
-                        childNode = new JsonObjectNode(this, ew, childOfProperty);
+                        childNode = new JsonObjectNode(this, dataSourceInfo, childOfProperty);
                     else if (childOfProperty != null && childOfProperty.Type == JTokenType.Array)
-                        childNode = new JsonArrayNode(this, ew, childOfProperty);
+                        childNode = new JsonArrayNode(this, dataSourceInfo, childOfProperty);
                     else if (childOfProperty != null)
-                        childNode = new JsonValueNode(this, ew, child);
+                        childNode = new JsonValueNode(this, dataSourceInfo, child);
                     else
                         Trap.trap();
                 }
                 else
-                    childNode = new JsonValueNode(this, ew, child);
+                    childNode = new JsonValueNode(this, dataSourceInfo, child);
 
                 // When an existing sibling matches, the new node is not added. Only those of its
                 // children whose Select is not already among the sibling's children are moved

@@ -50,7 +50,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
 
             // If the root node's constructor throws on bad JSON, the list already exists and is
             // empty. Later Children reads then return it empty instead of parsing again.
-            children.Add(new JsonRootObjectNode(this, ew));
+            children.Add(new JsonRootObjectNode(this, dataSourceInfo));
             
         }
         public string JsonText {

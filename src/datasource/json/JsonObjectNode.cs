@@ -68,11 +68,11 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                 if (element.Value.Type == JTokenType.Array)
                 {
-                    children.Add(new JsonArrayNode(this, ew, element));
+                    children.Add(new JsonArrayNode(this, dataSourceInfo, element));
                 }
                 else if (element.Value.Type == JTokenType.Object || element.Value.Type == JTokenType.Property)
                 {
-                    children.Add(new JsonObjectNode(this, ew, element));
+                    children.Add(new JsonObjectNode(this, dataSourceInfo, element));
                 }
                 else if (element.Value.Type == JTokenType.Comment)
                 {
@@ -80,7 +80,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 }
                 else
                 {
-                    children.Add(new JsonValueNode(this, ew, element));
+                    children.Add(new JsonValueNode(this, dataSourceInfo, element));
                 }
             }
         }

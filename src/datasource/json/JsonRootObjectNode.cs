@@ -62,11 +62,11 @@ namespace ElraNo.net.obteren.arrow.datasource.json
             {
                if (element.Value.Type == JTokenType.Array)
                 {
-                    children.Add(new JsonArrayNode(this, this.ew, element));
+                    children.Add(new JsonArrayNode(this, this.dataSourceInfo, element));
                 }
                 else if (element.Value.Type == JTokenType.Object || element.Value.Type == JTokenType.Property)
                 {
-                    children.Add(new JsonObjectNode(this, this.ew, element));
+                    children.Add(new JsonObjectNode(this, this.dataSourceInfo, element));
                 }
                 else if (element.Value.Type == JTokenType.Comment)
                 {
@@ -74,7 +74,7 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 }
                 else
                 {
-                    children.Add(new JsonValueNode(this, this.ew, element));
+                    children.Add(new JsonValueNode(this, this.dataSourceInfo, element));
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
             foreach (var element in firstDoc)
             {
                 //include only simple cases like {a: 1, key2: "hello"}
-                var fieldNode = new MongoDBPropertyNode(this, ew, db, element);
+                var fieldNode = new MongoDBPropertyNode(this, dataSourceInfo, db, element);
                 childList.Add(fieldNode);
             }
             children = childList;

@@ -27,7 +27,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
         private void buildChildren()
         {
             var children = new List<BaseNode>();
-            children.Add(new MongoDBDatabaseNode(this, ew, db));
+            children.Add(new MongoDBDatabaseNode(this, dataSourceInfo, db));
             this.children = children;
         }
 

@@ -37,7 +37,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
             {
                 if (!s.EndsWith("system.indexes"))
                     if (!s.EndsWith("system.users"))
-                        children.Add(new MongoDBCollectionNode(this, ew, db,db.GetCollection<global::MongoDB.Bson.BsonDocument>(s)));
+                        children.Add(new MongoDBCollectionNode(this, dataSourceInfo, db,db.GetCollection<global::MongoDB.Bson.BsonDocument>(s)));
             }
             this.children = children;
         }

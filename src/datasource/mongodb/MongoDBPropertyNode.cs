@@ -56,7 +56,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
                 var children = new List<BaseNode>();
                 foreach (var element in property.Value.AsBsonDocument)
                 {
-                    children.Add(new MongoDBPropertyNode(this, ew, db, element));
+                    children.Add(new MongoDBPropertyNode(this, dataSourceInfo, db, element));
                 }
                 this.children = children;
             }
@@ -77,7 +77,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
                 var firstDocInArr = property.Value.AsBsonArray.Values.First().AsBsonDocument;
                 foreach (var element in firstDocInArr)
                 {
-                    children.Add(new MongoDBPropertyNode(this, ew, db, element));
+                    children.Add(new MongoDBPropertyNode(this, dataSourceInfo, db, element));
                 }
                 this.children = children;
             }

@@ -33,7 +33,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
         /// The datasource this node belongs to, returned unchanged by Datasource and carried over
         /// by both copy constructors.
         /// </summary>
-        protected IDataSourceInfo ew;
+        protected IDataSourceInfo dataSourceInfo;
 
         //True if this node or its children are displayed in the data source tree.
         protected bool display = true;
@@ -72,7 +72,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
             // Tag and metaData stay null with this constructor, so Properties returns an empty
             // dictionary unless a subclass sets one of them.
             this.parent = parent;
-            this.ew = datasource;
+            this.dataSourceInfo = datasource;
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
             this.parent = parent;
             this.tag = tag;
             this.metaData = metaData;
-            this.ew = datasource;
+            this.dataSourceInfo = datasource;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
             this.parent = src.parent;
             this.tag = src.tag;
             this.metaData = src.metaData;
-            this.ew = src.ew;
+            this.dataSourceInfo = src.dataSourceInfo;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
             this.parent = parent;
             this.tag = src.tag;
             this.metaData = src.metaData;
-            this.ew = src.ew;
+            this.dataSourceInfo = src.dataSourceInfo;
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ElraNo.net.obteren.arrow.datasource.nodes
         /// </summary>
         public IDataSourceInfo Datasource
         {
-            get { return ew; }
+            get { return dataSourceInfo; }
         }
 
         /// <summary>

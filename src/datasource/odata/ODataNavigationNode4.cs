@@ -98,7 +98,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public override BaseNode InstantiateComplexType(BaseNode placeholderNode)
         {
-            var ret = new ODataNavigationNode4(parent, ew, NavigationProperty);
+            var ret = new ODataNavigationNode4(parent, dataSourceInfo, NavigationProperty);
             IEnumerable<IEdmProperty> props;
             var entityType = Property.Type.Definition as IEdmEntityType;
             if (null != entityType)
@@ -118,10 +118,10 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                 switch (eprop.PropertyKind)
                 {
                     case EdmPropertyKind.Structural:
-                        ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop as IEdmStructuralProperty));
+                        ret.children.Add(ODataPropertyNodeFactory(ret, dataSourceInfo, eprop as IEdmStructuralProperty));
                         break;
                     case EdmPropertyKind.Navigation:
-                        ret.children.Add(new ODataNavigationNode4(ret, ew, eprop as IEdmNavigationProperty));
+                        ret.children.Add(new ODataNavigationNode4(ret, dataSourceInfo, eprop as IEdmNavigationProperty));
                         break;
                 }
             }

@@ -135,7 +135,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public override BaseNode InstantiateComplexType(BaseNode placeholderNode)
         {
-            var ret = new ODataPropertyNode123(parent, ew, StructuralProperty);
+            var ret = new ODataPropertyNode123(parent, dataSourceInfo, StructuralProperty);
             var complexType = Property.Type.Definition as IEdmComplexType;
             if (null == complexType)
             {
@@ -143,7 +143,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                 return ret;
             }
             foreach (var eprop in complexType.DeclaredStructuralProperties())
-                ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop));
+                ret.children.Add(ODataPropertyNodeFactory(ret, dataSourceInfo, eprop));
             return ret;
         }
 

@@ -189,7 +189,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 
         public override BaseNode InstantiateComplexType(BaseNode placeholderNode)
         {
-            var ret = new ODataPropertyNode4(parent, ew, StructuralProperty);
+            var ret = new ODataPropertyNode4(parent, dataSourceInfo, StructuralProperty);
             var complexType = Property.Type.Definition as IEdmComplexType;
             if (null == complexType)
             {
@@ -201,10 +201,10 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
                 switch (eprop.PropertyKind)
                 {
                     case EdmPropertyKind.Structural:
-                        ret.children.Add(ODataPropertyNodeFactory(ret, ew, eprop as IEdmStructuralProperty));
+                        ret.children.Add(ODataPropertyNodeFactory(ret, dataSourceInfo, eprop as IEdmStructuralProperty));
                         break;
                     case EdmPropertyKind.Navigation:
-                        ret.children.Add(new ODataNavigationNode4(ret, ew, eprop as IEdmNavigationProperty));
+                        ret.children.Add(new ODataNavigationNode4(ret, dataSourceInfo, eprop as IEdmNavigationProperty));
                         break;
                 }
             }

@@ -36,7 +36,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
 		internal ODataServiceNode(ODataSourceInfo datasource, XmlElement elem, int ver) : base(null, datasource) 
 		{
             Trap.trap();
-            ew = datasource;
+            dataSourceInfo = datasource;
 			parent = null;
             display = true;
 		}
@@ -48,7 +48,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata
             return new ODataServiceNode4(datasource, (Microsoft.OData.Edm.IEdmModel)model);
 	    }
 
-        public ODataSourceInfo ODataSource { get { return ew as ODataSourceInfo; } }
+        public ODataSourceInfo ODataSource { get { return dataSourceInfo as ODataSourceInfo; } }
 
 		/// <summary>
 		/// The name of this node (in most applications, the text displayed) - this is NOT descriptive but instead something that references

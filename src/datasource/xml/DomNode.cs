@@ -120,7 +120,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 
         public DomNode(DomNode src) : base(src)
         {
-            Trap.trap(src.ew != null);
+            Trap.trap(src.dataSourceInfo != null);
             ComplexTypes = new List<ComplexElementNode>(src.ComplexTypes);
         }
 

@@ -246,13 +246,13 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                     }
                     // The child's constructor is given numNodes by ref, so its whole subtree is
                     // counted before the child itself is counted below.
-                    elements.Add(new ElementNode(dom, this, xsi, schema, elem, ew, meta, ref numNodes));
+                    elements.Add(new ElementNode(dom, this, xsi, schema, elem, dataSourceInfo, meta, ref numNodes));
                     if (buildStatus != null)
                         buildStatus(global::net.obteren.utils.ado.WrDatabase.TYPE.SCHEMA_ADD, elem.Name);
                     numNodes++;
                     if (numNodes > MaxNodes)
                     {
-                        elements.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                        elements.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                         break;
                     }
                     continue;
@@ -293,11 +293,11 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                     }
                     else
                         Trap.trap();
-                    attributes.Add(new XmlAttributeNode(this, ew, atr.Name, description, meta));
+                    attributes.Add(new XmlAttributeNode(this, dataSourceInfo, atr.Name, description, meta));
                     numNodes++;
                     if (numNodes > MaxNodes)
                     {
-                        attributes.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                        attributes.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                         break;
                     }
                 }
@@ -325,11 +325,11 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 while (reader.MoveToNextAttribute())
                     if (reader.Name != "xmlns" && !reader.Name.StartsWith("xmlns:"))
                     {
-                        attributes.Add(new XmlAttributeNode(dom, this, reader, ew));
+                        attributes.Add(new XmlAttributeNode(dom, this, reader, dataSourceInfo));
                         numNodes++;
                         if (numNodes > MaxNodes)
                         {
-                            attributes.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                            attributes.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                             break;
                         }
                     }
@@ -354,7 +354,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 // duplicate, that count is thrown away and only the nodes checkMatch actually
                 // moves are added.
                 int num = numNodes;
-                var newNode = new ElementNode(dom, this, reader, ew, ref num);
+                var newNode = new ElementNode(dom, this, reader, dataSourceInfo, ref num);
                 var dupeFound = false;
                 // Names are compared with Text, so an element with a prefix and one without it
                 // count as different names.
@@ -376,7 +376,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                     numNodes++;
                     if (numNodes > MaxNodes)
                     {
-                        elements.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                        elements.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                         break;
                     }
                 }        
@@ -400,7 +400,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
             	if (numNodes > MaxNodes)
             	{
                     Trap.trap();
-            		finalNode.attributes.Add(new ErrorNode(this, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+            		finalNode.attributes.Add(new ErrorNode(this, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
             		break;
             	}
             }
@@ -423,7 +423,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
                 if (numNodes <= MaxNodes)
                     continue;
                 Trap.trap();
-                finalNode.elements.Add(new ErrorNode(finalNode, ew, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
+                finalNode.elements.Add(new ErrorNode(finalNode, dataSourceInfo, new ApplicationException(Resources.GlobalStrings.BaseNode_exceededMaxNodes)));
                 break;
             }
         }

@@ -53,7 +53,7 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		internal XmlDatabase(XmlDataSourceInfo datasource, XmlElement elem, int ver)
 			: base(null, datasource)
 		{
-			this.ew = datasource;
+			this.dataSourceInfo = datasource;
 			this.parent = null;
 			this.display = true;
 			if (elem == null)
@@ -83,11 +83,11 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		}
 
 		/// <summary>
-		/// Strongly typed version of ew.
+		/// Strongly typed version of dataSourceInfo.
 		/// </summary>
 		public XmlDataSourceInfo XmlDataSource
 		{
-			get { return ew as XmlDataSourceInfo; }
+			get { return dataSourceInfo as XmlDataSourceInfo; }
 		}
 
 		/// <summary>
@@ -164,18 +164,18 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 		/// </summary>
 		private void BuildDatasets()
 		{
-			if (ew.Datasets == null || ew.Datasets.Length == 0)
+			if (dataSourceInfo.Datasets == null || dataSourceInfo.Datasets.Length == 0)
 			{
 				datasets = null;
 				return;
 			}
-			var xmlds = (XmlDataSourceInfo)ew;
+			var xmlds = (XmlDataSourceInfo)dataSourceInfo;
 			datasets = new XmlDatasetsNode(this, xmlds);
 			// copy over the document so we can create a dataset
-			foreach (XPathDataset dataset in ew.Datasets)
+			foreach (XPathDataset dataset in dataSourceInfo.Datasets)
 			{
 				var meta = ((IDataSourceProviderMetaData)xmlds.EngineDataSource.Datasource).RootNode.GetMetaData(MakeTag(dataset), 0, new DataSourceNode[0]);
-				var ds = new XmlDatasetNode(datasets, ew, meta[0], dataset);
+				var ds = new XmlDatasetNode(datasets, dataSourceInfo, meta[0], dataset);
 				datasets.Add(ds);
 			}
 		}
