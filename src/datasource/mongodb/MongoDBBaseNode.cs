@@ -1,5 +1,5 @@
 /*
- * Supplies the shared base for MongoDB tree entries. The display text is read from ey and the
+ * Supplies the shared base for MongoDB tree entries. The display text is read from displayText and the
  * tooltip from description, neither of which is set here. SelectBase defaults to the full Select
  * and SelectProperty defaults to an empty string. AncestorCollectionNode climbs the parent chain
  * and returns the nearest MongoDBCollectionNode above this node, or null if there is none.
@@ -13,7 +13,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
 {
     public abstract class MongoDBBaseNode : BaseNode
     {
-        protected string ey;
+        protected string displayText;
 
         protected string description;
 
@@ -24,7 +24,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
         }
 
         /// <summary>
-        /// Copies only the BaseNode state, so ey and description start null in the copy.
+        /// Copies only the BaseNode state, so displayText and description start null in the copy.
         /// </summary>
         protected MongoDBBaseNode(MongoDBBaseNode toCopy) : base(toCopy)
         {
@@ -42,7 +42,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
 
         public override string Text
         {
-            get { return this.ey; }
+            get { return this.displayText; }
         }
 
         public override string Description
