@@ -30,7 +30,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
    /// Base visitor with common functionality for all language visitors.
    /// </summary>
    public abstract class BaseDataSourceVisitor : IGenerateDataSourceVisitor {
-      protected DatasourceGeneratedCode ev = new DatasourceGeneratedCode();
+      protected DatasourceGeneratedCode generatedCode = new DatasourceGeneratedCode();
       private int defaultNum = 0;
 
       protected BaseDataSourceVisitor() {
@@ -84,7 +84,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.datasource {
        * @param info the info to report it's not supported.
        */
       protected virtual void MakeDatasourceUnsupportedMessage(IDataSourceInfo info) {
-         ev.InitalizeCode += String.Format("\n{1} {0} is not supported", info.VendorName, CommentMark);
+         generatedCode.InitalizeCode += String.Format("\n{1} {0} is not supported", info.VendorName, CommentMark);
       }
 
       /// <summary>How a line comment begins in the language written.</summary>

@@ -20,35 +20,35 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.csharp
                 datasourceName = GetName(profile);
                 profile.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
-            return this.ev;
+            return this.generatedCode;
         }
 
         public override void VisitAdoDataSource(AdoDataSourceInfo dataSource)
         {
             String datasource = String.Format("new AdoDataSource({0},{1})", MakeStringLiteral(dataSource.FactoryClass), MakeStringLiteral(dataSource.ConnectionString));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
         {
             String datasource = String.Format("new XmlDataSource(File.OpenRead({0}))", MakeStringLiteral(dataSource.Url));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitJsonDataSource(JsonDataSourceInfo dataSource)
         {
             String datasource = String.Format("new JsonDataSource({0})", MakeStringLiteral(dataSource.ConnectionString));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitSaxonDataSource(ElraNo.net.obteren.arrow.datasource.xml.saxon.SaxonDataSourceInfo saxonDataSourceInfo)
         {
             String datasource = String.Format("new SaxonDataSource(File.OpenRead({0}))", MakeStringLiteral(saxonDataSourceInfo.Url));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
 

@@ -19,7 +19,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.php
                 datasourceName = GetName(profile);
                 profile.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
-            return this.ev;
+            return this.generatedCode;
         }
         
 
@@ -31,7 +31,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.php
             arrayIndexDatasource += MakeStringLiteral(dataSource.ConnectionString);
             arrayIndexDatasource += ");";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
@@ -39,7 +39,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.php
             string arrayIndexDatasource = MakeArrayIndexDatasource();
             arrayIndexDatasource += "= XmlDataSource::newInstance(readFromFile(" + MakeStringLiteral(dataSource.Url) +"));";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitSaxonDataSource(ElraNo.net.obteren.arrow.datasource.xml.saxon.SaxonDataSourceInfo saxonDataSourceInfo)
@@ -47,7 +47,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.php
             string arrayIndexDatasource = MakeArrayIndexDatasource();
             arrayIndexDatasource += "= SaxonDataSource::newInstance(readFromFile(" + MakeStringLiteral(saxonDataSourceInfo.Url) + "));";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         private string MakeArrayIndexDatasource()

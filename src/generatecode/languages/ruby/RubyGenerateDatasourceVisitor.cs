@@ -18,7 +18,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
                 datasourceName = GetName(profile);
                 profile.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
-            return this.ev;
+            return this.generatedCode;
         }
         
 
@@ -30,7 +30,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
             arrayIndexDatasource += MakeStringLiteral(dataSource.ConnectionString);
             arrayIndexDatasource += ")";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
@@ -38,7 +38,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
             string arrayIndexDatasource = MakeArrayIndexDatasource();
             arrayIndexDatasource += "= XmlDataSource.new(File.open('" + dataSource.Url.Replace("'", "\\'") + "', 'rb'))";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitSaxonDataSource(ElraNo.net.obteren.arrow.datasource.xml.saxon.SaxonDataSourceInfo saxonDataSourceInfo)
@@ -46,7 +46,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.ruby
             string arrayIndexDatasource = MakeArrayIndexDatasource();
             arrayIndexDatasource += "= SaxonDataSource.new(File.open('" + saxonDataSourceInfo.Url.Replace("'", "\\'") + "', 'rb'))";
 
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         protected override string CommentMark => "#";

@@ -19,35 +19,35 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.typescript
                 datasourceName = GetName(profile);
                 profile.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
-            return this.ev;
+            return this.generatedCode;
         }
 
         public override void VisitAdoDataSource(AdoDataSourceInfo dataSource)
         {
             String datasource = String.Format("new ado.AdoDataSource({0},{1})", MakeStringLiteral(dataSource.FactoryClass), MakeStringLiteral(dataSource.ConnectionString));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
         {
             String datasource = String.Format("new xml.XmlDataSource(readFile({0}))", MakeStringLiteral(dataSource.Url));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitJsonDataSource(JsonDataSourceInfo dataSource)
         {
             String datasource = String.Format("new json.JsonDataSource({0})", MakeStringLiteral(dataSource.Url));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         public override void VisitSaxonDataSource(ElraNo.net.obteren.arrow.datasource.xml.saxon.SaxonDataSourceInfo saxonDataSourceInfo)
         {
             String datasource = String.Format("new xml.SaxonDataSource(readFile({0}))", MakeStringLiteral(saxonDataSourceInfo.Url));
             string arrayIndexDatasource = GenerateAddDatasourceToMap(datasource);
-            this.ev.InitalizeCode += arrayIndexDatasource;
+            this.generatedCode.InitalizeCode += arrayIndexDatasource;
         }
 
         private string GenerateAddDatasourceToMap(String datasource)

@@ -19,7 +19,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
                 datasourceName = GetName(datasource);
                 datasource.DataSourceInfo.AcceptCodeGenerateVisitor(this);
             }
-            return ev;
+            return generatedCode;
         }
 
         public override void VisitAdoDataSource(AdoDataSourceInfo dataSource)
@@ -28,7 +28,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 
             string addDataSourceToMap = GenerateAddDatasourceToMap(datasource);
 
-            ev.InitalizeCode += addDataSourceToMap;
+            generatedCode.InitalizeCode += addDataSourceToMap;
         }
 
         public override void VisitXPath10DataSource(DotNetXmlDataSourceInfo dataSource)
@@ -37,7 +37,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 
             string addDataSourceToMap = GenerateAddDatasourceToMap(datasource);
 
-            ev.InitalizeCode += addDataSourceToMap;
+            generatedCode.InitalizeCode += addDataSourceToMap;
         }
 
         public override void VisitSaxonDataSource(SaxonDataSourceInfo saxonDataSourceInfo)
@@ -46,7 +46,7 @@ namespace ElraNo.net.obteren.arrow.generatecode.languages.vb
 
             string addDataSourceToMap = GenerateAddDatasourceToMap(datasource);
 
-            ev.InitalizeCode += addDataSourceToMap;
+            generatedCode.InitalizeCode += addDataSourceToMap;
         }
 
         protected override string CommentMark => "'";
