@@ -22,7 +22,7 @@ using Xunit;
 
 namespace ElraNo.Tests
 {
-    /// <summary>The code written for a template (issue 8): a REST client in each language, an engine program in C#, Java and VB.</summary>
+    /// <summary>The code written for a template: a REST client in each language, an engine program in C#, Java and VB.</summary>
     public class CodeGenerationTests
     {
         private const string SqlConn = "Server=127.0.0.1;Database=elrano_sample;User ID=elrano;Password=elrano";

@@ -31,7 +31,7 @@ namespace ElraNo.Tests
 
         private static string BodyText(CombinedDocument doc) => string.Join("|", doc.Docx.MainDocumentPart.Document.Body.Elements<Paragraph>().Select(p => p.InnerText));
 
-        // ---- job 5: DOCX tags and the tag table ----
+        // ---- DOCX tags and the tag table ----
 
         [Fact]
         public void DocxConvertTags_ControlsAndFieldsBecomeTextTags()
@@ -141,7 +141,7 @@ namespace ElraNo.Tests
                 Assert.Equal("FromStyle", doc.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>().Single().StyleId.Value);
         }
 
-        // ---- job 4: flat XML and the other formats ----
+        // ---- flat XML and the other formats ----
 
         [Fact]
         public void FlatXml_RoundTripsAndConvertsToEachFormat()
@@ -188,7 +188,7 @@ namespace ElraNo.Tests
             }
         }
 
-        // ---- job 6: chart and picture tags ----
+        // ---- chart and picture tags ----
 
         [Fact]
         public void Chart_CreateParseAndUpdate()
@@ -236,7 +236,7 @@ namespace ElraNo.Tests
             }
         }
 
-        // ---- job 7: the chart pickers ----
+        // ---- the chart pickers ----
 
         [Fact]
         public void ChartPickers_CommandsLayoutsAndStyles()
@@ -270,7 +270,7 @@ namespace ElraNo.Tests
             Assert.Equal("column", ChartTypeCmd.GetSubCmdFromAllGraphs("column:3d-clustered").Parent.Parent.Command);
         }
 
-        // ---- job 8: the small helpers ----
+        // ---- the small helpers ----
 
         [Fact]
         public void SmallHelpers_TagInfoExtensionsImagesAndSignatures()

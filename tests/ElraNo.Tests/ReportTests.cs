@@ -70,7 +70,7 @@ namespace ElraNo.Tests
 
         private static void Same(string expected, string actual) => Assert.True(expected == actual, "Expected: " + expected + "\nActual:   " + actual);
 
-        // ---- job 1: run a report ----
+        // ---- run a report ----
 
         [Fact]
         public void RunReport_EachOutputType_PutsTheDataInPlaceOfTheTags()
@@ -182,7 +182,7 @@ namespace ElraNo.Tests
             Assert.Equal("'pod2.docx", BaseTag.factory(DocxText(Run(update, doc, template)).Split('|')[0], 0, false).getNode());
         }
 
-        // ---- job 2: template metadata ----
+        // ---- template metadata ----
 
         [Fact]
         public void GetTemplateMetadata_GivesVarsDatasourcesAndProfiles()
@@ -203,7 +203,7 @@ namespace ElraNo.Tests
             Assert.Empty(docGlobal.AllDataSources);
         }
 
-        // ---- job 3: validation ----
+        // ---- validation ----
 
         private static List<string> Validate(DocGlobal doc, TemplateVar[] vars, params string[] tags)
         {

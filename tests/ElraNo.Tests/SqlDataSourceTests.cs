@@ -94,7 +94,7 @@ namespace ElraNo.Tests
             }
         }
 
-        // ---- job 1: define a data source and keep it ----
+        // ---- define a data source and keep it ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void Define_SavedAndReadBack_CredentialsEncrypted(string vendor) => WithCredentialsMode(OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED, () =>
@@ -128,7 +128,7 @@ namespace ElraNo.Tests
             Assert.False(prompt.CanConnect(null));
         });
 
-        // ---- job 2: test the connection ----
+        // ---- test the connection ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void CanConnect_FalseWithTheReason_OnAWrongPasswordOrDatabase(string vendor)
@@ -146,7 +146,7 @@ namespace ElraNo.Tests
             Assert.Contains("no_such_db", badDatabase.Error.Message);
         }
 
-        // ---- job 3: browse the database ----
+        // ---- browse the database ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void BuildNodes_GivesTablesViewsColumnsProceduresAndDatasets(string vendor)
@@ -176,7 +176,7 @@ namespace ElraNo.Tests
             Assert.Equal(new[] { "customer_id", "total" }, ds.GetColumns(ds.GetViews().Single(v => v.Name == "order_totals")).Select(c => c.Name));
         }
 
-        // ---- job 4: join paths from the foreign keys ----
+        // ---- join paths from the foreign keys ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void JoinTrails_FromTheForeignKeys_OnlyWhenAutoFindIsOn(string vendor)
@@ -192,7 +192,7 @@ namespace ElraNo.Tests
             Assert.Empty(Node(root.Tables, orders).TrailColl);
         }
 
-        // ---- job 5: a schema file from the live database, browsed offline ----
+        // ---- a schema file from the live database, browsed offline ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void SchemaFile_WrittenFromTheDatabase_IsTheFileRead(string vendor)
@@ -219,7 +219,7 @@ namespace ElraNo.Tests
             Assert.True(offline.CanConnect(null), offline.Error?.ToString());
         }
 
-        // ---- job 6: parse a select and write SQL back; the SQL written runs on the server ----
+        // ---- parse a select and write SQL back; the SQL written runs on the server ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void SqlStatement_WritesEveryConditionAndTheAliasOutsideTheAggregate(string vendor)
@@ -305,7 +305,7 @@ namespace ElraNo.Tests
             Assert.Equal(new[] { "Cy" }, Values(Run(ds, handler.Select)));
         }
 
-        // ---- job 7: check a query against the tree ----
+        // ---- check a query against the tree ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void QueryLanguage_ReportsEachColumnAndTableTheTreeLacks(string vendor)
@@ -318,7 +318,7 @@ namespace ElraNo.Tests
             Assert.Equal(new[] { "invoices", "phone", "price" }, bad.ValidationErrors.Select(e => e.ToString()).OrderBy(s => s));
         }
 
-        // ---- job 8: pick-list values and relative date ranges ----
+        // ---- pick-list values and relative date ranges ----
 
         [Theory, MemberData(nameof(Vendors))]
         public void PickList_GivesAtMostTheRowsAsked(string vendor)
