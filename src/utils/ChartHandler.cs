@@ -129,9 +129,9 @@ namespace ElraNo.net.obteren.arrow.utils
             barChart1.Append(barDirection1);
             C.BarGrouping barGrouping1 = new C.BarGrouping() { Val = C.BarGroupingValues.Clustered };
             barChart1.Append(barGrouping1);
+            uint i = 0;
             foreach (GraphDataSet graph in chartData.graphs())
             {
-                uint i = 0;
                 java.util.Iterator seriesIter = graph.getSeries();
                 while (seriesIter.hasNext())
                 {

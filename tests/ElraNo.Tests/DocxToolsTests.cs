@@ -203,7 +203,8 @@ namespace ElraNo.Tests
                 Assert.Equal("column:clustered", parsed.getAttribute("graph0-type"));
             }
             var data = new global::net.obteren.chart.ChartDataSet(new global::net.obteren.chart.GraphDataSet(new[]
-                { new global::net.obteren.chart.ChartSeries("Sales", new[] { new global::net.obteren.chart.PlotPoint("Q1", 7), new global::net.obteren.chart.PlotPoint("Q2", 9) }) }));
+                { new global::net.obteren.chart.ChartSeries("Sales", new[] { new global::net.obteren.chart.PlotPoint("Q1", 7), new global::net.obteren.chart.PlotPoint("Q2", 9) }) }),
+                new global::net.obteren.chart.GraphDataSet(new[] { new global::net.obteren.chart.ChartSeries("Costs", new[] { new global::net.obteren.chart.PlotPoint("Q1", 5) }) }));
             string updated = ChartHandler.UpdateChart(xml, tag, ChartHandler.CHART_UPDATE.SELECT_ONLY, data, 12);
             using (CombinedDocument doc = OpenXmlUtils.ToOpenXml(updated, CombinedDocument.FILE_TYPE.DOCX, false))
             {
@@ -211,6 +212,9 @@ namespace ElraNo.Tests
                 Assert.Contains("Sales", chart);
                 Assert.Contains(">9<", chart);
             }
+            // every graph's series share one plot area, so their index runs on across graphs
+            using (CombinedDocument doc = OpenXmlUtils.ToOpenXml(ChartHandler.CreateChart(tag, data, 12), CombinedDocument.FILE_TYPE.DOCX, false))
+                Assert.Equal(new uint[] { 0, 1 }, doc.Docx.MainDocumentPart.ChartParts.Single().ChartSpace.Descendants<DocumentFormat.OpenXml.Drawing.Charts.Index>().Select(x => x.Val.Value));
         }
 
         [Fact]
