@@ -160,6 +160,11 @@ namespace ElraNo.Tests
                 Assert.Equal("since", since.Property.Text);
                 Assert.Equal("$gt", since.Op);
                 Assert.Equal(5, ((MongoDB.Bson.BsonValue)since.Value).ToInt32());
+                // an or-group first and a field after it: the field still has to hold
+                st = MongoDBParser.Parse(root, "db.customers.find({$query: {$or: [{name: \"Ada King\"}, {city: \"Oslo\"}], since: {$gt: 5}}})");
+                Assert.True(st.Filter.IsAnd);
+                Assert.False(((MongoDBStatement.Comparison)st.Filter.Operations[0]).IsAnd);
+                Assert.Equal("since", ((MongoDBStatement.Operation)st.Filter.Operations[1]).Property.Text);
 
                 Assert.Throws<NotImplementedException>(() => MongoDBParser.Parse(root, "db.customers.mapReduce(function(){}, function(){})"));
             }

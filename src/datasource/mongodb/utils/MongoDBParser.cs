@@ -98,6 +98,9 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             {
                 if (elem.Name == "$and" || elem.Name == "$or")
                 {
+                    // the elements of $query all hold, so more than one is an and of them
+                    if (comp == null && doc.ElementCount > 1)
+                        comp = new MongoDBStatement.Comparison(true);
                     if (comp == null)
                         comp = comparisonBuilder(model, elem);
                     else
