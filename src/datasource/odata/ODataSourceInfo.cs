@@ -525,7 +525,9 @@ namespace ElraNo.net.obteren.arrow.datasource.odata {
 			string retSelect = var.Dataset.SelectCount;
 			if (retSelect != null)
 				return retSelect;
-			return var.Dataset.Select + "/$count";
+			// the count segment ends the path, before any query options
+			int query = var.Dataset.Select.IndexOf('?');
+			return query < 0 ? var.Dataset.Select + "/$count" : var.Dataset.Select.Insert(query, "/$count");
 		}
 
 		public string SelectTopN(string select, int maxRows) {
