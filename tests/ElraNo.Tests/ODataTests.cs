@@ -138,6 +138,16 @@ namespace ElraNo.Tests
                 Assert.Equal("startswith", starts.Function.Name);
                 Assert.Equal("Name", starts.Function.Property.Text);
                 Assert.Equal("A", starts.Function.Value);
+
+                // "and" binds before "or" when the filter does not bracket them
+                query = "Customers?$filter=Age gt 30 and Age lt 50 or Age lt 5 and Age gt 1";
+                stmt = version == 4
+                    ? ODataParserV4.Parse((Microsoft.OData.Edm.IEdmModel)service0.Model, query, info)
+                    : ODataParserV123.Parse((Microsoft.Data.Edm.IEdmModel)service0.Model, query, info);
+                where = (ODataStatement.Comparison)stmt.Filter.Operations.Single();
+                Assert.False(where.IsAnd);
+                Assert.All(where.Operations, op => Assert.True(((ODataStatement.Comparison)op).IsAnd));
+                Assert.Equal(new[] { "30", "50", "5", "1" }, where.Operations.SelectMany(op => ((ODataStatement.Comparison)op).Operations).Select(op => ((ODataStatement.Operation)op).Value));
             }
         }
 
@@ -224,6 +234,8 @@ namespace ElraNo.Tests
             Assert.Equal("Customers?$top=2", info.SelectTopN("Customers?$top=2", 5));
             var var = new ElraNo.net.obteren.arrow.schedule.TemplateVar { Name = "Id", Dataset = new ObterenInterfaces.net.obteren.datasource.DatasetBase { Select = "Customers" } };
             Assert.Equal("Customers/$count", info.SelectCount(var));
+            var.Dataset.Select = "Customers?$filter=Age gt 5";
+            Assert.Equal("Customers/$count?$filter=Age gt 5", info.SelectCount(var));
         }
 
         [Fact]

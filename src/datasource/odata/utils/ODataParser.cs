@@ -72,6 +72,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils {
             String textVariable = null;
             int functionLevel = 0;
             FUNCTION_MODE function = FUNCTION_MODE.OFF;
+            HashSet<ODataStatement.Comparison> andsInOr = new HashSet<ODataStatement.Comparison>(); // opened by an "and" after an "or", closed by the next "or" or ")"
 
             while(tokenizer.HasNext) {
                 String next = tokenizer.Next;
@@ -95,6 +96,8 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils {
                             function = FUNCTION_MODE.CLOSE;
                     } else {
                         WriteFilterElement(model, stackWheres, root, resourceUri, ref property, ref operation, ref textVariable);
+                        if(andsInOr.Contains(stackWheres.Peek()))
+                            stackWheres.Pop();
                         ODataStatement.Comparison where = stackWheres.Pop();
                         if(where.Operations.Count < 2 && stackWheres.Count > 0) {
                             ODataStatement.Comparison parent = stackWheres.Peek();
@@ -117,11 +120,30 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils {
                     WriteFilterElement(model, stackWheres, root, resourceUri, ref property, ref operation, ref textVariable);
                     ODataStatement.Comparison where = stackWheres.Peek();
                     Kailua.net.obteren.utils.Trap.trap(where.Operations.Count > 1 && !where.IsAnd);
-                    where.IsAnd = true;
+                    if(where.Operations.Count > 1 && !where.IsAnd) {
+                        // "and" binds before "or": the last term and those and-ed to it make one clause of the "or"
+                        ODataStatement.Comparison andWhere = new ODataStatement.Comparison(true);
+                        andWhere.Operations.Add(where.Operations[where.Operations.Count - 1]);
+                        where.Operations.RemoveAt(where.Operations.Count - 1);
+                        where.Operations.Add(andWhere);
+                        stackWheres.Push(andWhere);
+                        andsInOr.Add(andWhere);
+                    } else
+                        where.IsAnd = true;
                 } else if(nextLower == "or") {
                     WriteFilterElement(model, stackWheres, root, resourceUri, ref property, ref operation, ref textVariable);
+                    if(andsInOr.Contains(stackWheres.Peek()))
+                        stackWheres.Pop();
                     ODataStatement.Comparison where = stackWheres.Peek();
-                    Kailua.net.obteren.utils.Trap.trap(where.Operations.Count > 1 && !where.IsAnd);
+                    Kailua.net.obteren.utils.Trap.trap(where.Operations.Count > 1 && where.IsAnd);
+                    if(where.Operations.Count > 1 && where.IsAnd) {
+                        // the terms and-ed so far make one clause of the "or"
+                        ODataStatement.Comparison andWhere = new ODataStatement.Comparison(true);
+                        foreach(ODataStatement.OperationBase op in where.Operations)
+                            andWhere.Operations.Add(op);
+                        where.Operations.Clear();
+                        where.Operations.Add(andWhere);
+                    }
                     where.IsAnd = false;
                 } else if(property == null || function != FUNCTION_MODE.OFF) {
                     if(function == FUNCTION_MODE.OFF || function == FUNCTION_MODE.FUNCTION) {

@@ -94,6 +94,7 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
             string textVariable = null;
             int parenCount = 0;
             var eFunctionMode = FUNCTION_MODE.OFF;
+            var andsInOr = new HashSet<ODataStatement.Comparison>();	// clauses opened by an "and" after an "or", closed by the next "or" or ")"
             while (tokenizer.HasNext)
             {
                 var lex = tokenizer.Next;
@@ -126,6 +127,8 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
                     else
                     {
                         WriteFilterElement(model, opVars, root, resourceUri, ref property, ref operation, ref textVariable);
+                        if (andsInOr.Contains(opVars.Peek()))
+                            opVars.Pop();
                         var clause = opVars.Pop();
                         // if we are back to the first element, try to move the only clauses up so not nested
                         if ((clause.Operations.Count < 2) && (opVars.Count > 0))
@@ -148,13 +151,35 @@ namespace ElraNo.net.obteren.arrow.datasource.odata.utils
                     WriteFilterElement(model, opVars, root, resourceUri, ref property, ref operation, ref textVariable);
                     var clause = opVars.Peek();
                     Trap.trap((clause.Operations.Count > 1) && !clause.IsAnd);
-                    clause.IsAnd = true;
+                    if ((clause.Operations.Count > 1) && !clause.IsAnd)
+                    {
+                        // "and" binds before "or": the last term and those and-ed to it make one clause of the "or"
+                        var andClause = new ODataStatement.Comparison(true);
+                        andClause.Operations.Add(clause.Operations[clause.Operations.Count - 1]);
+                        clause.Operations.RemoveAt(clause.Operations.Count - 1);
+                        clause.Operations.Add(andClause);
+                        opVars.Push(andClause);
+                        andsInOr.Add(andClause);
+                    }
+                    else
+                        clause.IsAnd = true;
                 }
                 else if (lexLower == "or")
                 {
                     WriteFilterElement(model, opVars, root, resourceUri, ref property, ref operation, ref textVariable);
+                    if (andsInOr.Contains(opVars.Peek()))
+                        opVars.Pop();
                     var clause = opVars.Peek();
-                    Trap.trap((clause.Operations.Count > 1) && !clause.IsAnd);
+                    Trap.trap((clause.Operations.Count > 1) && clause.IsAnd);
+                    if ((clause.Operations.Count > 1) && clause.IsAnd)
+                    {
+                        // the terms and-ed so far make one clause of the "or"
+                        var andClause = new ODataStatement.Comparison(true);
+                        foreach (var op in clause.Operations)
+                            andClause.Operations.Add(op);
+                        clause.Operations.Clear();
+                        clause.Operations.Add(andClause);
+                    }
                     clause.IsAnd = false;
                 }
                 else if ((property == null) || (eFunctionMode != FUNCTION_MODE.OFF))
