@@ -164,6 +164,12 @@ namespace ElraNo.Tests
             Assert.IsType<XmlAttributeNode>(Find(root, "/root/order/@id"));
             Assert.Equal("Int32", Find(root, "/root/order/qty").Properties["Db Type"]);
             Assert.Equal("OrderType", ((ComplexElementNode)((XmlDatabase)root).ComplexTypes.Single()).TypeName);
+            // a copy holds copies of the children and theirs, each under its own copied parent
+            var copy = new ElementNode(root, (ElementNode)dom);
+            Assert.Equal("Who ordered", Find(copy, "/root/order/customer").Description);
+            Assert.IsType<XmlAttributeNode>(Find(copy, "/root/order/@id"));
+            BaseNode order = ((ComplexElementNode)((XmlDatabase)root).ComplexTypes.Single()).InstantiateComplexType(Find(root, "/root/order"));
+            Assert.All(order.Children, c => Assert.Same(order, c.Parent));
         }
 
         [Fact]

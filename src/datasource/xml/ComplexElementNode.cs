@@ -5,6 +5,7 @@
  * base class builds the rest.
  */
 using System;
+using System.Linq;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ObterenInterfaces.net.obteren.datasource;
@@ -45,13 +46,11 @@ public class ComplexElementNode : ElementNode, IComplexTypeNode
     public BaseNode InstantiateComplexType(BaseNode placeholderNode)
     {
         // placeholderNode must be an ElementNode or this cast throws; the copy gets this type's
-        // name and shares the attributes and elements collections of newThis, which is not itself
-        // returned.
+        // name and copies of its attributes and elements, held by the copy.
         ComplexElementNode newParent = new ComplexElementNode((ElementNode)placeholderNode);
         newParent.TypeName = TypeName;
-        ElementNode newThis = new ElementNode(newParent, this);
-        newParent.attributes = newThis.attributes;
-        newParent.elements = newThis.elements;
+        newParent.attributes = attributes.OfType<XmlAttributeNode>().Select(atr => (BaseNode)new XmlAttributeNode(newParent, atr)).ToList();
+        newParent.elements = elements.OfType<ElementNode>().Select(ele => (BaseNode)new ElementNode(newParent, ele)).ToList();
         return newParent;
     }
 

@@ -93,10 +93,10 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
 
             attributes = new List<BaseNode>();
             foreach (var atr in src.attributes.OfType<XmlAttributeNode>())
-                attributes.Add(new XmlAttributeNode(parent, atr));
+                attributes.Add(new XmlAttributeNode(this, atr));
             elements = new List<BaseNode>();
             foreach (var ele in src.elements.OfType<ElementNode>())
-                elements.Add(new ElementNode(parent, ele));
+                elements.Add(new ElementNode(this, ele));
         }
 
         /// <summary>
