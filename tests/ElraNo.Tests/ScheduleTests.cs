@@ -197,8 +197,29 @@ namespace ElraNo.Tests
                 Assert.Throws<ExpiredDataException>(() => mgr.Update(theirs));
                 Assert.Equal("changed", mgr.FindById(item.Id).Title);
                 now.Title = "again";
-                mgr.Update(now);
+                long stamp = mgr.Update(now);
                 Assert.Equal("again", mgr.FindById(item.Id).Title);
+                Assert.Equal(mgr.FindById(item.Id).Timestamp, stamp);
+                // the Arrow columns are written too when it runs as Arrow
+                now = mgr.FindById(item.Id);
+                now.SiteUrl = "http://localhost/site";
+                ScheduleManager.IsArrow = true;
+                try
+                {
+                    mgr.Update(now);
+                }
+                finally
+                {
+                    ScheduleManager.IsArrow = false;
+                }
+                using (IDbConnection con = ScheduleManager.CreateConnection())
+                {
+                    con.Open();
+                    var cmd = (global::net.obteren.utils.ado.WrCommand)con.CreateCommand();
+                    cmd.CommandText = "select tSiteUrl from Schedule where scheduleId = ?";
+                    cmd.Set(0, item.Id);
+                    Assert.Equal("http://localhost/site", cmd.ExecuteScalar());
+                }
 
                 Assert.Equal(1, mgr.Delete(item.Id));
                 Assert.Null(mgr.FindById(item.Id));

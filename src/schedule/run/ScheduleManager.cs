@@ -677,7 +677,7 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 		/// </summary>
 		/// <param name="item">the item with what we want to change - it must have an ID equal to the record we want to change.</param>
 		/// <returns>the new revision stamp</returns>
-		public int Update(ScheduleItem item)
+		public long Update(ScheduleItem item)
 		{
 			if (log.IsDebugEnabled)
 				log.Debug("Update: " + item);
@@ -707,15 +707,18 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 							}
 						}
 						// version checks out, now update.
-						int newstamp;
+						long newstamp;
 						using (WrCommand cmd = (WrCommand) conn.CreateCommand())
 						{
+							string s = "";
+							if (IsArrow)
+								s = ", tSiteUrl=?, system=?, dspGuid=?, isRptAsm=?, saveSiteUrl=?";
 							cmd.Transaction = txn;
 							cmd.CommandText =
 								"update Schedule " +
 								"set sTitle=?, sDescription=?, templateFileName=?, reportFormat=?, runTime=?, repeatType=?, " +
 								"runCycle=?, runPeriod=?, runDay=?, runWeek=?, runWeekday=?, saveFolder=?, saveNum=?, emailTo=?, runLast=?, runResult=?, " +
-								"runNext=?, timezone=?, runCulture=? " +
+								"runNext=?, timezone=?, runCulture=?" + s + " " +
 								"where scheduleId=?";
 							cmd.Set(0, item.Title);
 							cmd.Set(1, item.Description);
@@ -777,8 +780,29 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 							cmd.Set(16, item.RunNext);
 							cmd.Set(17, item.Period.RunZone.Id);
 							cmd.Set(18, item.Period.Culture.IetfLanguageTag);
-							cmd.Set(19, item.Id);
-							newstamp = cmd.ExecuteNonQuery();
+							int ndxId = 19;
+							if (IsArrow) // if called from AutoTag, not read from database (left null)
+							{
+								cmd.Set(19, item.SiteUrl);
+								cmd.Set(20, item.System);
+								cmd.Set(21, item.DataProfileGuid);
+								cmd.Set(22, item.IsRptAsm.ToString(CultureInfo.InvariantCulture));
+								cmd.Set(23, item.SaveSiteUrl);
+								ndxId = 24;
+							}
+							cmd.Set(ndxId, item.Id);
+							cmd.ExecuteNonQuery();
+						}
+						using (WrCommand cmd = (WrCommand) conn.CreateCommand())
+						{
+							cmd.Transaction = txn;
+							cmd.CommandText = "select revStamp from Schedule where scheduleId = ?";
+							cmd.Set(0, item.Id);
+							using (WrDataReader reader = cmd.WrExecuteReader())
+							{
+								reader.Read();
+								newstamp = reader.GetTimestamp(0);
+							}
 						}
 						// remove all variables and then add
 						using (WrCommand cmd = (WrCommand) conn.CreateCommand())
