@@ -870,9 +870,11 @@ namespace ElraNo.net.obteren.arrow.utils
 					sdt.Append(sdtProp);
 
 					SdtContentRun sdtCont = new SdtContentRun();
-					while (para.ChildElements.Count > 0)
+					// the paragraph properties stay first in the paragraph
+					int first = para.ParagraphProperties == null ? 0 : 1;
+					while (para.ChildElements.Count > first)
 					{
-						OpenXmlElement elem = para.ChildElements[0];
+						OpenXmlElement elem = para.ChildElements[first];
 						if (elem is SectionProperties)
 							break;
 						elem.Remove();

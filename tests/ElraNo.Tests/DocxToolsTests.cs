@@ -118,6 +118,28 @@ namespace ElraNo.Tests
                 using (CombinedDocument safe = DocxUtils.MakeSafeForPaste(doc))
                     Assert.Contains(Out, BodyText(safe));
             }
+            // one paragraph framed by a content control keeps its properties, outside the control
+            var framing = typeof(OptionsServer).GetField("udtFraming", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object was = framing.GetValue(null);
+            framing.SetValue(null, OptionsServer.UDT_FRAMING.CONTENT_CONTROL);
+            try
+            {
+                using (CombinedDocument doc = Docx(DocxUtils.MakeTagText(Out)))
+                {
+                    doc.Docx.MainDocumentPart.Document.Body.Elements<Paragraph>().Single().PrependChild(new ParagraphProperties(new Justification { Val = JustificationValues.Center }));
+                    doc.Flush();
+                    using (CombinedDocument framed = DocxUtils.FramePod(doc, "pod", Guid.NewGuid().ToString(), OptionsServer.UDT_FRAMING.CONTENT_CONTROL))
+                    {
+                        Paragraph para = framed.Docx.MainDocumentPart.Document.Body.Elements<Paragraph>().Single();
+                        Assert.IsType<ParagraphProperties>(para.FirstChild);
+                        Assert.Contains(Out, para.Descendants<SdtContentRun>().Single().InnerText);
+                    }
+                }
+            }
+            finally
+            {
+                framing.SetValue(null, was);
+            }
         }
 
         [Fact]
