@@ -130,6 +130,8 @@ namespace ElraNo.net.obteren.arrow.businessintelligence
             switch (tags[0][0])
             {
                 case 'D' :
+                    if (after)
+                        start = start.AddDays(-(start.Day - 1));
                     start = start.AddDays(offset);
                     end = start.AddDays(1);
                     break;
@@ -138,7 +140,7 @@ namespace ElraNo.net.obteren.arrow.businessintelligence
                     // get current first day of the week in the culture set. Change it if you want another first day.
 			        CultureInfo ci = Thread.CurrentThread.CurrentCulture;
 			        DayOfWeek fdow = ci.DateTimeFormat.FirstDayOfWeek;
-			        start = start.AddDays(-((int) start.DayOfWeek - (int) fdow));
+			        start = start.AddDays(-(((int) start.DayOfWeek - (int) fdow + 7) % 7));
 			        start = start.AddDays(offset * 7);
 			        end = start.AddDays(7);
                     break;

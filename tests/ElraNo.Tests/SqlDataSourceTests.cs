@@ -365,8 +365,24 @@ namespace ElraNo.Tests
             DateTime today = DateTime.Now.Date, start, end;
             Assert.True(SelectResultsUtilities.GetDateRange("D:-1", out start, out end));
             Assert.Equal(new[] { today.AddDays(-1), today }, new[] { start, end });
-            Assert.True(SelectResultsUtilities.GetDateRange("M:-1", out start, out end));
             DateTime month = today.AddDays(1 - today.Day);
+            Assert.True(SelectResultsUtilities.GetDateRange("D:a2", out start, out end));
+            Assert.Equal(new[] { month.AddDays(1), month.AddDays(2) }, new[] { start, end });
+            // the week starts on the culture's first day at or before today
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var weekFromTomorrow = (System.Globalization.CultureInfo)culture.Clone();
+            weekFromTomorrow.DateTimeFormat.FirstDayOfWeek = today.AddDays(1).DayOfWeek;
+            System.Threading.Thread.CurrentThread.CurrentCulture = weekFromTomorrow;
+            try
+            {
+                Assert.True(SelectResultsUtilities.GetDateRange("W:0", out start, out end));
+                Assert.Equal(new[] { today.AddDays(-6), today.AddDays(1) }, new[] { start, end });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.True(SelectResultsUtilities.GetDateRange("M:-1", out start, out end));
             Assert.Equal(new[] { month.AddMonths(-1), month }, new[] { start, end });
             Assert.True(SelectResultsUtilities.GetDateRange("Q:a2", out start, out end));
             Assert.Equal(new[] { new DateTime(today.Year, 4, 1), new DateTime(today.Year, 7, 1) }, new[] { start, end });
