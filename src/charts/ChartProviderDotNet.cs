@@ -159,12 +159,10 @@ namespace ElraNo.net.obteren.arrow.charts
             SupportedChartProperties.TITLE title = SupportedChartProperties.TITLE.NONE |
                                                    SupportedChartProperties.TITLE.ABOVE;
             bool userAxisTitles = !isPie;
-            SupportedChartProperties.HORZ_AXIS_TITLE horzAxisTitle = SupportedChartProperties.HORZ_AXIS_TITLE.NONE |
-                                                                        SupportedChartProperties.HORZ_AXIS_TITLE.BELOW
-                                                                   | (isPie
-                                                                          ? SupportedChartProperties.HORZ_AXIS_TITLE.ABOVE
-                                                                          : SupportedChartProperties.HORZ_AXIS_TITLE
-                                                                                .NOT_SUPPORTED);
+            SupportedChartProperties.HORZ_AXIS_TITLE horzAxisTitle = isPie
+                                                                         ? SupportedChartProperties.HORZ_AXIS_TITLE.NOT_SUPPORTED
+                                                                         : SupportedChartProperties.HORZ_AXIS_TITLE.NONE |
+                                                                           SupportedChartProperties.HORZ_AXIS_TITLE.BELOW;
             SupportedChartProperties.VERT_AXIS_TITLE vertAxisTitle = isPie
                                                                          ? SupportedChartProperties.VERT_AXIS_TITLE.NOT_SUPPORTED
                                                                          : SupportedChartProperties.VERT_AXIS_TITLE

@@ -285,7 +285,10 @@ namespace ElraNo.Tests
             }
             Assert.Empty(provider.GetChartLayouts("no such chart", ""));
             Assert.Equal(4, provider.GetChartStyles("pie", "standard").Length);
-            Assert.NotNull(provider.GetSupportedChartProps("Pie", "3D"));
+            // a pie has no axes, so no axis titles either; a column chart has both
+            SupportedChartProperties pie = provider.GetSupportedChartProps("Pie", "3D");
+            Assert.Equal(SupportedChartProperties.HORZ_AXIS_TITLE.NOT_SUPPORTED, pie.HorzAxisTitle);
+            Assert.NotEqual(SupportedChartProperties.HORZ_AXIS_TITLE.NOT_SUPPORTED, provider.GetSupportedChartProps("Column", "standard").HorzAxisTitle);
         }
 
         [Fact]
