@@ -284,6 +284,8 @@ namespace ElraNo.Tests
             // the variable's own condition is added to the dataset's
             Assert.Equal(new[] { "Cy" }, Values(Run(ds, ds.SelectItem(var), "cust", 3), 1));
             Assert.Empty(Run(ds, ds.SelectItem(var), "cust", 1).Rows);
+            var either = new TemplateVar { Name = "cust", Dataset = new AdoDataset("custs", "SELECT customers.id, customers.name FROM customers WHERE customers.id = 1 OR customers.id > 2") };
+            Assert.Single(Run(ds, ds.SelectItem(either), "cust", 1).Rows);
             Assert.Equal("2", Values(Run(ds, ds.SelectCount(var))).Single());
             Assert.Single(Run(ds, ds.SelectTopN(var.Dataset.Select, 1)).Rows);
 

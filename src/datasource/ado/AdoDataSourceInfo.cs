@@ -805,8 +805,11 @@ namespace ElraNo.net.obteren.arrow.datasource.ado
 				sqlSt.Wheres.AndOp = true;
 				sqlSt.Wheres.Comparisons.Clear();
 				sqlSt.Wheres.Comparisons.Add(newCond);
+				// the or-ed conditions stay together, as one condition beside the new one
+				SelectWhere orWhere = new SelectWhere { AndOp = false };
 				foreach (SelectWhereBase replace in orcond)
-					sqlSt.Wheres.Comparisons.Add(replace);
+					orWhere.Comparisons.Add(replace);
+				sqlSt.Wheres.Comparisons.Add(orWhere);
 			}
 			return sqlSt.SqlSelect;
 		}
