@@ -157,6 +157,8 @@ namespace ElraNo.Tests
             Assert.Equal(".lines", ((JPathParser.SelectNode)parts.Last()).Node);
             var quoted = (JPathParser.SelectCompare)((JPathParser.SelectBoolGroup)JPathParser.Parse("$.orders[?(@.note == 'a=b')]")[1]).Operations[0];
             Assert.Equal(new object[] { JPathParser.SelectCompare.OP_CODE.EQUAL, "a=b" }, new object[] { quoted.Operation, quoted.Variable });
+            var atLeast = (JPathParser.SelectCompare)((JPathParser.SelectBoolGroup)JPathParser.Parse("$.orders[?(@.total >= 10)]")[1]).Operations[0];
+            Assert.Equal(new object[] { JPathParser.SelectCompare.OP_CODE.GREATER_EQUAL, "10" }, new object[] { atLeast.Operation, atLeast.Variable });
 
             var ordered = JPathParser.Parse("$.orders[*].orderby(total, 0).limit(5)");
             var order = ordered.OfType<JPathParser.SelectOrder>().Single();

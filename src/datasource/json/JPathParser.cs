@@ -94,7 +94,9 @@ namespace ElraNo.net.obteren.arrow.datasource.json
                 EQUAL,
                 NOT_EQUAL,
                 GREATER,
-                LESS
+                LESS,
+                GREATER_EQUAL,
+                LESS_EQUAL
             }
 
             private readonly string nodes;
@@ -138,6 +140,14 @@ namespace ElraNo.net.obteren.arrow.datasource.json
 
                         case ">":
                             opCode = OP_CODE.GREATER;
+                            break;
+
+                        case "<=":
+                            opCode = OP_CODE.LESS_EQUAL;
+                            break;
+
+                        case ">=":
+                            opCode = OP_CODE.GREATER_EQUAL;
                             break;
                     }
                 }
