@@ -452,7 +452,7 @@ namespace ElraNo.net.obteren.arrow.utils
                         FileUtils.CONNECT_MODE mode = (FileUtils.CONNECT_MODE)Enum.Parse(typeof(FileUtils.CONNECT_MODE), parts[1]);
                         files.Add(new FileUtils.ConnectInfo(parts[0], mode,
                             parts.Length >= 3 ? parts[2] : null,
-                            parts.Length >= 4 ? parts[3] : null));
+                            parts.Length >= 4 ? (MiscUtils.DecryptCredentials(parts[3])?.Password ?? parts[3]) : null));
                     }
 
                     // Read additional folders for UDTs
@@ -524,7 +524,8 @@ namespace ElraNo.net.obteren.arrow.utils
                     else
                     {
                         Trap.trap();
-                        udtKey.SetValue(string.Format("file{0}", i), string.Format("{0};:;{1};:;{2};:;{3}", files[i].Url, files[i].Mode, files[i].Username, files[i].Password));
+                        udtKey.SetValue(string.Format("file{0}", i), string.Format("{0};:;{1};:;{2};:;{3}", files[i].Url, files[i].Mode, files[i].Username,
+                            string.IsNullOrEmpty(files[i].Password) ? files[i].Password : MiscUtils.EncryptCredentials(files[i].Username, files[i].Password)));
                     }
             }
         }

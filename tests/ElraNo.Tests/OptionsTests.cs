@@ -259,6 +259,8 @@ namespace ElraNo.Tests
                 Assert.Equal(FileUtils.CONNECT_MODE.BASIC, web.Mode);
                 Assert.Equal("ann", web.Username);
                 Assert.Equal("secret", web.Password);
+                using (RegistryKey udts = Registry.CurrentUser.OpenSubKey(AutoTagKey + @"\UDTs"))
+                    Assert.DoesNotContain(udts.GetValueNames(), name => ((string)udts.GetValue(name)).Contains("secret"));
                 // the missing folder is left out; the listed file is not listed again under its folder
                 OptionsServer.GlobalRdlFolder folder = Assert.Single(rdls.Folders);
                 Assert.Equal(dir, folder.Folder);
