@@ -207,6 +207,10 @@ namespace ElraNo.net.obteren.arrow.tools
                         FileUtils.CONNECT_MODE mode = (FileUtils.CONNECT_MODE)Enum.Parse(typeof(FileUtils.CONNECT_MODE), el.GetAttribute("connect-mode"));
                         String username = el.HasAttribute("username") ? el.GetAttribute("username") : null;
                         String password = el.HasAttribute("password") ? el.GetAttribute("password") : null;
+                        if (el.HasAttribute("password-encrypted"))
+                        {
+                            password = MiscUtils.DecryptCredentials(el.GetAttribute("password-encrypted"))?.Password;
+                        }
                         rdlFiles.Add(new FileUtils.ConnectInfo(url, mode, username, password));
                     }
                 }
@@ -309,8 +313,9 @@ namespace ElraNo.net.obteren.arrow.tools
                 // no point storing paths for embedded BLOBs, since there is nothing saved on disk and cannot have Excel or WDReport resolve paths
                 if (FileUtils.GetFilesystemType(docFileName) == FileUtils.FilenameType.FILE || FileUtils.GetFilesystemType(docFileName) == FileUtils.FilenameType.URL)
                 {
-                    docFileName = Path.GetFullPath(docFileName);
-                    docFileName = File.Exists(docFileName) ? Path.GetDirectoryName(docFileName) : null;
+                    // a URL is kept as it is: it has no full path and File.Exists cannot find it
+                    docFileName = FileUtils.FullPath(docFileName);
+                    docFileName = FileUtils.IsURL(docFileName) || File.Exists(docFileName) ? FileUtils.GetDirectoryName(docFileName) : null;
                 }
                 else
                 {
@@ -333,7 +338,12 @@ namespace ElraNo.net.obteren.arrow.tools
                             xw.WriteAttributeString("username", ci.Username);
                         }
 
-                        if (!String.IsNullOrEmpty(ci.Password))
+                        // the password is kept as the data sources' credentials are: encrypted for the user, not at all, or as it is
+                        if (!String.IsNullOrEmpty(ci.Password) && OptionsServer.DatasourceCredentials == OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED)
+                        {
+                            xw.WriteAttributeString("password-encrypted", MiscUtils.EncryptCredentials(ci.Username, ci.Password));
+                        }
+                        else if (!String.IsNullOrEmpty(ci.Password) && OptionsServer.DatasourceCredentials != OptionsServer.DATASOURCE_CREDENTIALS.DO_NOT_STORE)
                         {
                             xw.WriteAttributeString("password", ci.Password);
                         }

@@ -11,6 +11,8 @@ using ElraNo.net.obteren.arrow.datasource.xml;
 using ElraNo.net.obteren.arrow.datasource.xml.dotnet;
 using ElraNo.net.obteren.arrow.schedule;
 using ElraNo.net.obteren.arrow.tools;
+using ElraNo.net.obteren.arrow.utils;
+using Kailua.net.obteren.utils;
 using Xunit;
 using TemplateVariable = net.obteren.api.csharp.TemplateVariable;
 using TemplateVariableValue = net.obteren.api.csharp.TemplateVariableValue;
@@ -71,6 +73,25 @@ namespace ElraNo.Tests
             ms.Position = 0;
             bool update = false;
             AssertSame(DocumentDataBuffer.LoadProfileFromDisk(ms, null, ref update, null));
+
+            // a linked report file's password is encrypted when the credentials are
+            var field = typeof(OptionsServer).GetField("datasourceCredentials", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object was = field.GetValue(null);
+            field.SetValue(null, OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED);
+            try
+            {
+                DocGlobal doc = Doc();
+                doc.RdlFiles.Add(new FileUtils.ConnectInfo("http://127.0.0.1/x.rdl", FileUtils.CONNECT_MODE.BASIC, "ann", "secret"));
+                ms = new MemoryStream();
+                DocumentDataBuffer.SaveProfileToDisk(doc, null, ms);
+                Assert.DoesNotContain("secret", Encoding.UTF8.GetString(ms.ToArray()));
+                ms.Position = 0;
+                Assert.Equal("secret", DocumentDataBuffer.LoadProfileFromDisk(ms, null, ref update, null).RdlFiles.Single().Password);
+            }
+            finally
+            {
+                field.SetValue(null, was);
+            }
         }
 
         [Fact]
