@@ -13,14 +13,16 @@ namespace ElraNo.net.obteren.arrow.utils
 			
 			var data = Info as MongoDBSourceInfo;
 			string retval = BaseCodeGenerator.MakeComment("Datasource connection code for  " + name);
-			retval += "IReportDataSource " + name + "Data = new MongoDBDataSourceImpl(\"" + data.ConnectionStringWithCreds + "\");";
+			var connString = OptionsServer.DatasourceCredentials == GenerateTypes.CredentialsType.FULL_CREDENTIALS ? data.ConnectionStringWithCreds : data.ConnectionStringSafe;
+			retval += "IReportDataSource " + name + "Data = new MongoDBDataSourceImpl(\"" + connString + "\");";
 			return retval;
 		}
 		public override string JavaGenerate(string name)
 		{
 			var data = Info as MongoDBSourceInfo;
 			string retval = BaseCodeGenerator.MakeComment("Datasource connection code for  " + name);
-			retval += "DataSourceProvider " + name + "Data = new MongoDBDataSource(\"" + data.ConnectionStringWithCreds + "\");";
+			var connString = OptionsServer.DatasourceCredentials == GenerateTypes.CredentialsType.FULL_CREDENTIALS ? data.ConnectionStringWithCreds : data.ConnectionStringSafe;
+			retval += "DataSourceProvider " + name + "Data = new MongoDBDataSource(\"" + connString + "\");";
 			return retval;
 		}
 	}

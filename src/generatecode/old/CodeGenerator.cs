@@ -205,8 +205,10 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
         {
             ElraNo.net.obteren.arrow.datasource.mongodb.MongoDBSourceInfo info = Info as ElraNo.net.obteren.arrow.datasource.mongodb.MongoDBSourceInfo;
             string src = MakeComment("Datasource connection code for  " + name);
-            // The connection string is written with its credentials included.
-            src += "IReportDataSource " + name + "Data = new MongoDBDataSourceImpl(\"" + info.ConnectionStringWithCreds + "\");";
+            // Only the HARDCODED credential option writes the connection string with its password;
+            // any other setting writes it with the password starred.
+            string connStr = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? info.ConnectionStringWithCreds : info.ConnectionStringSafe;
+            src += "IReportDataSource " + name + "Data = new MongoDBDataSourceImpl(\"" + connStr + "\");";
             return src;
         }
 
@@ -214,7 +216,8 @@ namespace ElraNo.net.obteren.arrow.generatecode.old
         {
             ElraNo.net.obteren.arrow.datasource.mongodb.MongoDBSourceInfo info = Info as ElraNo.net.obteren.arrow.datasource.mongodb.MongoDBSourceInfo;
             string src = MakeComment("Datasource connection code for  " + name);
-            src += "DataSourceProvider " + name + "Data = new MongoDBDataSource(\"" + info.ConnectionStringWithCreds + "\");";
+            string connStr = ElraNo.net.obteren.arrow.utils.OptionsServer.DatasourceCredentials == Robot.Robot.DatasourceCredential.HARDCODED ? info.ConnectionStringWithCreds : info.ConnectionStringSafe;
+            src += "DataSourceProvider " + name + "Data = new MongoDBDataSource(\"" + connStr + "\");";
             return src;
         }
     }
