@@ -43,6 +43,10 @@ namespace ElraNo.Tests
             Assert.Equal(info.lr.serverUrl, info.binding.Url);
             Assert.Equal(info.lr.sessionId, info.binding.SessionHeaderValue.sessionId);
             Assert.StartsWith(service, info.binding.Url);
+            // loginCheck signs in only when no session is open yet
+            SFDataSourceInfo fresh = Source("ann@example.com");
+            fresh.loginCheck();
+            Assert.Equal(fresh.lr.sessionId, fresh.binding.SessionHeaderValue.sessionId);
 
             SFDataSourceInfo bad = Source("");
             Assert.False(bad.CanConnect(null));

@@ -279,7 +279,7 @@ namespace ElraNo.net.obteren.arrow.datasource.salesforce
 
         public void loginCheck()
         {
-            if (binding == new SforceService())
+            if (lr == null)
             {
                 try
                 {
