@@ -5,7 +5,6 @@
  * base class builds the rest.
  */
 using System;
-using System.Linq;
 using net.obteren.tags;
 using ElraNo.net.obteren.arrow.datasource.nodes;
 using ObterenInterfaces.net.obteren.datasource;
@@ -49,8 +48,7 @@ public class ComplexElementNode : ElementNode, IComplexTypeNode
         // name and copies of its attributes and elements, held by the copy.
         ComplexElementNode newParent = new ComplexElementNode((ElementNode)placeholderNode);
         newParent.TypeName = TypeName;
-        newParent.attributes = attributes.OfType<XmlAttributeNode>().Select(atr => (BaseNode)new XmlAttributeNode(newParent, atr)).ToList();
-        newParent.elements = elements.OfType<ElementNode>().Select(ele => (BaseNode)new ElementNode(newParent, ele)).ToList();
+        newParent.CopyChildren(this);
         return newParent;
     }
 

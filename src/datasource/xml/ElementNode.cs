@@ -90,7 +90,14 @@ namespace ElraNo.net.obteren.arrow.datasource.xml
         public ElementNode(BaseNode parent, ElementNode src) : base(parent, src)
         {
             complexElementNode = src.complexElementNode;
+            CopyChildren(src);
+        }
 
+        /// <summary>
+        /// Replaces this node's attributes and elements with copies of the source's, held by this node.
+        /// </summary>
+        protected void CopyChildren(ElementNode src)
+        {
             attributes = new List<BaseNode>();
             foreach (var atr in src.attributes.OfType<XmlAttributeNode>())
                 attributes.Add(new XmlAttributeNode(this, atr));
