@@ -548,6 +548,18 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 		}
 
 		/// <summary>
+		/// Set the Arrow columns (tSiteUrl, system, dspGuid, isRptAsm, saveSiteUrl) as parameters 19 to 23.
+		/// </summary>
+		private static void SetArrowColumns(WrCommand cmd, ScheduleItem item)
+		{
+			cmd.Set(19, item.SiteUrl);
+			cmd.Set(20, item.System);
+			cmd.Set(21, item.DataProfileGuid);
+			cmd.Set(22, item.IsRptAsm.ToString(CultureInfo.InvariantCulture));
+			cmd.Set(23, item.SaveSiteUrl);
+		}
+
+		/// <summary>
 		/// Insert the schedule item into the database.  The revStamp is ignored and set appropriately as part of the add.
 		/// </summary>
 		/// <param name="item">item to add</param>
@@ -644,13 +656,7 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 							cmd.Set(17, item.Period.RunZone.Id);
 							cmd.Set(18, item.Period.Culture.IetfLanguageTag);
 							if (IsArrow) // if called from AutoTag, not read from database (left null)
-							{
-								cmd.Set(19, item.SiteUrl);
-								cmd.Set(20, item.System);
-								cmd.Set(21, item.DataProfileGuid);
-								cmd.Set(22, item.IsRptAsm.ToString(CultureInfo.InvariantCulture));
-								cmd.Set(23, item.SaveSiteUrl);
-							}
+								SetArrowColumns(cmd, item);
 
 							id = cmd.ExecuteInsert("scheduleId");
 							item.setId(id);
@@ -783,11 +789,7 @@ namespace ElraNo.net.obteren.arrow.schedule.run
 							int ndxId = 19;
 							if (IsArrow) // if called from AutoTag, not read from database (left null)
 							{
-								cmd.Set(19, item.SiteUrl);
-								cmd.Set(20, item.System);
-								cmd.Set(21, item.DataProfileGuid);
-								cmd.Set(22, item.IsRptAsm.ToString(CultureInfo.InvariantCulture));
-								cmd.Set(23, item.SaveSiteUrl);
+								SetArrowColumns(cmd, item);
 								ndxId = 24;
 							}
 							cmd.Set(ndxId, item.Id);
