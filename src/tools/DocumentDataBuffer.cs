@@ -339,13 +339,16 @@ namespace ElraNo.net.obteren.arrow.tools
                         }
 
                         // the password is kept as the data sources' credentials are: encrypted for the user, not at all, or as it is
-                        if (!String.IsNullOrEmpty(ci.Password) && OptionsServer.DatasourceCredentials == OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED)
+                        if (!String.IsNullOrEmpty(ci.Password))
                         {
-                            xw.WriteAttributeString("password-encrypted", MiscUtils.EncryptCredentials(ci.Username, ci.Password));
-                        }
-                        else if (!String.IsNullOrEmpty(ci.Password) && OptionsServer.DatasourceCredentials != OptionsServer.DATASOURCE_CREDENTIALS.DO_NOT_STORE)
-                        {
-                            xw.WriteAttributeString("password", ci.Password);
+                            if (OptionsServer.DatasourceCredentials == OptionsServer.DATASOURCE_CREDENTIALS.ENCRYPTED)
+                            {
+                                xw.WriteAttributeString("password-encrypted", MiscUtils.EncryptCredentials(ci.Username, ci.Password));
+                            }
+                            else if (OptionsServer.DatasourceCredentials != OptionsServer.DATASOURCE_CREDENTIALS.DO_NOT_STORE)
+                            {
+                                xw.WriteAttributeString("password", ci.Password);
+                            }
                         }
                     }
 
