@@ -195,15 +195,17 @@ namespace ElraNo.net.obteren.arrow.utils
 			foreach (RunFonts runFonts in document.MainDocumentPart.Document.Descendants<RunFonts>())
 			{
 				Trap.trap();
-				AddFont(fontTable, runFonts.Ascii.Value);
-				AddFont(fontTable, runFonts.HighAnsi.Value);
-				AddFont(fontTable, runFonts.ComplexScript.Value);
-				AddFont(fontTable, runFonts.EastAsia.Value);
+				AddFont(fontTable, runFonts.Ascii?.Value);
+				AddFont(fontTable, runFonts.HighAnsi?.Value);
+				AddFont(fontTable, runFonts.ComplexScript?.Value);
+				AddFont(fontTable, runFonts.EastAsia?.Value);
 			}
 		}
 
 		static private void AddFont(FontTablePart fontTable, string fontName)
 		{
+			if (fontName == null)
+				return;		// that attribute is not set
 			if (fontTable.Fonts.Elements<Font>().Any(fontOn=>fontOn.Name == fontName))
 				return;		// found it - no need to add
 			var font = new Font {Name = fontName};
@@ -249,7 +251,7 @@ namespace ElraNo.net.obteren.arrow.utils
 		{
 			using (var wdDoc = WordprocessingDocument.Open(docxFilename, true))
 			{
-				var destTags = new Dictionary<string, string>();
+				var destTags = GetTagTable(wdDoc);
 				var changed = false;
 				foreach (SdtProperties sdtOn in wdDoc.MainDocumentPart.Document.Body.Descendants<SdtProperties>().Where(sdt => sdt.Descendants<Tag>().Any()))
 				{
@@ -975,7 +977,7 @@ namespace ElraNo.net.obteren.arrow.utils
 				para.RemoveAllChildren();
 				scb.RemoveChild(para);
 				sdt.RemoveChild(scb);
-				docx.MainDocumentPart.Document.Body.ReplaceChild(para, sdt);
+				sdt.Parent.ReplaceChild(para, sdt);
 				// run into paragraph - move to sdt
 				SdtRun sdtr = new SdtRun();
 				// sdtr contains props and run as content

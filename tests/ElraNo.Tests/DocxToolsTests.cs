@@ -94,11 +94,18 @@ namespace ElraNo.Tests
             string file = Path.Combine(TestSettings.NewFolder(), "t.docx");
             var design = new Dictionary<string, string>();
             using (CombinedDocument doc = Docx(DocxUtils.MakeTagControl(BaseTag.factory(Out, 0, false), design)))
+            {
+                // a tag table already stored keeps its entries
+                DocxUtils.UpdateWrTags(doc.Docx, new Dictionary<string, string> { { "kept", "<wr:endForEach/>" } });
+                doc.Flush();
                 File.WriteAllBytes(file, doc.Stream.ToArray());
+            }
             DocxUtils.AddTagTable(file, design);
             using (var doc = WordprocessingDocument.Open(file, false))
             {
                 var saved = DocxUtils.GetTagTable(doc);
+                Assert.Equal("<wr:endForEach/>", saved["kept"]);
+                saved.Remove("kept");
                 Assert.Equal(design.Values, saved.Values);
                 Assert.NotEqual(design.Keys, saved.Keys);
                 Assert.Equal(saved.Keys.Single(), doc.MainDocumentPart.Document.Descendants<Tag>().Single().Val.Value);
@@ -108,15 +115,24 @@ namespace ElraNo.Tests
         [Fact]
         public void FontsFramingAndPaste()
         {
-            using (CombinedDocument doc = Docx(DocxUtils.MakeTagText(Out)))
+            using (CombinedDocument doc = Docx(new Run(new RunProperties(new RunFonts { Ascii = "Verdana" }), new Text(Out))))
             {
                 DocxUtils.AddFonts(doc.Docx);
-                Assert.NotEmpty(doc.Docx.MainDocumentPart.FontTablePart.Fonts.Elements<Font>());
+                Assert.Contains(doc.Docx.MainDocumentPart.FontTablePart.Fonts.Elements<Font>(), f => f.Name == "Verdana");
                 CombinedDocument framed = DocxUtils.FramePod(doc, "pod", Guid.NewGuid().ToString(), OptionsServer.UDT_FRAMING.BOOKMARK);
                 Assert.Contains(Out, BodyText(framed));
                 Assert.Equal(OptionsServer.UdtFraming == OptionsServer.UDT_FRAMING.NONE, framed == doc);
                 using (CombinedDocument safe = DocxUtils.MakeSafeForPaste(doc))
                     Assert.Contains(Out, BodyText(safe));
+            }
+            // an inline pod's block control inside a table cell becomes a paragraph in that cell
+            var inCell = new SdtBlock(new SdtProperties(new Tag { Val = "pod" }), new SdtContentBlock(new Paragraph(new Run(new Text("pod")))));
+            using (var doc = new CombinedDocument(CombinedDocument.FILE_TYPE.DOCX))
+            {
+                doc.Docx.AddMainDocumentPart().Document = new Document(new Body(new Table(new TableRow(new TableCell(inCell)))));
+                doc.Flush();
+                using (CombinedDocument safe = DocxUtils.MakeSafeForPaste(doc))
+                    Assert.Equal("pod", safe.Docx.MainDocumentPart.Document.Body.Descendants<TableCell>().Single().Elements<Paragraph>().Single().Descendants<SdtContentRun>().Single().InnerText);
             }
             // one paragraph framed by a content control keeps its properties, outside the control
             var framing = typeof(OptionsServer).GetField("udtFraming", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
