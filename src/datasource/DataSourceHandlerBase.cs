@@ -685,7 +685,7 @@ namespace ElraNo.net.obteren.arrow.datasource
 
         /// <summary>
         /// Builds a tree of the profile's whole root with every child shown. Walking it reads each
-        /// node, so any failure reaching the data source is thrown here and caught.
+        /// node, so any failure reaching the data source is thrown to the caller.
         /// </summary>
         public void TestConnection()
         {
@@ -701,6 +701,7 @@ namespace ElraNo.net.obteren.arrow.datasource
             catch (Exception ex)
             {
                 var treeNode = new TreeNode(string.Format(GlobalStrings.genError, ex.Message), 12, 12);
+                throw;
             }
         }
 

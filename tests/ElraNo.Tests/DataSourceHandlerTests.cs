@@ -141,6 +141,12 @@ namespace ElraNo.Tests
                 Assert.Contains(all, n => n.Text == "customer");
                 Assert.Contains(all, n => n.Text == "order");
             }
+            // a source that can no longer be read is reported to the caller
+            using (var handler = new DataSourceHandlerBase(new BaseTag[0], XmlProfile(), null))
+            {
+                File.Delete(xmlPath);
+                Assert.ThrowsAny<IOException>(() => handler.TestConnection());
+            }
         }
 
         [Fact]
