@@ -61,7 +61,13 @@ namespace ElraNo.Tests
             var noDatabase = new MongoDBSourceInfo("mongodb://db.local:27018");
             Assert.Equal(new[] { "db.local", "27018", "" }, new[] { noDatabase.Host, noDatabase.CSH.Port, noDatabase.Database });
 
+            // a user name with no password keeps the connection string as it is
             var sb = new StringBuilder();
+            using (XmlWriter w = XmlWriter.Create(sb))
+                new DataSourceProfile(new MongoDBSourceInfo(new ConnectionStringHelper("db.local", "shop", "ann", "", "27018")), "orders", null).ToXml(w, null, false);
+            Assert.Contains("connectionString=\"mongodb://db.local:27018/shop\"", sb.ToString());
+
+            sb = new StringBuilder();
             using (XmlWriter w = XmlWriter.Create(sb))
                 new DataSourceProfile(info, "orders", null).ToXml(w, null, false);
             var doc = new XmlDocument();
@@ -92,6 +98,19 @@ namespace ElraNo.Tests
                 var wrong = new MongoDBSourceInfo(server.Url("nope"));
                 Assert.False(wrong.CanConnect(null));
                 Assert.Contains("auth", wrong.Error.ToString(), StringComparison.OrdinalIgnoreCase);
+
+                // a password with URL-reserved characters signs in, and again once kept in a profile and read back
+                var reserved = new MongoDBSourceInfo(new ConnectionStringHelper("127.0.0.1", "shop", "ann", "p@ss:w/rd%", server.Port.ToString()));
+                Assert.True(reserved.CanConnect(null));
+                var sb = new StringBuilder();
+                using (XmlWriter w = XmlWriter.Create(sb))
+                    new DataSourceProfile(reserved, "", null).ToXml(w, null, false);
+                var doc = new XmlDocument();
+                doc.LoadXml(sb.ToString());
+                bool update = false;
+                var back = (MongoDBSourceInfo)DataSourceProfile.Factory(doc.DocumentElement, null, 6, ref update, false, null, null, null).DataSourceInfo;
+                Assert.Equal("p@ss:w/rd%", back.Credentials.Password);
+                Assert.True(back.CanConnect(null));
             }
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

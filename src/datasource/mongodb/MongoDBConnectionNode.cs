@@ -84,8 +84,8 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
             string connectionString = elem["vendor"].Attributes["connectionString"].Value;
             if (connectionString.Contains(ConnectionStringHelper.HAS_CREDS))
             {
-                string hack = elem["vendor"].Attributes["username"].Value;
-                hack += ":" + elem["vendor"].Attributes["password"].Value;
+                string hack = Uri.EscapeDataString(elem["vendor"].Attributes["username"].Value);
+                hack += ":" + Uri.EscapeDataString(elem["vendor"].Attributes["password"].Value);
                 
 
                 connectionString = connectionString.Replace(ConnectionStringHelper.HAS_CREDS,hack);

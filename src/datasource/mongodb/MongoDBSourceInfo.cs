@@ -364,7 +364,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb
             int index = cs.IndexOf(ConnectionStringHelper.HAS_CREDS);
             if (index != -1)
             {
-                string hack = creds.Username + ":" + creds.Password;
+                string hack = Uri.EscapeDataString(creds.Username ?? "") + ":" + Uri.EscapeDataString(creds.Password ?? "");
                 cs = cs.Replace(ConnectionStringHelper.HAS_CREDS, hack);
             }
             MongoDBSourceInfo retVal = new MongoDBSourceInfo(cs) { OtherCredentials = otherCredentials.ToArray() };

@@ -47,7 +47,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             if (!String.IsNullOrEmpty(username) && !String.IsNullOrEmpty(pw))
             {
                 fullStarred += username + ":" + starredPW + "@";
-                fullDangerous += username + ":" + pw + "@";
+                fullDangerous += Uri.EscapeDataString(username) + ":" + Uri.EscapeDataString(pw) + "@";
             }
 
             fullDangerous += host;
@@ -105,7 +105,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
                 }
                 fullStarred = "mongodb://" + Credentials.FullName + ":" + starredPW + "@" +
                               connStr.Substring("mongodb://".Length);
-                fullDangerous = "mongodb://" + Credentials.FullName + ":" + Credentials.Password + "@" +
+                fullDangerous = "mongodb://" + Uri.EscapeDataString(Credentials.FullName) + ":" + Uri.EscapeDataString(Credentials.Password) + "@" +
                                 connStr.Substring("mongodb://".Length);
             }
         }
@@ -140,8 +140,8 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
             int credIndex = cs.IndexOf('@'); // Yes there can be more than one but we only support one cred
             if (portIndex != -1 && credIndex > portIndex)
             {
-                string name = cs.Substring("mongodb://".Length, portIndex - "mongodb://".Length);
-                string pw = cs.Substring(portIndex + 1, credIndex - (portIndex + 1));
+                string name = Uri.UnescapeDataString(cs.Substring("mongodb://".Length, portIndex - "mongodb://".Length));
+                string pw = Uri.UnescapeDataString(cs.Substring(portIndex + 1, credIndex - (portIndex + 1)));
                 Credentials = new WrCredentials(name, pw);
                 cs = "mongodb://" + cs.Substring(credIndex + 1);
             }
@@ -306,7 +306,7 @@ namespace ElraNo.net.obteren.arrow.datasource.mongodb.utils
         {
             get
             {
-                if (String.IsNullOrEmpty(Credentials.Username))
+                if (String.IsNullOrEmpty(Credentials.Username) || FullDangerous.IndexOf("@") == -1)
                     return FullDangerous;
                 int pwStart = FullDangerous.IndexOf(":", "mongodb://".Length);
                 int pwEnd = FullDangerous.IndexOf("@");
